@@ -1,0 +1,6 @@
+ using System;
+ 
+ public interface IActionLogClearer
+ {
+    void ClearActionsLog(Action<bool> onActionsLogCleared);
+ }

@@ -1,0 +1,8 @@
+using System;
+
+public interface IAuthRefresher
+{
+    event Action OnSessionExpired;
+
+    void KeepAlive();
+}

@@ -1,0 +1,8 @@
+using ItemTypes;
+using Network;
+using Utils;
+
+namespace RP.Data.ListRequesters
+{
+    public enum ItemProvenanceType : int { NONE, GUIDELINE, COMPOSITE, FIXTURE }
+}

@@ -1,0 +1,6 @@
+using System;
+
+public interface ICompositeExporter
+{
+	void Export(string compositeSource, Action<string> onCompositeUrlReceived);
+}

@@ -1,0 +1,5 @@
+using Zenject;
+
+public class ExportHandlerFactory : PlaceholderFactory<string, ExportType, IExportHandler>
+{
+}

@@ -1,0 +1,5 @@
+using Zenject;
+
+public class ExportModelFactory<T> : PlaceholderFactory<T> where T : IExportModel
+{
+}

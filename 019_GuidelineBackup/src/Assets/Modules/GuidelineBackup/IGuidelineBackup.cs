@@ -1,0 +1,19 @@
+using System;
+
+public interface IGuidelineBackup
+{
+
+    bool Load(IGuideline scene);
+
+    string GetSource();
+
+    DateTime GetUtcTime();
+
+    void Setup(string guidelineId, Func<string> getGuidelineSource);
+
+    void EnableAutoBackup(bool enable);
+
+    bool DeleteBackupFile();
+
+    bool Save();
+}

@@ -1,0 +1,7 @@
+public class ItemSheetUrlProvider : IItemSheetUrlProvider
+{
+    public string GetUrl(string clientBaseUrl, string itemId)
+    {
+        return clientBaseUrl + "/catalog/" + itemId;        
+    }
+}

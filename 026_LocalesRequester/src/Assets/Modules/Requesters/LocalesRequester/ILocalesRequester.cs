@@ -1,0 +1,6 @@
+using System;
+
+public interface ILocalesRequester
+{
+    void Request(Action<ILocales> onLocalesAvailable);
+}

@@ -1,0 +1,4 @@
+public interface ITranslationLoader
+{
+	Translation LoadRequestedOrDefault(string localeCodeString);
+}

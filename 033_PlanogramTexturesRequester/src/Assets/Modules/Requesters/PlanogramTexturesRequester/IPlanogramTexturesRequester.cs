@@ -1,0 +1,6 @@
+using System;
+
+public interface IPlanogramTexturesRequester
+{
+	void RequestTexture (string textureId, Action<IImageLocation> callback);
+}

@@ -1,0 +1,7 @@
+namespace LORREDOR.Command
+{
+    public interface ISynchronizedCommand : ICommand
+    {
+        bool IsDone();
+    }
+}

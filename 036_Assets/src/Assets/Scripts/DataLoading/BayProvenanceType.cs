@@ -1,0 +1,5 @@
+public enum BayProvenanceType
+{
+    GUIDELINE2D,
+    FIXTURE2D
+}

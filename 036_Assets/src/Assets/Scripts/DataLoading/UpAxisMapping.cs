@@ -1,0 +1,10 @@
+public enum UpAxisMapping
+{
+    Up,
+    Backward,
+    Bottom,
+    BottomFacingForward,
+    Forward,
+    Left,
+    Right
+}

@@ -1,0 +1,5 @@
+public enum AlignMode
+{
+    ALIGN_CENTERS,
+    ALIGN_SIDES
+}

@@ -1,0 +1,8 @@
+using System;
+
+public class EmptyOrNullBaysException : Exception
+{
+    public EmptyOrNullBaysException(string message) : base(message)
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace LORREDOR.Displayer.Commands.ModeledPointOfSale
+{
+    public enum ModeledPosColor
+    {
+        ExternalWalls,
+        InternalWalls,
+        Floor,
+        Ceiling
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace LORREDOR.Displayer.Modifier
+{
+	public enum ControlMode
+	{
+		MeasurementDrawing = 0,
+		Anchor = 1
+	}
+}

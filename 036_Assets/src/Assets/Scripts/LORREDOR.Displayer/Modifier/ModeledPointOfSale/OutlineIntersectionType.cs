@@ -1,0 +1,10 @@
+namespace LORREDOR.Displayer.Modifier.ModeledPointOfSale
+{
+	public enum OutlineIntersectionType
+	{
+		None,
+		Point,
+		Edge,
+		Opening
+	}
+}

@@ -1,0 +1,7 @@
+namespace LORREDOR.Displayer.Modifier.ModularObject
+{
+	public interface IControllerListener
+	{
+		void OnChanged(Controller controller);
+    }
+}

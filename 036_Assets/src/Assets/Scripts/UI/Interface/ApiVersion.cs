@@ -1,0 +1,8 @@
+namespace LORREDOR.UI.Interface
+{
+    public enum ApiVersion
+    {
+        V4,
+        V5
+    }
+}

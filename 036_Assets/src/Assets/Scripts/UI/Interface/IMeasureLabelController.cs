@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace LORREDOR.UI.Interface
+{
+    public interface IMeasureLabelController
+    {
+        IMeasureLabel Create();
+        Material NoZTextMaterial { get; }
+    }
+}

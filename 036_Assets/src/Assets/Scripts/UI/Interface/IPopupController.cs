@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace LORREDOR.UI.Interface
+{
+    public interface IPopupController
+    {
+        GameObject DisplayPopup(PopupContext context, PopupSkin skin = PopupSkin.Default);
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using LORREDOR.Displayer.Items.Model;
+using UnityEngine;
+
+public class BayFooterItem : VisibleItem
+{
+    protected override void CreateVisualRepresentation(Action<IVisualRepresentation> onVisualRepresentationCreated)
+    {
+        ItemModel itemModel = Model;
+        BayFooterItemModel model = itemModel as BayFooterItemModel;
+        if (model != null)
+        {
+            if (!string.IsNullOrEmpty(model.TextureId))
+            {
+                GetTexture(model.TextureId, (textureAsset, url) =>
+                {
+                    Texture2D texture = textureAsset != null ? textureAsset.texture : null;
+                    if (texture != null)
+                    {
+                        texture.wrapMode = TextureWrapMode.Repeat;
+                    }
+                    Variant variant = CreateLaidVariant(model.Size, model.Color, texture, model.TextureFillMode);
+                    IVisualRepresentation representation = new VisualRepresentation(new List<IVariant> { variant });
+                    onVisualRepresentationCreated(representation);
+                });
+                return;
+            }
+
+            Variant _variant = CreateLaidVariant(model.Size, model.Color);
+            IVisualRepresentation _representation = new VisualRepresentation(new List<IVariant> { _variant });
+            onVisualRepresentationCreated(_representation);
+            return;
+        }
+
+        Logger.LogError("Cannot create visual representation for BayFooterItem from an item model of type " + Model.GetType().Name);
+        onVisualRepresentationCreated(null);
+    }
+
+    private void GetTexture(string textureId, Action<Texture2DResource, string> onTexture2DReceived)
+    {
+        Texture2DResource cachedTexture = AssetManager.GetInstance().GetTexture(textureId);
+        if (cachedTexture != null)
+        {
+            onTexture2DReceived(cachedTexture, null);
+        }
+        else
+        {
+            RequestTexture(textureId, onTexture2DReceived);
+        }
+    }
+
+    private void RequestTexture(string textureId, Action<Texture2DResource, string> onTexture2DReceived)
+    {
+        AssetManager assetManager = AssetManager.GetInstance();
+        assetManager.GetPlanogramTexturesRequester().RequestTexture(textureId, (textureAsset) =>
+        {
+            if (textureAsset == null || string.IsNullOrEmpty(textureAsset.Id))
+            {
+                Logger.LogError("Undefined texture can't be requested");
+                onTexture2DReceived(null, null);
+                return;
+            }
+            assetManager.RequestTexture(textureAsset, onTexture2DReceived);
+        });
+    }
+
+    private Variant CreateLaidVariant(Vector3 size, Color color, Texture2D texture = null, FillMode? textureFillMode = null)
+    {
+        try
+        {
+            GameObject laidGameObject = AssetManager.GetInstance().GetBayPartModelsProvider().CreateCube();
+            laidGameObject.transform.SetParent(m_transform, false);
+            laidGameObject.transform.localScale = size;
+            Customizer customizer = laidGameObject.GetComponent<Customizer>();
+            customizer.SetColor(color);
+            if (texture != null)
+            {
+                if (textureFillMode == FillMode.Auto)
+                {
+                    customizer.SetTextureRepeated(texture);
+                }
+                else
+                {
+                    customizer.SetTextureStretched(texture);
+                }
+            }
+            return new Variant("0", "Footer", laidGameObject.transform, size, false, true);
+        }
+        catch (Exception e)
+        {
+            Logger.LogError("Could not create variant for BayFooterItem\n" + e);
+            return null;
+        }
+    }
+
+    public override void CloneModel(ItemModel referenceModel)
+    {
+        BayFooterItemModel model = referenceModel as BayFooterItemModel;
+        if (model != null)
+        {
+            Model = new BayFooterItemModel(model);
+        }
+        else
+        {
+            Logger.LogWarning("Cloning model whose type is not BayFooterItemModel");
+            Model = new BayFooterItemModel(referenceModel);
+        }
+    }
+}

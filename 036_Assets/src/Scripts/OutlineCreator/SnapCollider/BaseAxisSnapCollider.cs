@@ -1,0 +1,4 @@
+public class BaseAxisSnapCollider : AxisSnapCollider
+{
+    public override bool IsHanger { get; }
+}

@@ -1,0 +1,19 @@
+using LORREDOR.Displayer.Layers;
+using UnityEngine;
+using UnityEngine.Assertions;
+
+public abstract class SnapCollider : NodeReferrer
+{
+    protected Transform m_transform;
+
+    public abstract bool TrySnap(Node effector);
+
+    public override void Awake()
+    {
+        base.Awake();
+
+        gameObject.layer = LayerDefines.snapCollider;
+
+        m_transform = transform;
+    }
+}

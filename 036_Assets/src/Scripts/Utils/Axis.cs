@@ -1,0 +1,9 @@
+namespace LORREDOR.Utils
+{
+    public enum Axis
+    {
+        X,
+        Y,
+        Z
+    }
+}

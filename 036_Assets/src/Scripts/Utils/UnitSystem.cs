@@ -1,0 +1,8 @@
+namespace LORREDOR.Utils
+{
+    public enum UnitSystem
+    {
+        Metric,
+        Imperial
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+using Parsec.Serialization;
+
+using Utils = LORREDOR.Utils;
+
+[AddComponentMenu("LORREDOR/Displayer/Scene/Items/GenericItem")]
+public class GenericItem : Item
+{
+}

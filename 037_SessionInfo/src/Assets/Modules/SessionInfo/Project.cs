@@ -1,0 +1,5 @@
+public enum Project
+{
+	SCREENSHOTER,
+	DISPLAY
+}

@@ -1,0 +1,6 @@
+using ScreenshoterJobModel;
+using Zenject;
+
+public class SessionInfoFromJobFactory : PlaceholderFactory<IJobModel, string, ISessionInfo>
+{
+}

@@ -1,0 +1,4 @@
+public interface IElementWithThumbnail : IElement
+{
+    IImageLocation ThumbnailLocation { get; }
+}

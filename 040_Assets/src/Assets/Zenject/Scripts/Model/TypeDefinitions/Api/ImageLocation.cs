@@ -1,0 +1,8 @@
+public interface IImageLocation
+{
+	string Id { get; }
+
+	string LodefURL { get; }
+
+	string HidefURL { get; }
+}

@@ -1,0 +1,4 @@
+public interface IItemVariants
+{
+    IVariantInfoLists VariantInfoLists { get; }
+}

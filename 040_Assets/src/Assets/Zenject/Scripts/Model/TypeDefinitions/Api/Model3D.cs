@@ -1,0 +1,20 @@
+using Newtonsoft.Json;
+
+public enum Model3DType
+{
+    GENERIC,
+    SPECIFIC
+}
+
+public interface IModel3D
+{
+	string Id { get; }
+
+	string Name { get; }
+
+	IAssetBundleResourceLocation AssetBundleResourceLocation { get; set; }
+
+	string UUID { get; }
+    
+    Model3DType ModelType { get; }
+}

@@ -1,0 +1,4 @@
+public interface IActionLog
+{
+    string Action { get; }
+}

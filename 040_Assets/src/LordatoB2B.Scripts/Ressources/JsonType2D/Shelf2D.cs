@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using UnityEngine;
+
+[JsonObjectAttribute(MemberSerialization.OptIn)]
+public class Shelf2D
+{
+	[JsonProperty(PropertyName = "x")]
+	public double X { get; private set; }
+
+	[JsonProperty(PropertyName = "y")]
+	public double Y { get; private set; }
+
+	[JsonProperty(PropertyName = "z")]
+	public double Z { get; private set; }
+
+	public Vector3 PositionInMeters => Editor2DUnitConverter.ConvertToMeters(new Vector3((float) X, (float) Y, (float) Z));
+
+	[JsonProperty(PropertyName = "width")]
+	public double Width { get; private set; }
+
+	[JsonProperty(PropertyName = "height")]
+	public double Height { get; private set; }
+
+	[JsonProperty(PropertyName = "depth")]
+	public double Depth { get; private set; }
+
+	public Vector3 SizeInMeters => Editor2DUnitConverter.ConvertToMeters(new Vector3((float) Width, (float) Height, (float) Depth));
+
+	[JsonProperty(PropertyName = "comment")]
+	public string Comment { get; private set; }
+
+	[JsonProperty(PropertyName = "color")]
+	public string ColorString { get; private set; }
+
+	public Color Color => ColorUtility.TryParseHtmlString(ColorString, out var color32) ? color32 : Color.white;
+
+	[JsonProperty(PropertyName = "textureId")]
+	public string TextureId { get; private set; }
+
+	[JsonProperty(PropertyName = "textureFillMode")]
+	public FillMode? TextureFillMode { get; private set; }
+
+	[JsonProperty(PropertyName = "edge")]
+	public List<Visual2D> Visuals { get; private set; }
+
+	[JsonProperty(PropertyName = "testers")]
+	public CatalogItem2D[] Testers { get; private set; }
+
+	[JsonProperty(PropertyName = "products")]
+	public CatalogItem2D[] Products { get; private set; }
+
+}

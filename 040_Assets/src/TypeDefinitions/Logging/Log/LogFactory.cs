@@ -1,0 +1,5 @@
+using Zenject;
+
+public class LogFactory : PlaceholderFactory<LogLevel, string, string, ILog>
+{
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+[Serializable]
+public class ColorBlockStyleProvider : StyleProvider<ColorBlock, ColorBlockStylesList, ColorBlockStyleResource>
+{
+
+}

@@ -1,0 +1,8 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class ColorStyleProvider : StyleProvider<Color, ColorStylesList, ColorStyleResource>
+{
+
+}

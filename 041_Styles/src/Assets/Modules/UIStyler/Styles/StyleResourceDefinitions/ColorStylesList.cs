@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "ColorStylesList", menuName = "UIStyler/ColorStylesList")]
+public class ColorStylesList : StylesList<Color, ColorStyleResource>
+{
+	
+}

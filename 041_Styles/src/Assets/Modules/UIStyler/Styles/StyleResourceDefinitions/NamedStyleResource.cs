@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class NamedStyleResource<TResource>
+{
+    [SerializeField] public string Name;
+    [SerializeField] public TResource Value;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IVisualModelProvider
+{
+  GameObject CreateModel();
+}
