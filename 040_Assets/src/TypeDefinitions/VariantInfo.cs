@@ -188,9 +188,9 @@ public class VariantInfo : IVariantInfo
 		{
 			if ( ShapeType == ShapeType.HANGING || _orientation == Orientation.VERTICAL)
 			{
-				return Direction.X;
+				return Direction.ZUp;
 			}
-			return Direction.Y;
+			return Direction.Up;
 		}
 	}
 

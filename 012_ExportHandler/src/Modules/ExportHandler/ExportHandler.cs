@@ -7,7 +7,6 @@ using Network;
 using Newtonsoft.Json;
 using UnityEngine;
 using Zenject;
-using Logger = Utils.Logger;
 
 public class ExportHandler : IExportHandler
 {

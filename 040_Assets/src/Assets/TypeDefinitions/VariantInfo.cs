@@ -6,6 +6,7 @@ using UnityEngine;
 public enum VariantType
 {
     [EnumMember(Value = "extrudableImage")] IMAGE,
+    [EnumMember(Value = "orientedPlane")] ORIENTED_PLANE = 1,
     [EnumMember(Value = "twoSided")] TWO_SIDED = 2,
     [EnumMember(Value = "model3d")] SPECIFIC_3DMODEL,
     [EnumMember(Value = "visual")] VISUAL,
@@ -17,6 +18,9 @@ public enum ShapeType
     [EnumMember(Value = "laid")] LAID,
     [EnumMember(Value = "hanging")] HANGING,
     [EnumMember(Value = "mannequin")] MANNEQUIN,
+    [EnumMember(Value = "laid")] Laid = LAID,
+    [EnumMember(Value = "hanging")] Hanging = HANGING,
+    [EnumMember(Value = "mannequin")] Mannequin = MANNEQUIN,
 }
 
 public interface IVariantInfo

@@ -5,7 +5,6 @@ using MultipartForm;
 using SessionInfo;
 using Utils;
 using Zenject;
-using Logger = Utils.Logger;
 
 public class CompositeExporter : ICompositeExporter
 {

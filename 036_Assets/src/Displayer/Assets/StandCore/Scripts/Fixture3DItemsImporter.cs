@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using LORREDOR.Displayer.Items;
 using LORREDOR.Displayer.Items.Model;
-using Logger = LORREDOR.Utils.Logger;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -8,7 +8,6 @@ using LORREDOR.Displayer.Resources;
 using LORREDOR.Displayer.Themes;
 using ItemTypes;
 using JetBrains.Annotations;
-using Logger;
 using SessionInfo;
 using UnityEngine;
 using UserSettings;
@@ -121,14 +120,14 @@ public class AssetManager : MonoBehaviour
 	{
 		if (m_instance != null)
 		{
-			Logger.Logger.LogError("Asset manager must be a singleton!\n");
+			Logger.LogError("Asset manager must be a singleton!\n");
 			Destroy(this);
 			return;
 		}
 
 		m_instance = this;
 
-		Logger.Logger.Log("Asset manager initialized\n", Logger.Logger.DebugMask.AssetManager);
+		Logger.Log("Asset manager initialized\n", Logger.DebugMask.AssetManager);
 
 		m_requestedTextures = new Dictionary<string, TextureRequest>();
         m_loadedTextures = new Dictionary<string, Texture2DResource>();
@@ -367,7 +366,7 @@ public class AssetManager : MonoBehaviour
 
 		if (themeId == null || !m_bayThemeEntries.TryGetValue(themeId, out bayThemeEntry))
 		{
-			Logger.Logger.LogError("Unable to find bay theme entry with id : " + themeId + "\n");
+			Logger.LogError("Unable to find bay theme entry with id : " + themeId + "\n");
 		}
 
 		return bayThemeEntry;
@@ -444,12 +443,12 @@ public class AssetManager : MonoBehaviour
 			}
 			else
 			{
-				Logger.Logger.LogError("Bay theme entry is not in loading list!\n");
+				Logger.LogError("Bay theme entry is not in loading list!\n");
 			}
 		}
 		else
 		{
-			Logger.Logger.LogError("Invalid bay theme entry!\n");
+			Logger.LogError("Invalid bay theme entry!\n");
 		}
 	}
 
@@ -538,7 +537,7 @@ public class AssetManager : MonoBehaviour
 				Priority.Urgent);
 		}
 		catch (Exception ex) {
-			Logger.Logger.LogError("Error while requesting source for composite " + itemId + "\n" + ex.Message);
+			Logger.LogError("Error while requesting source for composite " + itemId + "\n" + ex.Message);
 			if (onSourceAvailable != null)
 			{
 				onSourceAvailable(null);
@@ -608,7 +607,7 @@ public class AssetManager : MonoBehaviour
 		}
 		else
 		{
-			Logger.Logger.LogWarning("Unable to destroy 2d texture resource : " + textureId + " as it does not exist!\n");
+			Logger.LogWarning("Unable to destroy 2d texture resource : " + textureId + " as it does not exist!\n");
 		}
 	}
 
@@ -628,7 +627,7 @@ public class AssetManager : MonoBehaviour
 		}
 		else
 		{
-			Logger.Logger.LogError("Unable to destroy 2d texture resource : " + textureId + " as it does not exist!\n");
+			Logger.LogError("Unable to destroy 2d texture resource : " + textureId + " as it does not exist!\n");
 		}
 	}
 
@@ -636,7 +635,7 @@ public class AssetManager : MonoBehaviour
 	{
 		if (textureLocation == null)
 		{
-			Logger.Logger.LogError("Texture request info are null : can't request texture");
+			Logger.LogError("Texture request info are null : can't request texture");
 			if (onTextureAvailableCallback != null)
 			{
 				onTextureAvailableCallback(null, null);
@@ -744,14 +743,14 @@ public class AssetManager : MonoBehaviour
 
 		if(string.IsNullOrEmpty(textureId))
 		{
-			Logger.Logger.LogError("Unable to find texture id in URL " + requestedTextureURL);
+			Logger.LogError("Unable to find texture id in URL " + requestedTextureURL);
 			return;
 		}
 
 		TextureRequest request = null;
 		if(!m_requestedTextures.TryGetValue(textureId, out request))
 		{
-			Logger.Logger.LogError("Unable to find requested texture available callback for "+ textureId);
+			Logger.LogError("Unable to find requested texture available callback for "+ textureId);
 			return;
 		}
 		else
@@ -765,12 +764,12 @@ public class AssetManager : MonoBehaviour
 		}
 		else
 		{
-			Logger.Logger.LogError("Error downloading texture : " + requestedTextureURL + "\n");
+			Logger.LogError("Error downloading texture : " + requestedTextureURL + "\n");
 		}
 
 		if (ScreenshoterManager.GetInstance() != null && (textureRetrieved.name.Length == 0 && textureRetrieved.width == 8 &&textureRetrieved.height == 8) || textureRetrieved == null)
 		{
-			Logger.Logger.LogError("Error downloading texture : " + requestedTextureURL + " replacing by default texture\n");
+			Logger.LogError("Error downloading texture : " + requestedTextureURL + " replacing by default texture\n");
 			textureRetrieved = m_defaultTexture;
 		}
 
@@ -785,7 +784,7 @@ public class AssetManager : MonoBehaviour
 			}
 			catch(Exception e)
 			{
-				Logger.Logger.LogError("Couldn't get contour from texture " + textureId + "\n" + e);
+				Logger.LogError("Couldn't get contour from texture " + textureId + "\n" + e);
 			}
 		}
 
@@ -830,14 +829,14 @@ public class AssetManager : MonoBehaviour
 		}
 		else
 		{
-			Logger.Logger.LogError("Unable to find texture id in URL " + requestedTextureURL);
+			Logger.LogError("Unable to find texture id in URL " + requestedTextureURL);
 			return;
 		}
 
 		TextureRequest request = null;
 		if(!m_requestedTextures.TryGetValue(textureId, out request))
 		{
-			Logger.Logger.LogError("Unable to find requested texture available callback for "+ textureId);
+			Logger.LogError("Unable to find requested texture available callback for "+ textureId);
 			return;
 		}
 		else
@@ -851,12 +850,12 @@ public class AssetManager : MonoBehaviour
 		}
 		else
 		{
-			Logger.Logger.LogError("Error downloading texture : " + requestedTextureURL + "\n");
+			Logger.LogError("Error downloading texture : " + requestedTextureURL + "\n");
 		}
 
 		if (ScreenshoterManager.GetInstance() != null && (textureRetrieved.name.Length == 0 && textureRetrieved.width == 8 &&textureRetrieved.height == 8) || textureRetrieved == null)
 		{
-			Logger.Logger.LogError("Error downloading texture : " + requestedTextureURL + " replacing by default texture\n");
+			Logger.LogError("Error downloading texture : " + requestedTextureURL + " replacing by default texture\n");
 			textureRetrieved = m_defaultTexture;
 		}
 
@@ -871,7 +870,7 @@ public class AssetManager : MonoBehaviour
 			}
 			catch(Exception e)
 			{
-				Logger.Logger.LogError("Couldn't get contour from texture " + textureId + "\n" + e);
+				Logger.LogError("Couldn't get contour from texture " + textureId + "\n" + e);
 			}
 		}
 
@@ -962,7 +961,7 @@ public class AssetManager : MonoBehaviour
 			return hdTexture2DResource;
 		}
 
-		Logger.Logger.LogError("HD Texture " + textureId + " is already registered!");
+		Logger.LogError("HD Texture " + textureId + " is already registered!");
 		Texture2DResource alreadyPresent;
 		m_loadedHDTextures.TryGetValue(textureId, out alreadyPresent);
 
@@ -984,11 +983,11 @@ public class AssetManager : MonoBehaviour
 	{
 		if (libEntriesIds == null || libEntriesIds.Count <= 0)
 		{
-			Logger.Logger.LogWarning("No library entry requests to process!");
+			Logger.LogWarning("No library entry requests to process!");
 			return;
 		}
 
-		Logger.Logger.Log("Request " + libEntriesIds.Count + " item VO(s) - Time : " + Time.time + "\n", Logger.Logger.DebugMask.Network);
+		Logger.Log("Request " + libEntriesIds.Count + " item VO(s) - Time : " + Time.time + "\n", Logger.DebugMask.Network);
 
 		var filter = new Dictionary<ElementFilter.FilterCategory, List<string>>
 		{
@@ -1083,9 +1082,9 @@ public class AssetManager : MonoBehaviour
 			unavailableItemsCount = unavailableItemsId.Count;
 		}
 
-		Logger.Logger.Log("Received " + itemsCount + " catalog item(s) - " +
+		Logger.Log("Received " + itemsCount + " catalog item(s) - " +
 			"Not received " + unavailableItemsCount + " catalog item(s) - " +
-			"Time : " + Time.time + "\n", Logger.Logger.DebugMask.Network);
+			"Time : " + Time.time + "\n", Logger.DebugMask.Network);
 
 		if (unavailableItemsId != null && unavailableItemsId.Count > 0)
 		{
@@ -1097,7 +1096,7 @@ public class AssetManager : MonoBehaviour
 
 		if (items == null)
 		{
-			Logger.Logger.LogError("No catalog items received!\n");
+			Logger.LogError("No catalog items received!\n");
 			return;
 		}
 
@@ -1105,17 +1104,17 @@ public class AssetManager : MonoBehaviour
 		{
 			if (ci == null)
 			{
-				Logger.Logger.LogError("Received catalog item is null!");
+				Logger.LogError("Received catalog item is null!");
 				continue;
 			}
 
 			if (ci.Id == null)
 			{
-				Logger.Logger.LogError("Received item external id is null!");
+				Logger.LogError("Received item external id is null!");
 				continue;
 			}
 
-			Logger.Logger.Log("Item " + ci.Id + " received, has variant info " + ci.HasVariantInfo, Logger.Logger.DebugMask.AssetManager);
+			Logger.Log("Item " + ci.Id + " received, has variant info " + ci.HasVariantInfo, Logger.DebugMask.AssetManager);
 
 			if (ci.Type.Equals(_itemTypes.CompositeObject3D.Name))
 			{
@@ -1129,7 +1128,7 @@ public class AssetManager : MonoBehaviour
 			}
 			else
 			{
-				Logger.Logger.LogError(ci.Id + " does not have a variant or a 3d model, cannot be created!");
+				Logger.LogError(ci.Id + " does not have a variant or a 3d model, cannot be created!");
 				OnCatalogItemUnavailable(ci.Id);
 			}
 		}
@@ -1147,7 +1146,7 @@ public class AssetManager : MonoBehaviour
 		}
 		catch (Exception e)
 		{
-			Logger.Logger.LogError("Could not get HD setting: " + e.Message);
+			Logger.LogError("Could not get HD setting: " + e.Message);
 		}
 
 		return HD;
@@ -1155,7 +1154,7 @@ public class AssetManager : MonoBehaviour
 
 	private void OnCatalogItemUnavailable(string itemId)
 	{
-		Logger.Logger.LogError("LibEntry " + itemId + " unavailable!\n");
+		Logger.LogError("LibEntry " + itemId + " unavailable!\n");
 
 		Action<LibEntry> libEntryAvailableCallback;
 		if (!string.IsNullOrEmpty(itemId) && m_onLibEntryAvailableCallbacks.TryGetValue(itemId, out libEntryAvailableCallback))
@@ -1166,20 +1165,20 @@ public class AssetManager : MonoBehaviour
 			}
             else
 			{
-				Logger.Logger.LogError("No lib entry available callbacks!\n");
+				Logger.LogError("No lib entry available callbacks!\n");
 			}
 
             m_onLibEntryAvailableCallbacks.Remove(itemId);
 		}
         else
 		{
-			Logger.Logger.LogError("No callback from item id : " + itemId + "\n");
+			Logger.LogError("No callback from item id : " + itemId + "\n");
 		}
 	}
 
 	private void OnCatalogItemResourcesAvailable(LibEntry libEntry)
 	{
-		Logger.Logger.Log("LibEntry " + libEntry.CatalogItem.Id + " resources available\n", Logger.Logger.DebugMask.AssetManager);
+		Logger.Log("LibEntry " + libEntry.CatalogItem.Id + " resources available\n", Logger.DebugMask.AssetManager);
 
 		if(!LibEntry.Library.ContainsKey(libEntry.CatalogItem.Id))
 		{
@@ -1187,7 +1186,7 @@ public class AssetManager : MonoBehaviour
 		}
 		else
 		{
-			Logger.Logger.LogError("LibEntry with id : " + libEntry.CatalogItem.Id + " already exists in library!\n");
+			Logger.LogError("LibEntry with id : " + libEntry.CatalogItem.Id + " already exists in library!\n");
 		}
 
 		Action<LibEntry> libEntryAvailableCallback;
@@ -1199,7 +1198,7 @@ public class AssetManager : MonoBehaviour
 	        }
 	        else
 	        {
-		        Logger.Logger.LogError("No lib entry available callbacks!\n");
+		        Logger.LogError("No lib entry available callbacks!\n");
 	        }
 
 			m_onLibEntryAvailableCallbacks.Remove(libEntry.CatalogItem.Id);
@@ -1212,13 +1211,13 @@ public class AssetManager : MonoBehaviour
 	{
 		if (onLibEntryAvailableCallback == null)
 		{
-			Logger.Logger.LogError("Action<LibEntry> is null!");
+			Logger.LogError("Action<LibEntry> is null!");
 			return;
 		}
 
 		if (string.IsNullOrEmpty(libEntryId))
 		{
-			Logger.Logger.LogError("Requested libentry id is null!");
+			Logger.LogError("Requested libentry id is null!");
 			onLibEntryAvailableCallback(null);
 			return;
 		}
@@ -1241,7 +1240,7 @@ public class AssetManager : MonoBehaviour
 			{
 				m_requestedLibraryEntriesMaxCount = m_requestedLibraryEntries.Count;
 			}
-			Logger.Logger.Log("Request lib entry : " + libEntryId + "\n", Logger.Logger.DebugMask.AssetManager);
+			Logger.Log("Request lib entry : " + libEntryId + "\n", Logger.DebugMask.AssetManager);
 		}
 
 
@@ -1256,7 +1255,7 @@ public class AssetManager : MonoBehaviour
 		}
 		else
 		{
-			Logger.Logger.LogError("Item already requested to load content!\n");
+			Logger.LogError("Item already requested to load content!\n");
 		}
 	}
 
@@ -1264,13 +1263,13 @@ public class AssetManager : MonoBehaviour
 	{
 		if (item == null)
 		{
-			Logger.Logger.LogError("Item is null!\n");
+			Logger.LogError("Item is null!\n");
 			return;
 		}
 
 		if (item.Model.LibEntry == null)
 		{
-			Logger.Logger.LogError("Unable to load item  " + item.m_id + " content as lib entry is undefined!\n");
+			Logger.LogError("Unable to load item  " + item.m_id + " content as lib entry is undefined!\n");
 			OnItemContentLoaded(item);
 			return;
 		}
@@ -1279,7 +1278,7 @@ public class AssetManager : MonoBehaviour
 
 		if (vr == null)
 		{
-			Logger.Logger.LogError("Unable to load item  " + item.m_id + " content as lib entry : " + item.Model.LibEntry.CatalogItem.Id + " root transform is undefined!\n");
+			Logger.LogError("Unable to load item  " + item.m_id + " content as lib entry : " + item.Model.LibEntry.CatalogItem.Id + " root transform is undefined!\n");
 			OnItemContentLoaded(item);
 			return;
 		}
@@ -1307,7 +1306,7 @@ public class AssetManager : MonoBehaviour
 		var sceneScale = item.Scale;
 		if (float.IsNaN(sceneScale.x) || float.IsNaN(sceneScale.y) || float.IsNaN(sceneScale.z))
 		{
-			Logger.Logger.LogError("Item : " + item.m_id + " scene scale is invalid : " + sceneScale + "  Reset to (1, 1, 1)\n", root);
+			Logger.LogError("Item : " + item.m_id + " scene scale is invalid : " + sceneScale + "  Reset to (1, 1, 1)\n", root);
 			sceneScale = Vector3.one;
 		}
 
@@ -1327,7 +1326,7 @@ public class AssetManager : MonoBehaviour
 		}
 		else
 		{
-			Logger.Logger.LogError("Unable to find on item content loaded callback!\n");
+			Logger.LogError("Unable to find on item content loaded callback!\n");
 		}
 	}
 

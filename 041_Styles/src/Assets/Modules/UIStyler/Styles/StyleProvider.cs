@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public class StyleProvider<TResource, TStylesList, TNamedStyleResource>
     where TStylesList : StylesList<TResource, TNamedStyleResource>

@@ -1,7 +1,6 @@
 using System;
 using TypeDefinitions;
 using Network;
-using Logger = Logger.Logger;
 
 public interface IUserPrivilegesRequester {
   void Request(Action<IUserPrivileges> onUserPrivilegesAvailable);

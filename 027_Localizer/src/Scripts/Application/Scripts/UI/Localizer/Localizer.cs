@@ -1,5 +1,4 @@
 using System;
-using Logger = ObsaVo.Logger;
 using DateUtils = ObsaVo.DateUtils;
 
 public class Localizer : ILocalizer

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using Logger = ObsaVo.Logger;
 
 public class TranslationLoader : ITranslationLoader
 {

@@ -367,7 +367,7 @@ public class GuidelineManager : Display3DManager
 
     private IEnumerator StartLoading()
     {
-        Logger.Log("Start loading - Time : " + Time.time + "\n", Logger.DebugMask.DataLoading);
+        Logger.Log("Start loading - Time : " + Time.time + "\n", Logger.DebugMask.DATA_LOADING);
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
         SceneManager.GetInstance().AddOnSceneReadyForUIDisplayCallback(ActivateAO);
@@ -386,7 +386,7 @@ public class GuidelineManager : Display3DManager
 
     private void OnDocumentLoaded(bool success)
     {
-        Logger.Log("End loading - Time : " + Time.time + "\n", Logger.DebugMask.DataLoading);
+        Logger.Log("End loading - Time : " + Time.time + "\n", Logger.DebugMask.DATA_LOADING);
         if (ReadAndWriteAccess)
             CommandManager.GetInstance().BlockCommandsAlteringScene = false;
     }

@@ -3,7 +3,10 @@ using Newtonsoft.Json;
 public enum Model3DType
 {
     GENERIC,
-    SPECIFIC
+    SPECIFIC,
+    AUTO,
+    USER,
+    ORIENTED_PLANE
 }
 
 public interface IModel3D

@@ -1,0 +1,7 @@
+namespace ScreenshoterJobModel
+{
+	public interface ICamSettings
+	{
+		string FileName { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace ScreenshoterJobModel
+{
+	public interface IJobSettings
+	{
+		IItemModel CurrentItem { get; }
+	}
+}

@@ -1,0 +1,6 @@
+public enum JobType
+{
+	CompositeThumbnails,
+	GuidelineDocument,
+	ExportScreenshot
+}

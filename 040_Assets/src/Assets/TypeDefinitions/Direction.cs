@@ -1,0 +1,10 @@
+public enum Direction
+{
+    Up,
+    Down,
+    Forward,
+    Back,
+    ZUp,
+    X,
+    Y
+}

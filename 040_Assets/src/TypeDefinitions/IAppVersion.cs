@@ -1,0 +1,4 @@
+public interface IAppVersion
+{
+	bool IsReleaseBuild();
+}
