@@ -3,7 +3,6 @@ using Zenject;
 using UnityEngine;
 using LORREDOR.Displayer.Note;
 using System.Collections.Generic;
-using LORREDOR.ContourExtractor;
 using LORREDOR.UI;
 using LORREDOR.Utils;
 

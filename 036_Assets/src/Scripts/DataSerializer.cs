@@ -214,7 +214,7 @@ public class DataSerializer
         }
         else
         {
-            foreach (var child in serializableItem.GetChildren())
+            foreach (var child in serializableItem.GetChildren(false))
             {
                 result += AddToHierarchy(child, dataObject, shelfAncestor, furnitureAncestor);
             }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class GraphicUtils
@@ -41,5 +42,39 @@ public static class GraphicUtils
     public static int GetComputeShaderDispatchCount(int size, int threadGroupSize)
     {
         return (size + threadGroupSize - 1) / threadGroupSize;
+    }
+
+    /// <summary>
+    /// Copies a texture through the GPU into a new readable texture; -1 keeps the source's width or height.
+    /// </summary>
+    public static Texture2D BlitToTexture2D(Texture2D source, TextureFormat format, bool mipChain, int width, int height,
+        RenderTextureFormat renderTextureFormat)
+    {
+        width = width < 0 ? source.width : width;
+        height = height < 0 ? source.height : height;
+        RenderTexture renderTexture = RenderTexture.GetTemporary(width, height, 0, renderTextureFormat, RenderTextureReadWrite.Linear);
+        RenderTexture previous = RenderTexture.active;
+        Graphics.Blit(source, renderTexture);
+        RenderTexture.active = renderTexture;
+        var copy = new Texture2D(width, height, format, mipChain) { name = source.name };
+        copy.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+        copy.Apply();
+        RenderTexture.active = previous;
+        RenderTexture.ReleaseTemporary(renderTexture);
+        return copy;
+    }
+
+    /// <summary>
+    /// The contour of the whole texture, in pixels, counter-clockwise from the bottom-left corner.
+    /// </summary>
+    public static List<Vector2> GenerateRectangleContour(Texture2D texture)
+    {
+        return new List<Vector2>
+        {
+            new Vector2(0, 0),
+            new Vector2(texture.width, 0),
+            new Vector2(texture.width, texture.height),
+            new Vector2(0, texture.height)
+        };
     }
 }

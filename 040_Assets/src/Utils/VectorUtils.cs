@@ -1,4 +1,3 @@
-using System;
 using System.Globalization;
 using UnityEngine;
 
@@ -9,16 +8,21 @@ public static class VectorUtils
         return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", vector.x, vector.y, vector.z);
     }
 
+    /// <summary>
+    /// Reads "x,y,z"; a vector of NaN when the string is not one.
+    /// </summary>
     public static Vector3 ParseVector3(string value)
     {
-        string[] parts = value.Trim('(', ')', ' ').Split(',');
-        if (parts.Length != 3)
+        string[] parts = (value ?? string.Empty).Trim('(', ')', ' ').Split(',');
+        var vector = new Vector3(float.NaN, float.NaN, float.NaN);
+        for (int i = 0; i < 3 && parts.Length == 3; i++)
         {
-            throw new FormatException("Not a 3D vector: " + value);
+            if (!float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out float component))
+            {
+                return new Vector3(float.NaN, float.NaN, float.NaN);
+            }
+            vector[i] = component;
         }
-        return new Vector3(
-            float.Parse(parts[0], CultureInfo.InvariantCulture),
-            float.Parse(parts[1], CultureInfo.InvariantCulture),
-            float.Parse(parts[2], CultureInfo.InvariantCulture));
+        return vector;
     }
 }

@@ -116,6 +116,12 @@ namespace UnityEngine
             rotation = Quaternion.AngleAxis(angle, worldAxis) * rotation;
         }
 
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
+        {
+            Quaternion euler = Quaternion.Euler(xAngle, yAngle, zAngle);
+            rotation = relativeTo == Space.Self ? rotation * euler : euler * rotation;
+        }
+
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
             Quaternion q = Quaternion.AngleAxis(angle, axis);

@@ -67,6 +67,8 @@ namespace UnityEngine
             return mag > kEpsilon ? value / mag : zero;
         }
 
+        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
+
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 
         public static Vector3 Cross(Vector3 a, Vector3 b)

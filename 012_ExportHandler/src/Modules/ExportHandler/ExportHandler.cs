@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
 using JetBrains.Annotations;
-using Network;
 using Newtonsoft.Json;
 using UnityEngine;
 using Zenject;
@@ -95,7 +94,7 @@ public class ExportHandler : IExportHandler
             {"Content-Type", new List<string>() {"application/json"}},
         });
 
-        _network.SendRequestAsync(url, OnExportCreationResponse, Priority.High,
+        _network.SendRequestAsync(url, OnExportCreationResponse, Priority.HIGH,
             MethodType.POST, payloadBytes, timeoutMs, httpHeaders);
     }
 
@@ -108,7 +107,7 @@ public class ExportHandler : IExportHandler
             {"Accept", new List<string>() {"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"}},
         });
 
-        _network.SendRequestAsync(url, OnExportExcelFinishResponse, Priority.High,
+        _network.SendRequestAsync(url, OnExportExcelFinishResponse, Priority.HIGH,
             MethodType.GET, null, timeoutMs, httpHeaders);
     }
 
@@ -245,7 +244,7 @@ public class ExportHandler : IExportHandler
 
     private void SendPingRequest(Action<IHttpResponse> onPingAnswered)
     {
-        _network.SendRequestAsync(_pingUrl, onPingAnswered, Priority.Low, MethodType.GET);
+        _network.SendRequestAsync(_pingUrl, onPingAnswered, Priority.LOW, MethodType.GET);
     }
 
     private void InvokeCallback(bool success, string url, string filename = null, byte[] data = null)

@@ -79,7 +79,7 @@ public class FolderListRequester : IFolderListRequester
         {
             throw new ArgumentNullException("filter");
         }
-        _network.SendRequestAsync(BuildRequestURI(filter), (response) => OnFolderListAvailable(response, filter, onFolderListReceivedCallback), Priority.High, GetMethodType());
+        _network.SendRequestAsync(BuildRequestURI(filter), (response) => OnFolderListAvailable(response, filter, onFolderListReceivedCallback), Priority.HIGH, GetMethodType());
     }
 
     private string BuildRequestURI(IFolderItemFilter filter)
@@ -88,7 +88,7 @@ public class FolderListRequester : IFolderListRequester
 
         switch (filter.FoldersRequestType)
         {
-            case FolderItemRequestType.FolderItems:
+            case FolderItemRequestType.CATALOG:
 
                 if (!String.IsNullOrEmpty(filter.GuidelineId) && !String.IsNullOrEmpty(filter.Composite3dId))
                 {
@@ -113,7 +113,7 @@ public class FolderListRequester : IFolderListRequester
                 }
 
                 return requestURI;
-            case FolderItemRequestType.PersonalFolders:
+            case FolderItemRequestType.PERSONAL_GUIDELINES:
                 return _api.Url + "/guidelines/personalfolders";
             default:
                 Logger.LogError("No folder request type specified in the filter");
@@ -123,7 +123,7 @@ public class FolderListRequester : IFolderListRequester
 
     private MethodType GetMethodType()
     {
-        return MethodType.Get;
+        return MethodType.GET;
     }
 
     private void OnFolderListAvailable(IHttpResponse response, IFolderItemFilter filter, Action<List<IFolderItem>, List<string>> onFolderListReceivedCallback)
@@ -133,7 +133,7 @@ public class FolderListRequester : IFolderListRequester
         {
             try
             {
-                if (filter.FoldersRequestType == FolderItemRequestType.FolderItems)
+                if (filter.FoldersRequestType == FolderItemRequestType.CATALOG)
                 {
                     CatalogTree tree = _serializer.Deserialize<CatalogTree>(response.Text);
                     if (tree == null)

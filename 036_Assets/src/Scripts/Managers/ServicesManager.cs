@@ -81,13 +81,13 @@ public class ServicesManager : MonoBehaviour {
 
 		try {
 			var filters = new Dictionary<ElementFilter.FilterCategory, List<string>> {
-				{ ElementFilter.FilterCategory.Name, new List<string>{searchText} },
-				{ ElementFilter.FilterCategory.ItemType, _itemTypes.All.Except(new List<IItemType>{ _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
+				{ ElementFilter.FilterCategory.TEXT, new List<string>{searchText} },
+				{ ElementFilter.FilterCategory.TYPES, _itemTypes.All.Except(new List<IItemType>{ _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
 				{ ElementFilter.FilterCategory.Sketchup, new List<string>{"true"} },
 				{ ElementFilter.FilterCategory.Stl, new List<string>{"false"} },
-				{ ElementFilter.FilterCategory.SortType, new List<string>{"name"} },
-				{ ElementFilter.FilterCategory.SortOrder, new List<string>{"asc"} },
-				{ ElementFilter.FilterCategory.RequestType, new List<string> { CatalogItemRequestType.ItemList.ToString() } }
+				{ ElementFilter.FilterCategory.SORT, new List<string>{"name"} },
+				{ ElementFilter.FilterCategory.ORDER, new List<string>{"asc"} },
+				{ ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { CatalogItemRequestType.SEARCH.ToString() } }
 			};
 
 			var filter = _catalogFilterFactory.Create(filters);
@@ -108,13 +108,13 @@ public class ServicesManager : MonoBehaviour {
 
 		try {
 			var filters = new Dictionary<ElementFilter.FilterCategory, List<string>> {
-				{ ElementFilter.FilterCategory.Folder, new List<string>{folderId} },
-				{ ElementFilter.FilterCategory.ItemType, _itemTypes.All.Except(new List<IItemType> { _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
+				{ ElementFilter.FilterCategory.FOLDER_IDS, new List<string>{folderId} },
+				{ ElementFilter.FilterCategory.TYPES, _itemTypes.All.Except(new List<IItemType> { _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
 				{ ElementFilter.FilterCategory.Sketchup, new List<string>{"true"} },
 				{ ElementFilter.FilterCategory.Stl, new List<string>{"false"} },
-				{ ElementFilter.FilterCategory.SortType, new List<string>{"name"} },
-				{ ElementFilter.FilterCategory.SortOrder, new List<string>{"asc"} },
-				{ ElementFilter.FilterCategory.RequestType, new List<string> { CatalogItemRequestType.ItemList.ToString() } }
+				{ ElementFilter.FilterCategory.SORT, new List<string>{"name"} },
+				{ ElementFilter.FilterCategory.ORDER, new List<string>{"asc"} },
+				{ ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { CatalogItemRequestType.SEARCH.ToString() } }
 			};
 
 			var filter = _catalogFilterFactory.Create(filters);
@@ -135,20 +135,20 @@ public class ServicesManager : MonoBehaviour {
 
 		try {
 			var filters = new Dictionary<ElementFilter.FilterCategory, List<string>> {
-				{ ElementFilter.FilterCategory.Folder, new List<string> { folderId } },
-				{ ElementFilter.FilterCategory.ItemType, new List<string> { _itemTypes.StoreComponent.Name } },
+				{ ElementFilter.FilterCategory.FOLDER_IDS, new List<string> { folderId } },
+				{ ElementFilter.FilterCategory.TYPES, new List<string> { _itemTypes.StoreComponent.Name } },
 				{ ElementFilter.FilterCategory.Sketchup, new List<string>{"true"} },
-				{ ElementFilter.FilterCategory.RequestType, new List<string> { CatalogItemRequestType.ItemList.ToString() } },
+				{ ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { CatalogItemRequestType.SEARCH.ToString() } },
 				{ ElementFilter.FilterCategory.Stl, new List<string>{"false"} },
-				{ ElementFilter.FilterCategory.SortType, new List<string>{"name"} },
-				{ ElementFilter.FilterCategory.SortOrder, new List<string>{"asc"} }
+				{ ElementFilter.FilterCategory.SORT, new List<string>{"name"} },
+				{ ElementFilter.FilterCategory.ORDER, new List<string>{"asc"} }
 			};
 
 			if (_sessionInfo.Value.GuidelineContext) {
-				filters.Add(ElementFilter.FilterCategory.GuidelineId, new List<string> { _sessionInfo.Value.ElementId });
+				filters.Add(ElementFilter.FilterCategory.GUIDELINE_ID, new List<string> { _sessionInfo.Value.ElementId });
 			}
 			else {
-				filters.Add(ElementFilter.FilterCategory.PlanogramId, new List<string> { _sessionInfo.Value.ElementId });
+				filters.Add(ElementFilter.FilterCategory.COMPOSITE3D_ID, new List<string> { _sessionInfo.Value.ElementId });
 			}
 
 			var filter = _catalogFilterFactory.Create(filters);
@@ -171,9 +171,9 @@ public class ServicesManager : MonoBehaviour {
 			var formats = new List<string> { _guidelineTypes.Guideline3D, _guidelineTypes.Guideline2D };
 
 			var filters = new Dictionary<ElementFilter.FilterCategory, List<string>> {
-				{ ElementFilter.FilterCategory.Folder, new List<string> { folderId } },
-				{ ElementFilter.FilterCategory.GuidelineFormat, formats },
-				{ ElementFilter.FilterCategory.ItemType, new List<string> { _guidelineTypes.Guideline } },
+				{ ElementFilter.FilterCategory.FOLDER_IDS, new List<string> { folderId } },
+				{ ElementFilter.FilterCategory.GUIDELINE_TYPES, formats },
+				{ ElementFilter.FilterCategory.TYPES, new List<string> { _guidelineTypes.Guideline } },
 				{ ElementFilter.FilterCategory.Sketchup, new List<string>{"true"} },
 				{ ElementFilter.FilterCategory.Stl, new List<string>{"false"} },
 			};
@@ -229,7 +229,7 @@ public class ServicesManager : MonoBehaviour {
 
 		try {
 			var filters = new Dictionary<ElementFilter.FilterCategory, List<string>> {
-				{ ElementFilter.FilterCategory.RequestType, new List<string>{FolderItemRequestType.Personal.ToString() } },
+				{ ElementFilter.FilterCategory.REQUEST_TYPE, new List<string>{FolderItemRequestType.PERSONAL_GUIDELINES.ToString() } },
 			};
 
 			var filter = _folderFilterFactory.Create(filters);
@@ -256,20 +256,20 @@ public class ServicesManager : MonoBehaviour {
 
 		try {
 			var filters = new Dictionary<ElementFilter.FilterCategory, List<string>> {
-				{ ElementFilter.FilterCategory.Marketchain, SceneManager.GetInstance().DocumentMarketIdList },
-				{ ElementFilter.FilterCategory.LinkedFolders, SceneManager.GetInstance().DocumentLinkedFolderIdList },
-				{ ElementFilter.FilterCategory.LinkedBrand, SceneManager.GetInstance().DocumentLinkedBrandIdList },
-				{ ElementFilter.FilterCategory.ItemType, new List<string> { _itemTypes.StoreComponent.Name } },
+				{ ElementFilter.FilterCategory.MARKET_IDS, SceneManager.GetInstance().DocumentMarketIdList },
+				{ ElementFilter.FilterCategory.ROOTFOLDER_IDS, SceneManager.GetInstance().DocumentLinkedFolderIdList },
+				{ ElementFilter.FilterCategory.BRAND_IDS, SceneManager.GetInstance().DocumentLinkedBrandIdList },
+				{ ElementFilter.FilterCategory.TYPES, new List<string> { _itemTypes.StoreComponent.Name } },
 				{ ElementFilter.FilterCategory.Sketchup, new List<string>{"true"} },
 				{ ElementFilter.FilterCategory.Stl, new List<string>{"false"} },
-				{ ElementFilter.FilterCategory.RequestType, new List<string>{FolderItemRequestType.Market.ToString() } }
+				{ ElementFilter.FilterCategory.REQUEST_TYPE, new List<string>{FolderItemRequestType.CATALOG.ToString() } }
 			};
 
 			if (_sessionInfo.Value.GuidelineContext) {
-				filters.Add(ElementFilter.FilterCategory.GuidelineId, new List<string> { _sessionInfo.Value.ElementId });
+				filters.Add(ElementFilter.FilterCategory.GUIDELINE_ID, new List<string> { _sessionInfo.Value.ElementId });
 			}
 			else {
-				filters.Add(ElementFilter.FilterCategory.PlanogramId, new List<string> { _sessionInfo.Value.ElementId });
+				filters.Add(ElementFilter.FilterCategory.COMPOSITE3D_ID, new List<string> { _sessionInfo.Value.ElementId });
 			}
 
 			var filter = _folderFilterFactory.Create(filters);
@@ -296,19 +296,19 @@ public class ServicesManager : MonoBehaviour {
 
 		try {
 			var filters = new Dictionary<ElementFilter.FilterCategory, List<string>> {
-				{ ElementFilter.FilterCategory.Marketchain, SceneManager.GetInstance().DocumentMarketIdList },
-				{ ElementFilter.FilterCategory.LinkedFolders, SceneManager.GetInstance().DocumentLinkedFolderIdList },
-				{ ElementFilter.FilterCategory.LinkedBrand, SceneManager.GetInstance().DocumentLinkedBrandIdList },
-				{ ElementFilter.FilterCategory.ItemType, _itemTypes.All.Except(new List<IItemType>{ _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
+				{ ElementFilter.FilterCategory.MARKET_IDS, SceneManager.GetInstance().DocumentMarketIdList },
+				{ ElementFilter.FilterCategory.ROOTFOLDER_IDS, SceneManager.GetInstance().DocumentLinkedFolderIdList },
+				{ ElementFilter.FilterCategory.BRAND_IDS, SceneManager.GetInstance().DocumentLinkedBrandIdList },
+				{ ElementFilter.FilterCategory.TYPES, _itemTypes.All.Except(new List<IItemType>{ _itemTypes.StoreComponent }).Where(i => i.IsUsed).Select(i => i.Name).ToList() },
 				{ ElementFilter.FilterCategory.Sketchup, new List<string>{"true"} },
 				{ ElementFilter.FilterCategory.Stl, new List<string>{"false"} },
-				{ ElementFilter.FilterCategory.RequestType, new List<string> { FolderItemRequestType.Market.ToString() } }
+				{ ElementFilter.FilterCategory.REQUEST_TYPE, new List<string> { FolderItemRequestType.CATALOG.ToString() } }
 			};
 
 			if (_sessionInfo.Value.GuidelineContext) {
-				filters.Add(ElementFilter.FilterCategory.GuidelineId, new List<string> { _sessionInfo.Value.ElementId });
+				filters.Add(ElementFilter.FilterCategory.GUIDELINE_ID, new List<string> { _sessionInfo.Value.ElementId });
 			} else {
-				filters.Add(ElementFilter.FilterCategory.PlanogramId, new List<string> { _sessionInfo.Value.ElementId });
+				filters.Add(ElementFilter.FilterCategory.COMPOSITE3D_ID, new List<string> { _sessionInfo.Value.ElementId });
 			}
 
 			var filter = _folderFilterFactory.Create(filters);

@@ -37,7 +37,7 @@ public class VisualRepresentationCreator
 			onVisualRepresentationReady(null);
 			return;
 		}
-		if (item.Model3D?.ModelType == Model3DType.TwoSided)
+		if (item.Model3D?.ModelType == Model3DType.SPECIFIC)
 		{
 			Dictionary<string, IModel3D> assetBundleRequests = new Dictionary<string, IModel3D>();
 			Dictionary<string, TextureRequest> textureRequests = new Dictionary<string, TextureRequest>();
@@ -85,7 +85,7 @@ public class VisualRepresentationCreator
 		foreach (IVariantInfo variantInfo in item.VariantInfoLists.All)
 		{
 			variantInfo.Color = item.FacingPredominantColor ?? Color.white;
-			if (variantInfo.Type != VariantType.Model3D)
+			if (variantInfo.Type != VariantType.SPECIFIC_3DMODEL)
 			{
 				variantInfo.TextureLocation = item.TextureLocation;
 			}
@@ -125,7 +125,7 @@ public class VisualRepresentationCreator
 					request = new TextureRequest(variantInfo.TextureLocation);
 					requests.Add(variantInfo.TextureLocation.Id, request);
 				}
-				if (variantInfo.Type == VariantType.Facing && facingHasTransparentEdges)
+				if (variantInfo.Type == VariantType.IMAGE && facingHasTransparentEdges)
 				{
 					request.IncludeContour();
 				}
@@ -144,40 +144,40 @@ public class VisualRepresentationCreator
 				if (item.Type == ItemTypes.GetInstance().Accessory.Name && item.IsGlorifier)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
-					AddVariantToDictionnary(variantsByShape, ShapeType.Laid, CreateVariantForGlorifier(variantInfo, textureResource.texture, item.Color ?? Color.white));
+					AddVariantToDictionnary(variantsByShape, ShapeType.LAID, CreateVariantForGlorifier(variantInfo, textureResource.texture, item.Color ?? Color.white));
 				}
-				else if (variantInfo.Type == VariantType.Visual)
+				else if (variantInfo.Type == VariantType.VISUAL)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
 					IVariant variant = CreateVariantForVariantTypeVisual(variantInfo, textureResource.texture, item.Color ?? Color.white);
 					AddVariantToDictionnary(variantsByShape, variantInfo.ShapeType, variant);
 				}
-				else if (variantInfo.Type == VariantType.Floorplan)
+				else if (variantInfo.Type == VariantType.FLOORPLAN)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
 					IVariant variant = CreateVariantForVariantTypeFloorplan(variantInfo, textureResource.texture);
 					AddVariantToDictionnary(variantsByShape, variantInfo.ShapeType, variant);
 				}
-				else if (variantInfo.Type == VariantType.Model3D)
+				else if (variantInfo.Type == VariantType.SPECIFIC_3DMODEL)
 				{
 					AssetBundle assetBundle = assetBundles[variantInfo.Model3D.Id];
 					IVariant variant = ((variantInfo.TextureLocation == null || textureResources[variantInfo.TextureLocation.Id] == null) ? CreateVariantForVariantTypeSpecific3DModel(variantInfo, item.Type, assetBundle, null) : CreateVariantForVariantTypeSpecific3DModel(variantInfo, item.Type, assetBundle, textureResources[variantInfo.TextureLocation.Id].texture));
 					AddVariantToDictionnary(variantsByShape, variantInfo.ShapeType, variant);
 				}
-				else if (variantInfo.Type == VariantType.TwoSided)
+				else if (variantInfo.Type == VariantType.TWO_SIDED)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
 					IVariant variant = CreateVariantForVariantTypeTwoSided(variantInfo, textureResource.texture);
 					AddVariantToDictionnary(variantsByShape, variantInfo.ShapeType, variant);
 				}
-				else if (variantInfo.Type == VariantType.Facing && !item.FacingHasTransparentEdges)
+				else if (variantInfo.Type == VariantType.IMAGE && !item.FacingHasTransparentEdges)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
 					List<Vector2> contour = GraphicUtils.GenerateRectangleContour(textureResource.texture);
 					IVariant variant = CreateVariantForVariantTypeImage(variantInfo, item.Type, textureResource.texture, contour);
 					AddVariantToDictionnary(variantsByShape, variantInfo.ShapeType, variant);
 				}
-				else if (variantInfo.Type == VariantType.Facing)
+				else if (variantInfo.Type == VariantType.IMAGE)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
 					IVariant variant = CreateVariantForVariantTypeImage(variantInfo, item.Type, textureResource.texture, textureResource.contour);
@@ -216,17 +216,17 @@ public class VisualRepresentationCreator
 		bool reorderLaid = catalogItem.VariantInfoLists?.Laid?.Count > 1;
 		bool reorderHanging = catalogItem.VariantInfoLists?.Hanging?.Count > 1;
 		bool reorderMannequin = catalogItem.VariantInfoLists?.Mannequin?.Count > 1;
-		if (variantsByShape.ContainsKey(ShapeType.Laid))
+		if (variantsByShape.ContainsKey(ShapeType.LAID))
 		{
-			laid = (reorderLaid ? ReorderToMatchVariantInfoListOrder(variantsByShape[ShapeType.Laid], catalogItem.VariantInfoLists.Laid) : variantsByShape[ShapeType.Laid]);
+			laid = (reorderLaid ? ReorderToMatchVariantInfoListOrder(variantsByShape[ShapeType.LAID], catalogItem.VariantInfoLists.Laid) : variantsByShape[ShapeType.LAID]);
 		}
-		if (variantsByShape.ContainsKey(ShapeType.Hanging))
+		if (variantsByShape.ContainsKey(ShapeType.HANGING))
 		{
-			hanging = (reorderHanging ? ReorderToMatchVariantInfoListOrder(variantsByShape[ShapeType.Hanging], catalogItem.VariantInfoLists.Hanging) : variantsByShape[ShapeType.Hanging]);
+			hanging = (reorderHanging ? ReorderToMatchVariantInfoListOrder(variantsByShape[ShapeType.HANGING], catalogItem.VariantInfoLists.Hanging) : variantsByShape[ShapeType.HANGING]);
 		}
-		if (variantsByShape.ContainsKey(ShapeType.Mannequin))
+		if (variantsByShape.ContainsKey(ShapeType.MANNEQUIN))
 		{
-			mannequin = (reorderMannequin ? ReorderToMatchVariantInfoListOrder(variantsByShape[ShapeType.Mannequin], catalogItem.VariantInfoLists.Mannequin) : variantsByShape[ShapeType.Mannequin]);
+			mannequin = (reorderMannequin ? ReorderToMatchVariantInfoListOrder(variantsByShape[ShapeType.MANNEQUIN], catalogItem.VariantInfoLists.Mannequin) : variantsByShape[ShapeType.MANNEQUIN]);
 		}
 		IVisualRepresentation result = null;
 		try
@@ -270,7 +270,7 @@ public class VisualRepresentationCreator
 		{
 			throw new ArgumentException("Variant info id is null", "variantInfo");
 		}
-		if (variantInfo.ShapeType == ShapeType.Mannequin)
+		if (variantInfo.ShapeType == ShapeType.MANNEQUIN)
 		{
 			throw new ArgumentException("Can't generate a variant for item variant type image with the mannequin shape", "variantInfo");
 		}
@@ -288,7 +288,7 @@ public class VisualRepresentationCreator
 		transform.name = PrefixByShapeType(transform.name, variantInfo.ShapeType);
 		DisableShadows(transform);
 		SetDefaultLayer(transform);
-		bool forceBoxCollider = itemType == _itemTypes.Cloth.Name && variantInfo.ShapeType == ShapeType.Laid;
+		bool forceBoxCollider = itemType == _itemTypes.Cloth.Name && variantInfo.ShapeType == ShapeType.LAID;
 		AddMissingComponents(transform, forceBoxCollider);
 		bool isMannequin = false;
 		return new Variant(variantInfo.Id, variantInfo.Name, transform, size, isMannequin, variantInfo.IsDefault);
@@ -296,7 +296,7 @@ public class VisualRepresentationCreator
 
 	private IVariant CreateVariantForVariantTypeTwoSided(IVariantInfo variantInfo, Texture2D texture)
 	{
-		if (variantInfo.ShapeType == ShapeType.Mannequin)
+		if (variantInfo.ShapeType == ShapeType.MANNEQUIN)
 		{
 			throw new ArgumentException("Can't generate a variant from two sided model 3D for the mannequin shape", "variantInfo");
 		}
@@ -324,7 +324,7 @@ public class VisualRepresentationCreator
 
 	private IVariant CreateVariantForVariantTypeVisual(IVariantInfo variantInfo, Texture2D texture, Color color)
 	{
-		if (variantInfo.ShapeType != ShapeType.Laid)
+		if (variantInfo.ShapeType != ShapeType.LAID)
 		{
 			throw new ArgumentException("Can't generate a variant for visual item type that is not laid shape", "variantInfo");
 		}
@@ -354,7 +354,7 @@ public class VisualRepresentationCreator
 
 	private IVariant CreateVariantForGlorifier(IVariantInfo variantInfo, Texture2D texture, Color color)
 	{
-		if (variantInfo.ShapeType != ShapeType.Laid)
+		if (variantInfo.ShapeType != ShapeType.LAID)
 		{
 			throw new ArgumentException("Can't generate a variant for visual item type that is not laid shape", "variantInfo");
 		}
@@ -380,7 +380,7 @@ public class VisualRepresentationCreator
 
 	private IVariant CreateVariantForVariantTypeFloorplan(IVariantInfo variantInfo, Texture2D texture)
 	{
-		if (variantInfo.ShapeType != ShapeType.Laid)
+		if (variantInfo.ShapeType != ShapeType.LAID)
 		{
 			throw new ArgumentException("Can't generate a variant for floorplan item type that is not laid shape", "variantInfo");
 		}
@@ -429,7 +429,7 @@ public class VisualRepresentationCreator
 		string id = "0";
 		string name = id;
 		bool isDefault = true;
-		ShapeType shapeType = ShapeType.Laid;
+		ShapeType shapeType = ShapeType.LAID;
 		IVariant variant = CreateVariantFromAssetBundle(id, name, itemType, shapeType, UnityEngine.Object.Instantiate(model3DAssetbundleContent.Root), model3DAssetbundleContent, texture, color, isDefault);
 		Dictionary<ShapeType, List<IVariant>> variantsByShape = new Dictionary<ShapeType, List<IVariant>>();
 		variantsByShape.Add(shapeType, new List<IVariant> { variant });
@@ -475,14 +475,14 @@ public class VisualRepresentationCreator
 					string id = laidCount.ToString();
 					string name = id;
 					bool isDefault = laidCount == 0;
-					IVariant variant = CreateVariantFromAssetBundle(id, name, itemType, ShapeType.Laid, UnityEngine.Object.Instantiate(meshFilter.transform), assetbundleContent, texture, color, isDefault);
-					if (variantsByShape.TryGetValue(ShapeType.Laid, out var variants))
+					IVariant variant = CreateVariantFromAssetBundle(id, name, itemType, ShapeType.LAID, UnityEngine.Object.Instantiate(meshFilter.transform), assetbundleContent, texture, color, isDefault);
+					if (variantsByShape.TryGetValue(ShapeType.LAID, out var variants))
 					{
 						variants.Add(variant);
 					}
 					else
 					{
-						variantsByShape.Add(ShapeType.Laid, new List<IVariant> { variant });
+						variantsByShape.Add(ShapeType.LAID, new List<IVariant> { variant });
 					}
 					laidCount++;
 				}
@@ -491,14 +491,14 @@ public class VisualRepresentationCreator
 					string id = hangingCount.ToString();
 					string name = id;
 					bool isDefault = hangingCount == 0;
-					IVariant variant = CreateVariantFromAssetBundle(id, name, itemType, ShapeType.Hanging, UnityEngine.Object.Instantiate(meshFilter.transform), assetbundleContent, texture, color, isDefault);
-					if (variantsByShape.TryGetValue(ShapeType.Hanging, out var variants))
+					IVariant variant = CreateVariantFromAssetBundle(id, name, itemType, ShapeType.HANGING, UnityEngine.Object.Instantiate(meshFilter.transform), assetbundleContent, texture, color, isDefault);
+					if (variantsByShape.TryGetValue(ShapeType.HANGING, out var variants))
 					{
 						variants.Add(variant);
 					}
 					else
 					{
-						variantsByShape.Add(ShapeType.Hanging, new List<IVariant> { variant });
+						variantsByShape.Add(ShapeType.HANGING, new List<IVariant> { variant });
 					}
 					hangingCount++;
 				}
@@ -507,14 +507,14 @@ public class VisualRepresentationCreator
 					string id = mannequinCount.ToString();
 					string name = id;
 					bool isDefault = mannequinCount == 0;
-					IVariant variant = CreateVariantFromAssetBundle(id, name, itemType, ShapeType.Mannequin, UnityEngine.Object.Instantiate(meshFilter.transform), assetbundleContent, texture, color, isDefault);
-					if (variantsByShape.TryGetValue(ShapeType.Mannequin, out var variants))
+					IVariant variant = CreateVariantFromAssetBundle(id, name, itemType, ShapeType.MANNEQUIN, UnityEngine.Object.Instantiate(meshFilter.transform), assetbundleContent, texture, color, isDefault);
+					if (variantsByShape.TryGetValue(ShapeType.MANNEQUIN, out var variants))
 					{
 						variants.Add(variant);
 					}
 					else
 					{
-						variantsByShape.Add(ShapeType.Mannequin, new List<IVariant> { variant });
+						variantsByShape.Add(ShapeType.MANNEQUIN, new List<IVariant> { variant });
 					}
 					mannequinCount++;
 				}
@@ -533,20 +533,20 @@ public class VisualRepresentationCreator
 		Transform instance = UnityEngine.Object.Instantiate(assetbundleContent.Root);
 		string id = "0";
 		string name = id;
-		IVariant nonAnimated3DModelVariant = CreateVariantFromAssetBundle(id, name, itemType, ShapeType.Laid, instance, assetbundleContent, texture, color, isDefault: false);
+		IVariant nonAnimated3DModelVariant = CreateVariantFromAssetBundle(id, name, itemType, ShapeType.LAID, instance, assetbundleContent, texture, color, isDefault: false);
 		int animationIndex = 0;
 		AnimationClip[] animationClips = assetbundleContent.AnimationClips;
 		foreach (AnimationClip clip in animationClips)
 		{
 			bool isDefaultAnimation = animationIndex == 0;
 			IAnimatedVariant animatedVariant = new AnimatedVariant(animationIndex.ToString(), nonAnimated3DModelVariant, clip, isDefaultAnimation);
-			if (variantsByShape.TryGetValue(ShapeType.Laid, out var variants))
+			if (variantsByShape.TryGetValue(ShapeType.LAID, out var variants))
 			{
 				variants.Add(animatedVariant);
 			}
 			else
 			{
-				variantsByShape.Add(ShapeType.Laid, new List<IVariant> { animatedVariant });
+				variantsByShape.Add(ShapeType.LAID, new List<IVariant> { animatedVariant });
 			}
 			animationIndex++;
 		}
@@ -584,7 +584,7 @@ public class VisualRepresentationCreator
 		transform.name = PrefixByShapeType(transform.name, shape);
 		DisableShadows(transform);
 		SetDefaultLayer(transform);
-		bool forceBoxCollider = itemType == _itemTypes.Cloth.Name && shape == ShapeType.Laid;
+		bool forceBoxCollider = itemType == _itemTypes.Cloth.Name && shape == ShapeType.LAID;
 		AddMissingComponents(transform, forceBoxCollider);
 		bool isMannequin = CheckIsMannequin(transform);
 		return new Variant(id, name, transform, sizeToReach, isMannequin, isDefault);
@@ -1330,7 +1330,7 @@ public class VisualRepresentationCreator
 						}
 						string slot = textureSlot.Value;
 						bool isNormalMap = slot.Equals("_BumpMap");
-						if (uniformTextureProcessor.TryGetResizedUniform(original, out resized, isNormalMap))
+						if (uniformTextureProcessor.TryGetResizedUniform(original, ref resized, isNormalMap))
 						{
 							resizedTextures.Add(original, resized);
 							material.SetTexture(slot, resized);

@@ -18,9 +18,6 @@ public enum ShapeType
     [EnumMember(Value = "laid")] LAID,
     [EnumMember(Value = "hanging")] HANGING,
     [EnumMember(Value = "mannequin")] MANNEQUIN,
-    [EnumMember(Value = "laid")] Laid = LAID,
-    [EnumMember(Value = "hanging")] Hanging = HANGING,
-    [EnumMember(Value = "mannequin")] Mannequin = MANNEQUIN,
 }
 
 public interface IVariantInfo

@@ -1,4 +1,3 @@
-using DALTETEC.Core;
 using System;
 using UnityEngine;
 namespace DALTETEC.Module

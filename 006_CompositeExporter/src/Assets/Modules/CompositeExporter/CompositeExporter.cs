@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ItemSheetUrlProvider;
 using MultipartForm;
-using SessionInfo;
-using Utils;
 using Zenject;
 
 public class CompositeExporter : ICompositeExporter
@@ -51,7 +48,7 @@ public class CompositeExporter : ICompositeExporter
 
         var additionalHeaders = GetAdditionalHeaders();
 
-        _network.SendRequestAsync(requestURI, (response) => OnCompositeInfoReceived(response, onCompositeUrlReceived), Priority.Immediate, MethodType.Post, fillRequestPost, connectionTimeout: -1, additionalHeaders);
+        _network.SendRequestAsync(requestURI, (response) => OnCompositeInfoReceived(response, onCompositeUrlReceived), Priority.HIGH, MethodType.POST, fillRequestPost, overrideRequestTimeoutMs: -1, additionalHeaders);
     }
 
     private void OnCompositeInfoReceived(IHttpResponse response, Action<string> onCompositeItemReceived)

@@ -14,7 +14,8 @@ public class DataLoadingManager : MonoBehaviour
         CACHE_HTTP_SAVE,
         CACHE_HTTP,
         CACHE,
-        HTTP
+        HTTP,
+        AutoSave
     }
 
     public static DataLoadingManager Instance

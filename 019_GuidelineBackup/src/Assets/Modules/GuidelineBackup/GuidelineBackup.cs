@@ -95,6 +95,10 @@ public class GuidelineBackup : MonoBehaviour, IGuidelineBackup
                     newestBackup = backup;
                     newestBackupDate = backup.UtcTimestamp;
                 }
+                else
+                {
+                    DeleteBackupFile(backup);
+                }
             }
         }
 
@@ -188,6 +192,12 @@ public class GuidelineBackup : MonoBehaviour, IGuidelineBackup
 
     private bool DeleteBackupFile(GuidelineBackupInfo backup)
     {
+        if(backup == null)
+        {
+            Logger.LogError("Guideline backup info is undefined, cannot delete its file!");
+            return false;
+        }
+
         string deletedFilepath = _backupStoragePath + "/" + backup.GetFilename();
         try
         {

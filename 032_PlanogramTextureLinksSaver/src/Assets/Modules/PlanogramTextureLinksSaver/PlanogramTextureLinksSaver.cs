@@ -34,7 +34,7 @@ public class PlanogramTextureLinksSaver : IPlanogramTextureLinksSaver
 
         var data = Encoding.UTF8.GetBytes(jsonTextureIds);
         var headers = new HttpHeaders(new Dictionary<string, List<string>>{ { "content-type", new List<string>() { "application/json" } } });
-        _network.SendRequestAsync(uri, (response) => { onComplete(response.StatusDone); }, Priority.UI, MethodType.CUSTOM, data, -1, headers);
+        _network.SendRequestAsync(uri, (response) => { onComplete(response.StatusDone); }, Priority.HIGH, MethodType.CUSTOM, data, -1, headers);
     }
 
     private string SerializeTextureIdsForTheAPI(List<string> textureIds)

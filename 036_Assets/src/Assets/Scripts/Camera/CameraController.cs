@@ -505,7 +505,7 @@ public class CameraController : MonoBehaviour
     }
 
     // Function called when camera to focus either on some part of scene or the entire scene
-    public void FocusOnScene(ViewOrientation viewOrientation, bool useTransition, FocusFitScheme fitScheme, List<Node> selectedNodes)
+    public void FocusOnScene(ViewOrientation viewOrientation, bool useTransition, FocusFitScheme fitScheme, List<Node> selectedNodes = null)
     {
         if (m_isInTransition)
             return;

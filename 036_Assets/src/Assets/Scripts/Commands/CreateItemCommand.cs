@@ -31,7 +31,7 @@ namespace LORREDOR.Displayer.Commands
 
 		public CreateItemCommand() { }
 
-		public CreateItemCommand(string libEntryId, bool is2DFixture, string sourceUrl, Vector3 position, Quaternion rotation, Node parent, DropSnapType dropType, bool showLoadingIcon, SnapCollider snapCollider)
+		public CreateItemCommand(string libEntryId, bool is2DFixture, string sourceUrl, Vector3 position, Quaternion rotation, Node parent, DropSnapType dropType, bool showLoadingIcon = true, SnapCollider snapCollider = null)
 		{
 			m_libEntryId = libEntryId;
 			_is2DFixture = is2DFixture;
@@ -124,11 +124,11 @@ namespace LORREDOR.Displayer.Commands
 			catch (EmptyOrNullBaysException e) {
 				Logger.LogError(e.ToString());
 				NotificationFactory.NotificationController?.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.WARNING, "notification.emptyFixture", 4), NotificationSkin.Basic, true, -1);
-				OnItemLoadedCallback(new Items.ItemLoadInfo(null));
+				OnItemLoadedCallback(new Items.ItemLoadInfo((Item)null));
 			}
 			catch (Exception e) {
 				Logger.LogError(e.ToString());
-				OnItemLoadedCallback(new Items.ItemLoadInfo(null));
+				OnItemLoadedCallback(new Items.ItemLoadInfo((Item)null));
 			}
 		}
 

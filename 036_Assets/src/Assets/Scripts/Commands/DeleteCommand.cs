@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using LORREDOR.Command;
+using LORREDOR.UI.Interface;
 using UnityEngine;
 
 namespace LORREDOR.Displayer.Commands

@@ -1,5 +1,6 @@
 public enum BayProvenanceType
 {
     GUIDELINE2D,
-    FIXTURE2D
+    FIXTURE2D,
+    Project
 }

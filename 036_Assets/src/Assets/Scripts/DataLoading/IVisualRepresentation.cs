@@ -85,7 +85,7 @@ public interface IVisualRepresentation {
     /// Destroys all variants.
     /// </summary>
     /// <param name="immediate">True to destroy them immediately, false to more costly destroy them in the next frame.</param>
-    void Destroy(bool immediate);
+    void Destroy(bool immediate = false);
 
     /// <summary>
     /// Returns the amount of variants the given <paramref name="shape"/> has.

@@ -9,7 +9,6 @@ using LORREDOR.Displayer;
 using LORREDOR.Displayer.Commands;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Modifier;
-using CatalogItem;
 using CommonEnums;
 using JetBrains.Annotations;
 using Zenject;
@@ -765,7 +764,7 @@ public class SceneEditionUIMode : UIMode
         var notification = NotificationFactory.NotificationController.DisplayNotification(notificationData,
             NotificationSkin.Loading, true);
 
-        var exportHandler = _exportHandlerFactory.Create(_sessionInfo.Value.ElementId, ExportType.XLSX);
+        var exportHandler = _exportHandlerFactory.Create(_sessionInfo.Value.ElementId, ExportType.EXCEL);
         notification.OnDestroyEvent += exportHandler.CancelExport;
         exportHandler.CreateExport(null, ((NotificationManagerLoading)notification).OnExportEnd);
     }

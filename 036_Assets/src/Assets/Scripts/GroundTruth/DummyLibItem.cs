@@ -6,9 +6,7 @@ using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Modifier;
 using LORREDOR.Displayer.Resources;
 using LORREDOR.UI.Interface;
-using STools;
 using UnityEngine;
-using Random = UnityEngine.Random;
 
 [AddComponentMenu("LORREDOR/Displayer/Scene/Items/Behaviours/DummyLibItem")]
 public class DummyLibItem : Item
@@ -418,7 +416,7 @@ public class DummyLibItem : Item
             }
             else
             {
-                m_createdItem.SetUpAxis(m_dummyLibItemModel.UpAxisMapping, force: false, updateModel: true);
+                m_createdItem.SetUpAxis(m_dummyLibItemModel.UpAxisMapping, rotateChildrenAxis: false, updateModel: true);
             }
 
             // Destroy yourself when the new item is set
@@ -533,7 +531,7 @@ public class DummyLibItem : Item
             Logger.LogError("Lib entry : " + m_dummyLibItemModel.ExternalId + " unavailable! Destroying item : " + m_id + "\n", this);
 
             OnLoaded(false);
-            m_onLoadedCallback?.Invoke(new ItemLoadInfo(null));
+            m_onLoadedCallback?.Invoke(new ItemLoadInfo((Item)null));
             DestroySelf(true);
         }
     }
@@ -553,7 +551,7 @@ public class DummyLibItem : Item
             
                 OnLoaded(false);
             
-                m_onLoadedCallback?.Invoke(new ItemLoadInfo(null));
+                m_onLoadedCallback?.Invoke(new ItemLoadInfo((Item)null));
             
                 DestroySelf(true);
             
@@ -642,7 +640,7 @@ public class DummyLibItem : Item
 
                 OnLoaded(false);
                 DestroySelf(true);
-                m_onLoadedCallback?.Invoke(new ItemLoadInfo(null));
+                m_onLoadedCallback?.Invoke(new ItemLoadInfo((Item)null));
             }
         }
         else

@@ -1,4 +1,4 @@
-using LORREDOR.Displayer.Scene.EquipmentManager;
+using ScreenshoterJobModel;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,7 +1,6 @@
 using LORREDOR.DataStructure;
 using System.Collections.Generic;
 using UnityEngine;
-using LORREDOR.Displayer.Scene.EquipmentManager;
 
 
 namespace LORREDOR.Utils.MER

@@ -5,7 +5,6 @@ using System.IO;
 using UnityEngine;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Modifier;
-using LORREDOR.Displayer.Modifier.ModifiableItemObject;
 using LORREDOR.Modifier;
 using LORREDOR.UI.Interface;
 

@@ -6,6 +6,7 @@ using UnityEngine;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Modifier;
 using LORREDOR.Modifier;
+using ModularObject = LORREDOR.Displayer.Modifier.ModularObject;
 
 public class ModularItem : Item
 {

@@ -1,10 +1,7 @@
 using System;
 using System.Xml.Serialization;
 using UnityEngine;
-using LORREDOR.Displayer.Abstract;
-using LORREDOR.Displayer.Indispensible;
 using LORREDOR.Displayer.Items.Model;
-using LORREDOR.Displayer.Items.VisualRepresentation;
 
 
 [AddComponentMenu("LORREDOR/Displayer/Scene/Items/MultishapeItem")]
@@ -66,7 +63,7 @@ public class MultiShapeItem : Item
 
     public override bool CanHaveBlisterBehaviour
     {
-        get { return !HasAVariantForShape(ShapeType.Hanger) && CurrentShape != ShapeType.Wall; }
+        get { return !HasAVariantForShape(ShapeType.HANGING) && CurrentShape != ShapeType.MANNEQUIN; }
     }
 
     public override void OnLoaded(bool success)
@@ -84,7 +81,7 @@ public class MultiShapeItem : Item
         base.OnLoaded(success);
     }
 
-    public void SetVariant(ShapeType shape, Node receiver, string variantId)
+    public void SetVariant(ShapeType shape, Node receiver, string variantId = null)
     {
         var oldShape = CurrentShape;
 
@@ -112,7 +109,7 @@ public class MultiShapeItem : Item
         VisualRepresentation.CurrentVariant.Pickables[0].RefreshBounds();
         UpdateBoundsFull();
 
-        if (VisualRepresentation.CurrentShape != ShapeType.Wall)
+        if (VisualRepresentation.CurrentShape != ShapeType.MANNEQUIN)
         {
             RefreshUpAxis(false);
         }
@@ -126,7 +123,7 @@ public class MultiShapeItem : Item
     private void TrySkinTransfer(Node receiver)
     {
         AnimatedItem receiverItem = receiver as AnimatedItem;
-        if (CurrentShape == ShapeType.Wall
+        if (CurrentShape == ShapeType.MANNEQUIN
             && receiverItem != null
             && receiverItem.VisualRepresentation.CurrentVariant.IsMannequin)
         {
@@ -201,16 +198,16 @@ public class MultiShapeItem : Item
 
         if (becomesWall)
         {
-            if (CurrentShape != ShapeType.Wall || (receiver is AnimatedItem && !_skinTransferExists ||
+            if (CurrentShape != ShapeType.MANNEQUIN || (receiver is AnimatedItem && !_skinTransferExists ||
                 _skinTransferExists && _skinTransfer.CurrentMannequinId != receiver.m_id))
             {
-                SetVariant(ShapeType.Wall, receiver, CurrentVariantIdForShape(ShapeType.Wall));
+                SetVariant(ShapeType.MANNEQUIN, receiver, CurrentVariantIdForShape(ShapeType.MANNEQUIN));
                 return;
             }
         }
-        else if (CurrentShape != ShapeType.Flat)
+        else if (CurrentShape != ShapeType.LAID)
         {
-            SetVariant(ShapeType.Flat, receiver, CurrentVariantIdForShape(ShapeType.Flat));
+            SetVariant(ShapeType.LAID, receiver, CurrentVariantIdForShape(ShapeType.LAID));
         }
     }
 
@@ -219,9 +216,9 @@ public class MultiShapeItem : Item
         base.OnDropHangerPivotSnap(receiver);
 
         // allow to become hanger item in any case
-        if (CurrentShape != ShapeType.Hanger)
+        if (CurrentShape != ShapeType.HANGING)
         {
-            SetVariant(ShapeType.Hanger, receiver, CurrentVariantIdForShape(ShapeType.Hanger));
+            SetVariant(ShapeType.HANGING, receiver, CurrentVariantIdForShape(ShapeType.HANGING));
         }
     }
 
@@ -230,9 +227,9 @@ public class MultiShapeItem : Item
         base.OnDropAxisSnap(receiver);
 
         // allow to become hanger item in any case
-        if (CurrentShape != ShapeType.Hanger)
+        if (CurrentShape != ShapeType.HANGING)
         {
-            SetVariant(ShapeType.Hanger, receiver, CurrentVariantIdForShape(ShapeType.Hanger));
+            SetVariant(ShapeType.HANGING, receiver, CurrentVariantIdForShape(ShapeType.HANGING));
         }
     }
 
@@ -241,9 +238,9 @@ public class MultiShapeItem : Item
         base.OnDropTopEdgeSnap(receiver);
 
         // allow to become hanger item in any case
-        if (CurrentShape != ShapeType.Hanger)
+        if (CurrentShape != ShapeType.HANGING)
         {
-            SetVariant(ShapeType.Hanger, receiver, CurrentVariantIdForShape(ShapeType.Hanger));
+            SetVariant(ShapeType.HANGING, receiver, CurrentVariantIdForShape(ShapeType.HANGING));
         }
     }
 
@@ -251,9 +248,9 @@ public class MultiShapeItem : Item
     {
         base.OnDropVertexSnap(receiver);
 
-        if (CurrentShape != ShapeType.Flat)
+        if (CurrentShape != ShapeType.LAID)
         {
-            SetVariant(ShapeType.Flat, receiver, CurrentVariantIdForShape(ShapeType.Flat));
+            SetVariant(ShapeType.LAID, receiver, CurrentVariantIdForShape(ShapeType.LAID));
         }
     }
 
@@ -261,9 +258,9 @@ public class MultiShapeItem : Item
     {
         base.OnDrop(receiver);
 
-        if (CurrentShape != ShapeType.Flat)
+        if (CurrentShape != ShapeType.LAID)
         {
-            SetVariant(ShapeType.Flat, receiver, CurrentVariantIdForShape(ShapeType.Flat));
+            SetVariant(ShapeType.LAID, receiver, CurrentVariantIdForShape(ShapeType.LAID));
         }
     }
 

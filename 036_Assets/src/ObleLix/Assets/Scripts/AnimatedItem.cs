@@ -1,5 +1,4 @@
 using LORREDOR.Displayer.Items.Model;
-using LORREDOR.Displayer.VisualRepresentation.Animation;
 using LORREDOR.UI.Interface;
 using System;
 using System.Collections;
@@ -69,7 +68,7 @@ public class AnimatedItem : Item
             _unskinnedMeshFilter.sharedMesh = _smr.sharedMesh;
         }
         _smr.sharedMesh = UnityEngine.Object.Instantiate(_smr.sharedMesh);
-        VisualRepresentation.Set(ShapeType.FILL, _animatedItemModel.AnimIndex.ToString());
+        VisualRepresentation.Set(ShapeType.LAID, _animatedItemModel.AnimIndex.ToString());
         RefreshVisibility();
         StartCoroutine(UpdateBoundsAfterAnimFinish());
     }

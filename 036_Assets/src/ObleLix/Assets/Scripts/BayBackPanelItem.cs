@@ -76,7 +76,7 @@ public class BayBackPanelItem : VisibleItem
             customizer.SetColor(color);
             if (texture != null)
             {
-                if (textureFillMode == FillMode.Auto)
+                if (textureFillMode == FillMode.Repeated)
                 {
                     customizer.SetTextureRepeated(texture);
                 }

@@ -76,7 +76,7 @@ public class BayFooterItem : VisibleItem
             customizer.SetColor(color);
             if (texture != null)
             {
-                if (textureFillMode == FillMode.Auto)
+                if (textureFillMode == FillMode.Repeated)
                 {
                     customizer.SetTextureRepeated(texture);
                 }

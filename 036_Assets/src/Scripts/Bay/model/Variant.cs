@@ -18,7 +18,7 @@ public class Variant : IVariant
 
     public bool IsDefault { get; }
 
-    public Variant(string id, string name, Transform transform, Vector3 size, bool isMannequin, bool isDefault)
+    public Variant(string id, string name, Transform transform, Vector3 size, bool isMannequin = false, bool isDefault = true)
     {
         var pickables = transform.GetComponentsInChildren<Pickable>().ToList();
         if (pickables is null || pickables.Count == 0)

@@ -1,5 +1,4 @@
 #region Imports
-using Displayer.Controllers;
 using LORREDOR.Command;
 using UnityEngine;
 #endregion

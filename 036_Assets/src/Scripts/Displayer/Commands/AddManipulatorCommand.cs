@@ -41,7 +41,7 @@ namespace LORREDOR.Displayer.Commands
 				return false;
 			}
 
-			ModifiableItemModel modifiableItemModel = (m_modeledPOSItemRef.Node as LORREDOR.Displayer.Items.Item).Model as ModifiableItemModel;
+			ModifiableItemModel modifiableItemModel = (m_modeledPOSItemRef.Node as Item).Model as ModifiableItemModel;
 
 			if (modifiableItemModel != null)
 			{
@@ -67,7 +67,7 @@ namespace LORREDOR.Displayer.Commands
 
 		public void Undo()
 		{
-			((m_modeledPOSItemRef.Node as LORREDOR.Displayer.Items.Item).Model as ModifiableItemModel).Modifiers[m_modifierIndex].RemoveManipulator(m_manipulator);
+			((m_modeledPOSItemRef.Node as Item).Model as ModifiableItemModel).Modifiers[m_modifierIndex].RemoveManipulator(m_manipulator);
 		}
 
 		public void OnDiscardFromUndoHistory()

@@ -91,8 +91,8 @@ namespace LORREDOR.Displayer.Commands
         private void CreateImportedItems()
         {
             DropSnapType snapType = m_importOption == ItemImportUtil.ImportOption.PLACE_ON_CURRENT_AREA
-                ? DropSnapType.SNAP_TO_AXIS_XZ
-                : DropSnapType.SNAP_TO_AXIS_XY;
+                ? DropSnapType.Axis
+                : DropSnapType.Axis;
             Vector3 importPosition = m_currentParent.Transform.position + new Vector3(0f, m_slabInitialSize.y, 0f);
 
             foreach (var requestedItem in m_requestedItems)
@@ -347,7 +347,7 @@ namespace LORREDOR.Displayer.Commands
                 var item = nodes[i] as Item;
 
                 var blisterItem = item as MultiShapeItem;
-                if ((blisterItem != null && blisterItem.HasAVariantForShape(ShapeType.PegType))
+                if ((blisterItem != null && blisterItem.HasAVariantForShape(ShapeType.HANGING))
                     || item.CanHaveBlisterBehaviour)
                 {
                     var size2 = item.HierarchyAABB.Size;
@@ -412,9 +412,9 @@ namespace LORREDOR.Displayer.Commands
                     item.Transform.position = itemsSlab.Transform.position + new Vector3(0f, m_slabInitialSize.y, 0f);
 
                     var msi = item as MultiShapeItem;
-                    if (msi != null && msi.HasAVariantForShape(ShapeType.BoxType))
+                    if (msi != null && msi.HasAVariantForShape(ShapeType.LAID))
                     {
-                        msi.SetVariant(ShapeType.BoxType, itemsSlab);
+                        msi.SetVariant(ShapeType.LAID, itemsSlab);
                     }
                 }
 

@@ -16,13 +16,9 @@ namespace LORREDOR.Displayer.Commands
         private int GetNextUpAxisMapping(int previousUpAxisMapping)
         {
             int nextUpAxisMapping = previousUpAxisMapping + 1;
-            if (nextUpAxisMapping == (int)UpAxisMapping.Horizontal)
-            {
-                ++nextUpAxisMapping;
-            }
             if (nextUpAxisMapping == System.Enum.GetValues(typeof(UpAxisMapping)).Length)
             {
-                nextUpAxisMapping = (int)UpAxisMapping.Straight;
+                nextUpAxisMapping = (int)UpAxisMapping.Up;
             }
 
             return nextUpAxisMapping;
@@ -47,7 +43,7 @@ namespace LORREDOR.Displayer.Commands
             for (int i = 0; i < selectedNodes.Count; ++i)
             {
                 Item item = (selectedNodes[i] as Item);
-                if (item == null || item is BayItem || item.VisualRepresentation?.CurrentShape == ShapeType.Verbose) continue;
+                if (item == null || item is BayItem || item.VisualRepresentation?.CurrentShape == ShapeType.MANNEQUIN) continue;
 
                 // just in case the selection is incorrect
                 if (item is AssembledItem)

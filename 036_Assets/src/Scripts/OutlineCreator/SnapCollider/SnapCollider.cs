@@ -1,6 +1,5 @@
 using LORREDOR.Displayer.Layers;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 public abstract class SnapCollider : NodeReferrer
 {

@@ -5,7 +5,6 @@ using LORREDOR.UI.Interface;
 using Action = LORREDOR.UI.Interface.ActionName;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 public class ModeledPosUIMode : UIMode 
 {

@@ -87,7 +87,7 @@ public class VisualRepresentation : IVisualRepresentation
 
     private readonly List<IVariant> _mannequin = new List<IVariant>();
 
-    public VisualRepresentation(List<IVariant> laid, List<IVariant> hanging, List<IVariant> mannequin)
+    public VisualRepresentation(List<IVariant> laid, List<IVariant> hanging = null, List<IVariant> mannequin = null)
     {
         if (laid != null && laid.Count > 0) {
             foreach (IVariant variant in laid) {
@@ -155,13 +155,13 @@ public class VisualRepresentation : IVisualRepresentation
 
         if (_laid.Count > 0) {
             Root = _laid[0].Transform;
-            Set(ShapeType.Laid, _laid[0]);
+            Set(ShapeType.LAID, _laid[0]);
         } else if (_hanging.Count > 0) {
             Root = _hanging[0].Transform;
-            Set(ShapeType.Hanging, _hanging[0]);
+            Set(ShapeType.HANGING, _hanging[0]);
         } else {
             Root = _mannequin[0].Transform;
-            Set(ShapeType.Mannequin, _mannequin[0]);
+            Set(ShapeType.MANNEQUIN, _mannequin[0]);
         }
     }
 
@@ -184,7 +184,7 @@ public class VisualRepresentation : IVisualRepresentation
         } else {
 
             if (source.Laid != null && source.Laid.Count > 0) {
-                CreateCopies(ShapeType.Laid, source.Laid);
+                CreateCopies(ShapeType.LAID, source.Laid);
 
                 if (DefaultLaid == null) {
                     DefaultLaid = _laid[0];
@@ -192,7 +192,7 @@ public class VisualRepresentation : IVisualRepresentation
             }
 
             if (source.Hanging != null && source.Hanging.Count > 0) {
-                CreateCopies(ShapeType.Hanging, source.Hanging);
+                CreateCopies(ShapeType.HANGING, source.Hanging);
 
                 if (DefaultHanging == null) {
                     DefaultHanging = _hanging[0];
@@ -200,7 +200,7 @@ public class VisualRepresentation : IVisualRepresentation
             }
 
             if (source.Mannequin != null && source.Mannequin.Count > 0) {
-                CreateCopies(ShapeType.Mannequin, source.Mannequin);
+                CreateCopies(ShapeType.MANNEQUIN, source.Mannequin);
 
                 if (DefaultMannequin == null) {
                     DefaultMannequin = _mannequin[0];
@@ -221,13 +221,13 @@ public class VisualRepresentation : IVisualRepresentation
 
         if (_laid.Count > 0) {
             Root = _laid[0].Transform;
-            Set(ShapeType.Laid, _laid[0]);
+            Set(ShapeType.LAID, _laid[0]);
         } else if (_hanging.Count > 0) {
             Root = _hanging[0].Transform;
-            Set(ShapeType.Hanging, _hanging[0]);
+            Set(ShapeType.HANGING, _hanging[0]);
         } else {
             Root = _mannequin[0].Transform;
-            Set(ShapeType.Mannequin, _mannequin[0]);
+            Set(ShapeType.MANNEQUIN, _mannequin[0]);
         }
     }
 
@@ -248,9 +248,9 @@ public class VisualRepresentation : IVisualRepresentation
     public bool SetDefault(ShapeType shape)
     {
         switch (shape) {
-            case ShapeType.Laid:
+            case ShapeType.LAID:
                 return Set(shape, DefaultLaid);
-            case ShapeType.Hanging:
+            case ShapeType.HANGING:
                 return Set(shape, DefaultHanging);
             default:
                 return Set(shape, DefaultMannequin);
@@ -291,9 +291,9 @@ public class VisualRepresentation : IVisualRepresentation
     public int VariantCountForShape(ShapeType shape)
     {
         switch (shape) {
-            case ShapeType.Laid:
+            case ShapeType.LAID:
                 return _laid.Count;
-            case ShapeType.Hanging:
+            case ShapeType.HANGING:
                 return _hanging.Count;
             default:
                 return _mannequin.Count;
@@ -333,13 +333,13 @@ public class VisualRepresentation : IVisualRepresentation
 
             if (copy.IsDefault) {
                 switch (shape) {
-                    case ShapeType.Laid:
+                    case ShapeType.LAID:
                         DefaultLaid = copy;
                         break;
-                    case ShapeType.Hanging:
+                    case ShapeType.HANGING:
                         DefaultHanging = copy;
                         break;
-                    case ShapeType.Mannequin:
+                    case ShapeType.MANNEQUIN:
                         DefaultMannequin = copy;
                         break;
                     default:
@@ -385,11 +385,11 @@ public class VisualRepresentation : IVisualRepresentation
     private List<IVariant> GetAll(ShapeType shape)
     {
         switch (shape) {
-            case ShapeType.Laid:
+            case ShapeType.LAID:
                 return _laid;
-            case ShapeType.Hanging:
+            case ShapeType.HANGING:
                 return _hanging;
-            case ShapeType.Mannequin:
+            case ShapeType.MANNEQUIN:
                 return _mannequin;
             default:
                 return null;
@@ -399,11 +399,11 @@ public class VisualRepresentation : IVisualRepresentation
     private IVariant Get(ShapeType shape, string variantId)
     {
         switch (shape) {
-            case ShapeType.Laid:
+            case ShapeType.LAID:
                 return _laid.FirstOrDefault(variant => variant.Id == variantId);
-            case ShapeType.Hanging:
+            case ShapeType.HANGING:
                 return _hanging.FirstOrDefault(variant => variant.Id == variantId);
-            case ShapeType.Mannequin:
+            case ShapeType.MANNEQUIN:
                 return _mannequin.FirstOrDefault(variant => variant.Id == variantId);
             default:
                 return null;

@@ -724,7 +724,7 @@ public static class CatalogItem2DImporter
 		if (!string.IsNullOrEmpty(hookedItem2D.Comment))
 		{
 			Vector3 noteOffset;
-			if (hookedItem3D.VisualRepresentation.CurrentShape == ShapeType.CYLINDER)
+			if (hookedItem3D.VisualRepresentation.CurrentShape == ShapeType.MANNEQUIN)
 			{
 				noteOffset = new Vector3(size.x * 0.5f, 0, 0);
 			}

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Displayer.Types;
 using LORREDOR.Displayer.Items.Model;
-using Texture2DResource = AssetBundles.Texture2DResource;
 using UnityEngine;
 
 public class BayRightSideItem : VisibleItem
@@ -74,7 +72,7 @@ public class BayRightSideItem : VisibleItem
             customizer.SetColor(color);
             if(texture != null)
             {
-                if(textureFillMode == FillMode.Repeat)
+                if(textureFillMode == FillMode.Repeated)
                     customizer.SetTextureRepeated(texture);
                 else
                     customizer.SetTextureStretched(texture);

@@ -1,5 +1,6 @@
 public enum Project
 {
 	SCREENSHOTER,
-	DISPLAY
+	DISPLAY,
+	PET_CARE
 }

@@ -62,7 +62,7 @@ public class ExtrudedImageModelProvider : IExtrudedImageModelProvider
 		switch (modelUp)
 		{
 			case Direction.Up:
-			case Direction.Down:
+			case Direction.ZUp:
 				var contourSize = GetContourSize(contourPoints);
 
 				if ((contourSize.x <= 0.0f) || (contourSize.y <= 0.0f))

@@ -3,7 +3,8 @@ public enum MethodType
     GET = 0,
     POST = 1,
     DELETE = 2,
-    PUT = 3
+    PUT = 3,
+    CUSTOM = 4
 }
 
 public interface INetwork
@@ -15,7 +16,7 @@ public interface INetwork
     /// <param name="postData">Post data.</param>
     /// <param name="onHttpResponseReceived">On http response received.</param>
     /// <param name="priority">Priority of the request.</param>
-    void SendRequestAsync(string uri, System.Action<IHttpResponse> onHttpResponseReceived, Priority priority, MethodType methodType, byte[] postData = null, long overrideRequestTimeoutMs = -1, IHttpHeaders additionalHeaders = null);
+    void SendRequestAsync(string uri, System.Action<IHttpResponse> onHttpResponseReceived, Priority priority = Priority.NORMAL, MethodType methodType = MethodType.GET, byte[] postData = null, long overrideRequestTimeoutMs = -1, IHttpHeaders additionalHeaders = null);
     IHttpResponse SendRequest(string uri, MethodType methodType, byte[] postData = null, IHttpHeaders additionalHeaders = null);
 
     /// <summary>

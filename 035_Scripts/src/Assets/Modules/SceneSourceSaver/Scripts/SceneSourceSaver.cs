@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Network;
 using MultipartForm;
 using Zenject;
-using IXNOREN;
 
 public enum SourceSaverRequestType
 {

@@ -9,7 +9,7 @@ public class BayFooterItemModel : ItemModel
     public Vector3 Size { get; private set; } = Vector3.one;
 
     [XmlIgnore]
-    public FillMode TextureFillMode { get; private set; } = FillMode.CenteredCrop;
+    public FillMode TextureFillMode { get; private set; } = FillMode.Stretched;
 
     [XmlIgnore]
     public string TextureId { get; private set; }
@@ -25,7 +25,7 @@ public class BayFooterItemModel : ItemModel
     {
         Size = size;
         TextureId = textureId;
-        TextureFillMode = textureFillMode != null ? (FillMode)textureFillMode : FillMode.CenteredCrop;
+        TextureFillMode = textureFillMode != null ? (FillMode)textureFillMode : FillMode.Stretched;
         Color = color;
     }
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DataLoading;
 using LORREDOR.Displayer.Items;
 using LORREDOR.Displayer.Items.Model;
-using LORREDOR.Displayer.Items.Provenance;
 using Newtonsoft.Json;
 using UnityEngine;
 

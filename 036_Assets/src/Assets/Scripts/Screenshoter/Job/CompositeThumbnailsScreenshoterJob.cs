@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using LORREDOR.Displayer.Scene.EquipmentManager;
+using ScreenshoterJobModel;
 using LORREDOR.UI.Interface;
 using UnityEngine;
 

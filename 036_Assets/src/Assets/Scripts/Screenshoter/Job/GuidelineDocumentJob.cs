@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-using LORREDOR.Displayer.Scene.EquipmentManager;
+using ScreenshoterJobModel;
 using LORREDOR.Displayer.Scene.FurnitureLocator;
 using LORREDOR.UI.Interface;
 using UnityEngine;
@@ -139,7 +139,7 @@ namespace LORREDOR.Screenshoter.Job
             }
             else
             {
-                isPreparationSuccess = PrepareOrthoShoot(_settingsItem.Orientation, _nodeToShoot);
+                isPreparationSuccess = PrepareOrthoShoot(Enum.Parse<CameraController.ViewOrientation>(_settingsItem.Orientation.ToString()), _nodeToShoot);
             }
 
             return isPreparationSuccess;

@@ -15,6 +15,7 @@ namespace LORREDOR.UI.Interface
 		ShowRulers,
 		ShowAnnotations,
 		ShowCamera,
+		FlatViewSwitch = 11,
         ShowOpeningsLibrary = 12
     }
 }

@@ -2,16 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Common.Network;
-using GuidelineTypes;
 using LORREDOR.Displayer.Resources;
 using LORREDOR.Displayer.Themes;
-using ItemTypes;
 using JetBrains.Annotations;
-using SessionInfo;
 using UnityEngine;
-using UserSettings;
-using Utils;
 using Zenject;
 using Object = UnityEngine.Object;
 
@@ -534,7 +528,7 @@ public class AssetManager : MonoBehaviour
 			_network.SendRequestAsync(
 				itemCompositeSourceUrl,
 				r => { onSourceAvailable(r.Text); },
-				Priority.Urgent);
+				Priority.HIGH);
 		}
 		catch (Exception ex) {
 			Logger.LogError("Error while requesting source for composite " + itemId + "\n" + ex.Message);
@@ -631,7 +625,7 @@ public class AssetManager : MonoBehaviour
 		}
 	}
 
-	public void RequestTexture(IImageLocation textureLocation, Action<Texture2DResource, string> onTextureAvailableCallback, bool compress, bool extractContour)
+	public void RequestTexture(IImageLocation textureLocation, Action<Texture2DResource, string> onTextureAvailableCallback, bool compress = false, bool extractContour = false)
 	{
 		if (textureLocation == null)
 		{
@@ -674,7 +668,7 @@ public class AssetManager : MonoBehaviour
 			_network.SendRequestAsync(
 				textureURL,
 				OnLDTextureReceived,
-				Priority.Urgent
+				Priority.HIGH
 			);
 
             m_requestedTextures.Add(textureId, new TextureRequest(onTextureAvailableCallback, compress, extractContour));
@@ -714,7 +708,7 @@ public class AssetManager : MonoBehaviour
 			_network.SendRequestAsync(
 				textureURL,
 				OnHDTextureReceived,
-				Priority.Urgent
+				Priority.HIGH
 			);
 
 			m_requestedTextures.Add(textureId, new TextureRequest(onTextureAvailableCallback, compress, extractContour));
@@ -992,7 +986,7 @@ public class AssetManager : MonoBehaviour
 		var filter = new Dictionary<ElementFilter.FilterCategory, List<string>>
 		{
 			{
-				ElementFilter.FilterCategory.IdIn, libEntriesIds
+				ElementFilter.FilterCategory.ID, libEntriesIds
 			},
 			{
 				ElementFilter.FilterCategory.ShowAlsoOutOfClientScope, new List<string>
@@ -1005,34 +999,34 @@ public class AssetManager : MonoBehaviour
 		switch (provenance.Type)
 		{
 			case ItemProvenanceType.Campaign:
-				filter.Add(ElementFilter.FilterCategory.RequestType, new List<string>()
+				filter.Add(ElementFilter.FilterCategory.REQUEST_TYPE, new List<string>()
 				{
 					CatalogItemRequestType.Default.ToString()
 				});
 				break;
 
 			case ItemProvenanceType.CampaignCategory:
-				filter.Add(ElementFilter.FilterCategory.RequestType, new List<string>()
+				filter.Add(ElementFilter.FilterCategory.REQUEST_TYPE, new List<string>()
 				{
 					CatalogItemRequestType.CategoryPage.ToString()
 				});
 				break;
 
 			case ItemProvenanceType.CampaignSubCategory:
-				filter.Add(ElementFilter.FilterCategory.RequestType, new List<string>()
+				filter.Add(ElementFilter.FilterCategory.REQUEST_TYPE, new List<string>()
 				{
 					CatalogItemRequestType.SubCategoryPage.ToString()
 				});
 				break;
 
 			case ItemProvenanceType.Planogram:
-				filter.Add(ElementFilter.FilterCategory.RequestType, new List<string>()
+				filter.Add(ElementFilter.FilterCategory.REQUEST_TYPE, new List<string>()
 				{
 					CatalogItemRequestType.Shelf.ToString()
 				});
 				filter.Add(ElementFilter.FilterCategory.PlanogramAssortmentFiltering, new List<string>(){"true"});
 
-				if (_sessionInfo.Value.Project == Project.Guidelines)
+				if (_sessionInfo.Value.Project == Project.DISPLAY)
 				{
 					filter.Add(ElementFilter.FilterCategory.IncludeToClosedObjects, new List<string>(){"true"});
 					filter.Add(ElementFilter.FilterCategory.Strict, new List<string>(){"false"});
@@ -1142,7 +1136,7 @@ public class AssetManager : MonoBehaviour
 			if (ScreenshoterManager.GetInstance() != null)
 				HD = true;
 			else
-				UserSettings.UserSettings.GetInstance().GetSetting(Setting.HD, ref HD);
+				UserSettings.GetInstance().GetSetting(Setting.HD, ref HD);
 		}
 		catch (Exception e)
 		{

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using LORREDOR.Displayer.Items.Model;
 using UnityEngine;
 
@@ -16,7 +17,7 @@ public class BayHeaderItem : VisibleItem
                     if (texture != null) texture.wrapMode = TextureWrapMode.Repeat;
                     var laid = CreateLaidVariant(bayHeader.Size, bayHeader.Color, texture,
                         bayHeader.TextureFillMode);
-                    var visualRepresentation = new VisualRepresentation(new() { laid });
+                    var visualRepresentation = new VisualRepresentation(new List<IVariant> { laid });
                     onVisualRepresentationCreated(visualRepresentation);
                 });
             }
@@ -24,7 +25,7 @@ public class BayHeaderItem : VisibleItem
             {
                 var laid = CreateLaidVariant(bayHeader.Size, bayHeader.Color,
                     null, null);
-                var visualRepresentation = new VisualRepresentation(new() { laid });
+                var visualRepresentation = new VisualRepresentation(new List<IVariant> { laid });
                 onVisualRepresentationCreated(visualRepresentation);
             }
         }
@@ -72,7 +73,7 @@ public class BayHeaderItem : VisibleItem
             customizer.SetColor(color);
             if (texture != null)
             {
-                if (textureFillMode == FillMode.Repeat)
+                if (textureFillMode == FillMode.Repeated)
                     customizer.SetTextureRepeated(texture);
                 else
                     customizer.SetTextureStretched(texture);

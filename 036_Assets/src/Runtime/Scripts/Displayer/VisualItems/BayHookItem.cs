@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using LORREDOR.Displayer.Items.Model;
 using UnityEngine;
 
@@ -15,7 +16,7 @@ public class BayHookItem : VisibleItem
             cylinder.transform.SetParent(m_transform, false);
             cylinder.transform.localScale = new Vector3(DIAMETER, DIAMETER, bayHook.Length);
             var variant = new Variant("0", "Hook", cylinder.transform, cylinder.transform.localScale);
-            visualRepresentation = new VisualRepresentation(new(){ variant });
+            visualRepresentation = new VisualRepresentation(new List<IVariant> { variant });
         }
 
         onVisualRepresentationCreated?.Invoke(visualRepresentation);

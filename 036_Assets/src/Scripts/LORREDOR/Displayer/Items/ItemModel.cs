@@ -10,7 +10,7 @@ namespace LORREDOR.Displayer.Items.Model
     public class ItemModel : ISerializableItem
     {
         /// <summary> The reference to the item the model describes </summary>
-        protected LORREDOR.Displayer.Items.Item m_item;
+        protected Item m_item;
 
         /// <summary> The model's library entry </summary>
         protected LORREDOR.Displayer.Resources.LibEntry m_libEntry;
@@ -87,7 +87,7 @@ namespace LORREDOR.Displayer.Items.Model
         /// Returns the item the model describes
         /// </summary>
         [XmlIgnore]
-        public LORREDOR.Displayer.Items.Item Item
+        public Item Item
         {
             get
             {
@@ -221,7 +221,7 @@ namespace LORREDOR.Displayer.Items.Model
         /// <summary>
         /// Sets both isAssembledItemPart and the node reference of the root assembled item
         /// </summary>
-        public void SetAssembledItemPart(bool isAssembledItemPart, NodeReference rootAssembledItemRef)
+        public void SetAssembledItemPart(bool isAssembledItemPart, NodeReference rootAssembledItemRef = null)
         {
             _isAssembledItemPart = isAssembledItemPart;
             _rootAssembledItemRef = rootAssembledItemRef;
@@ -333,7 +333,7 @@ namespace LORREDOR.Displayer.Items.Model
         /// <summary> Writes "false" when the item is not marked as an assembled item part but lies inside one, otherwise returns null </summary>
         private string SerializeAssembledItemPart() {
             if (_isAssembledItemPart == false) {
-                if (m_item.Parent as LORREDOR.Displayer.Items.AssembledItem != null || (m_item.Parent as LORREDOR.Displayer.Items.Item).Model.IsAssembledItemPart) {
+                if (m_item.Parent as AssembledItem != null || (m_item.Parent as Item).Model.IsAssembledItemPart) {
                     return "false";
                 }
             }

@@ -1,11 +1,9 @@
-using LORREDOR.Assets;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
 using LORREDOR.Displayer.Items;
-using LORREDOR.Displayer.Utils;
 using LORREDOR.Displayer.Commands;
 
 namespace LORREDOR.Displayer.Items.Model
@@ -43,7 +41,7 @@ namespace LORREDOR.Displayer.Items.Model
         {
             get
             {
-                if (Shape != ShapeType.OnShelf)
+                if (Shape != ShapeType.LAID)
                 {
                     return Shape.ToString();
                 }
@@ -53,7 +51,7 @@ namespace LORREDOR.Displayer.Items.Model
             {
                 if (!string.IsNullOrEmpty(value))
                 {
-                    Shape = (ShapeType)Enum.Parse(typeof(ShapeState), value);
+                    Shape = (ShapeType)Enum.Parse(typeof(ShapeType), value);
                 }
             }
         }
@@ -85,13 +83,13 @@ namespace LORREDOR.Displayer.Items.Model
 
         public MultiShapeItemModel() : base()
         {
-            Shape = ShapeType.OnShelf;
+            Shape = ShapeType.LAID;
             InitVariantIds("-1");
         }
 
         public MultiShapeItemModel(ItemModel model) : base(model)
         {
-            Shape = ShapeType.OnShelf;
+            Shape = ShapeType.LAID;
             InitVariantIds("-1");
         }
 

@@ -1,4 +1,3 @@
-using LORREDOR.SceneManagerHandling;
 using LORREDOR.Utils;
 
 using System;

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Parsec.Serialization;
-
 using Utils = LORREDOR.Utils;
 
 [AddComponentMenu("LORREDOR/Displayer/Scene/Items/GenericItem")]

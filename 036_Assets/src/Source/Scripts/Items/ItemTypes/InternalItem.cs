@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Parsec.Serialization;
-
 using Utils = LORREDOR.Utils; 
 
 [AddComponentMenu("LORREDOR/Displayer/Scene/Items/InternalItem")]
@@ -92,19 +90,10 @@ public class InternalItem : VisibleItem
 
         // Internal items are not colourable for now.
         List<IVariant> listIVariantInternal = new List<IVariant>();
-        IVariant currentVariant = new Variant(
-            name: "0",
-            displayName: "Laid",
-            assetTransform: item.transform,
-            size: bounds.size,
-            isColourable: false,
-            isShown: true);
+        IVariant currentVariant = new Variant("0", "Laid", item.transform, bounds.size, false, true);
         listIVariantInternal.Add(currentVariant);
 
-        return new VisualRepresentation(
-            variantList: listIVariantInternal,
-            defaultVariantId: null,
-            currentVariantId: null);
+        return new VisualRepresentation(listIVariantInternal);
     }
 
     /// <summary>

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Constants = LORREDOR.Utils.Constants;
 using MathUtils = LORREDOR.Utils.MathUtils;
 using MiscUtils = LORREDOR.Utils.MiscUtils;
 using ModelItemModel = LORREDOR.Displayer.Items.Model.ItemModel;
@@ -339,13 +338,13 @@ public class Item : DragableNode
         Vector3 currentFwd = this.VisualRepresentation.Root.right;
         Vector3 currentUp = this.VisualRepresentation.Root.up;
 
-        if (m_model.UpAxisMapping != UpAxisMapping.Default)
+        if (m_model.UpAxisMapping != UpAxisMapping.Up)
         {
             VisualRepresentation.Root.localPosition = Vector3.zero;
             VisualRepresentation.Root.localRotation = Quaternion.identity;
         }
 
-        if (upAxisMapping != UpAxisMapping.Default)
+        if (upAxisMapping != UpAxisMapping.Up)
         {
             Vector3 currentAxis = m_transform.up;
             // Compute unrotated hierarchical local bounds
@@ -400,7 +399,7 @@ public class Item : DragableNode
             Vector3 localShift = initialBottomCenter - finalBottomCenter;
 
             MultiShapeItem miItem = this as MultiShapeItem;
-            if (miItem != null && miItem.VisualRepresentation.CurrentShape == ShapeType.Shape_1)
+            if (miItem != null && miItem.VisualRepresentation.CurrentShape == ShapeType.HANGING)
             {
                 localShift = -localShift;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Xml.Serialization;
+using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Scene.Writer.Unity;
 using UnityEngine;
 
@@ -34,13 +35,9 @@ namespace LORREDOR.Displayer.Items
             if (item == null)
             {
                 Logger.LogError("Item model is undefined!\n");
-
-                if (m_mode == SceneWriter.Mode.ExportComposite)
-                    return item.GetVisibleItemHierarchyCount();
-                else
-                    return item.GetItemHierarchyCount();
+                return 0;
             }
-            itemNodeCount = 0;
+            itemNodeCount = 1;
 
             writer.WriteStartElement(item.GetItemType());
             {

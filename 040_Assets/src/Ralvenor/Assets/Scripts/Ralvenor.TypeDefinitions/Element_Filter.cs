@@ -33,7 +33,8 @@ public class ElementFilter : IElementFilter
         MODEL3D_IDS = 16,
         ORDER = 17,
         SORT = 18,
-        FIXTURE_FORMAT = 19
+        FIXTURE_FORMAT = 19,
+        ShowAlsoOutOfClientScope, PlanogramAssortmentFiltering, IncludeToClosedObjects, Strict, CampaignGuidelineId, CampaignId, Sketchup, Stl
     }
 
     /// <summary>

@@ -1,6 +1,4 @@
 using System;
-using TypeDefinitions;
-using Network;
 
 public interface IUserPrivilegesRequester {
   void Request(Action<IUserPrivileges> onUserPrivilegesAvailable);

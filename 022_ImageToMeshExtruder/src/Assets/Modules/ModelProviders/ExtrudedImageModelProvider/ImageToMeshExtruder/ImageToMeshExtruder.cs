@@ -274,7 +274,7 @@ public class ImageToMeshExtruder : IImageToMeshExtruder
 
         List<List<ContourVertex>> contours = new List<List<ContourVertex>>(keyOffsets.Count);
 
-        if (edgeRoundingLevel > 0)
+        if (edgeRoundingLevel > 0 && keyOffsets.Count > 1)
         {
             // Calculate size of a step
             sectionStepZ = depthSpan / ((keyOffsets.Count - 1) * 1f);
@@ -523,23 +523,24 @@ public class ImageToMeshExtruder : IImageToMeshExtruder
 
         // For now we have simple square extrusion that contains only front, back, and four edges - four faces overall
         // since front and back faces are built by the triangulation algorithm, we can build quads on the edges
-        for (int i = 0; i < frontVertexCount; i++)
+        int contourStart = 0;
+        foreach (List<ContourVertex> contour in frontContours)
         {
-            int nextI = i + 1;
-
-            if (nextI == frontVertexCount)
+            for (int k = 0; k < contour.Count; k++)
             {
-                nextI = 0;
+                int i = contourStart + k;
+                int nextI = contourStart + (k + 1) % contour.Count;
+
+                // Quad drawn on triangles
+                meshTriangles.Add(i + vertexCount);
+                meshTriangles.Add(nextI + frontVertexCount + vertexCount);
+                meshTriangles.Add(i + frontVertexCount + vertexCount);
+
+                meshTriangles.Add(i + vertexCount);
+                meshTriangles.Add(nextI + vertexCount);
+                meshTriangles.Add(nextI + frontVertexCount + vertexCount);
             }
-
-            // Quad drawn on triangles
-            meshTriangles.Add(i + vertexCount);
-            meshTriangles.Add(nextI + frontVertexCount + vertexCount);
-            meshTriangles.Add(i + frontVertexCount + vertexCount);
-
-            meshTriangles.Add(i + vertexCount);
-            meshTriangles.Add(nextI + vertexCount);
-            meshTriangles.Add(nextI + frontVertexCount + vertexCount);
+            contourStart += contour.Count;
         }
     }
 

@@ -3,7 +3,6 @@ namespace LogModules.LogSender
     using System;
     using System.Collections.Generic;
     using UnityEngine;
-    using Network;
     using Zenject;
 
     public abstract class LogSender<T> : MonoBehaviour, ILogSender<T>
@@ -77,7 +76,7 @@ namespace LogModules.LogSender
                 this._network.SendRequestAsync(this.BuildRequestURI(), (r) =>
                 {
                     onDone?.Invoke(r.StatusDone);
-                }, Priority.Normal, MethodType.POST, FillRequestPost(logs), -1, GetAdditionalHeaders());
+                }, Priority.NORMAL, MethodType.POST, FillRequestPost(logs), -1, GetAdditionalHeaders());
             }
             catch (Exception e)
             {

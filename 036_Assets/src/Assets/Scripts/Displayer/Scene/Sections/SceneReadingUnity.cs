@@ -6,8 +6,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using UnityEngine;
 
-using Item = LORREDOR.Displayer.Items.Item;
-using G2dItem = LORREDOR.Displayer.Items.G2DItem.G2dItem;
 using G2dItemModel = LORREDOR.Displayer.Items.Model.G2dItemModel;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Scene.Document;
@@ -257,6 +255,8 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
                     //Report is node error, reposition reader on next valid node root
                     else
                     {
+                        reader.MoveToElement();
+                        if (reader.IsEmptyElement) continue;
                         do
                         {
                             if (!reader.Read())
@@ -696,8 +696,8 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
                         {
                             DocumentRulers.Ruler doc = rulers.list[i];
 
-                            Transform startParentTransform = doc.start.parentId < 0 ? null : sceneManager.GetNode(doc.start.parentId);
-                            Transform endParentTransform = doc.end.parentId < 0 ? null : sceneManager.GetNode(doc.end.parentId);
+                            Transform startParentTransform = doc.start.parentId < 0 ? null : sceneManager.GetNode(doc.start.parentId)?.Transform;
+                            Transform endParentTransform = doc.end.parentId < 0 ? null : sceneManager.GetNode(doc.end.parentId)?.Transform;
                             var ruler = HUDRuler.Create(doc.internalId, doc.start.wPosition + _worldOffsetVector, startParentTransform, doc.end.wPosition + _worldOffsetVector, endParentTransform);
 
                             // measure drawing

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 
 using LORREDOR.Displayer.Items;
-using LORREDOR.Displayer.Utils;
 using LORREDOR.Displayer.Items.Model;
 
 namespace LORREDOR.Displayer.Items.Model

@@ -7,8 +7,6 @@ using LORREDOR.Utils;
 using LORREDOR.Displayer;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Themes;
-using LORREDOR.Commission;
-using LORREDOR.CatalogItem;
 using LORREDOR.UI.Interface;
 
 [AddComponentMenu("LORREDOR/Displayer/Scene/Items/Behaviours/G2dItem")]
@@ -205,9 +203,9 @@ public class G2dItem : VisibleItem
 			{
 				UpdateBoundsFull();
 
-				if (m_g2dItemModel.UpAxisMapping != AxisID.None)
+				if (m_g2dItemModel.UpAxisMapping != UpAxisMapping.Up)
 				{
-					SetUpAxis(m_g2dItemModel.UpAxisMapping, updateBounds: false, updateVisualRepresentation: true);
+					SetUpAxis(m_g2dItemModel.UpAxisMapping, false, true);
 				}
 			}
 		}

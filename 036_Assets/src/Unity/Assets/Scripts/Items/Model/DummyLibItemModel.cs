@@ -62,7 +62,7 @@ namespace LORREDOR.Displayer.Items.Model
         {
             m_externalId = "-1";
             m_assetScale = Vector3.one;
-            Shape = ShapeType.RoughCuboid;
+            Shape = ShapeType.LAID;
             VariantId = "-1";
             AnimIndex = 0;
             IsKnownComposite3DItem = false;
@@ -84,7 +84,7 @@ namespace LORREDOR.Displayer.Items.Model
         {
             m_externalId = "-1";
             m_assetScale = Vector3.one;
-            Shape = ShapeType.RoughCuboid;
+            Shape = ShapeType.LAID;
             VariantId = "-1";
             AnimIndex = 0;
             IsKnownComposite3DItem = false;

@@ -2,10 +2,7 @@ namespace LogModules.LogSender
 {
 	using System;
 	using System.Collections.Generic;
-	using Network;
 	using Newtonsoft.Json;
-	using Utils;
-	using Utils.Serializer;
 	using Zenject;
 
 	public class ActionLogSender : LogSender<IActionLog>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using LORREDOR.Displayer.Items;
+using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Utils;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -22,7 +23,7 @@ public class SmartImporterOfItems
     private Document2D         _document2D;
     
     // loaded items infos : needed to correctly clean loaded items in case of error during the process
-    private ItemLoadInfo _loadedItems = new ItemLoadInfo(new List<LORREDOR.Displayer.Items.Node>());
+    private ItemLoadInfo _loadedItems = new ItemLoadInfo(new List<Node>());
 
     // Internal class needed to handle robustness
     private class Shelf2DWithIndex

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ItemTypes = LORREDOR.Displayer.Items.ItemTypes;
 
 namespace LORREDOR.Displayer.Items.Fake
 {

@@ -4,7 +4,8 @@ public enum CatalogItemRequestType
     GUIDELINE_LOAD,
     COMPOSITE_LOAD,
     FIXTURE_LOAD,
-    SEARCH
+    SEARCH,
+    Default, CategoryPage, SubCategoryPage, Shelf
 }
 
 public interface ICatalogItemFilter : IElementFilter

@@ -1,0 +1,6 @@
+/// <summary>
+/// The session's bearer token.
+/// </summary>
+public interface IAuthenticationKey : IToken
+{
+}

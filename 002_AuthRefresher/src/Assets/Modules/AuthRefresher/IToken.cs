@@ -1,0 +1,6 @@
+public interface IToken
+{
+    string Content { get; }
+    long ExpirationTime { get; }
+    void Set(string token);
+}

@@ -1,0 +1,6 @@
+using System;
+
+public interface IGuidelineSourceRequester
+{
+    void Request(string guidelineId, Action<string> onSourceAvailable);
+}

@@ -1,0 +1,6 @@
+using System;
+
+public interface IUserInfosRequester
+{
+    void Request(Action<IUserInfos> onUserInfosAvailable);
+}

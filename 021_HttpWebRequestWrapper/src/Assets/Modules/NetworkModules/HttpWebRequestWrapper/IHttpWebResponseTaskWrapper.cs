@@ -1,0 +1,7 @@
+using System.Net;
+using System.Threading.Tasks;
+
+public interface IHttpWebResponseTaskWrapper
+{
+    Task<WebResponse> ResponseTask { get; }
+}

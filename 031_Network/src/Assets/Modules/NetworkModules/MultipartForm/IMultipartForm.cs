@@ -1,0 +1,8 @@
+namespace MultipartForm
+{
+    public interface IMultipartForm
+    {
+        byte[] Payload { get; }
+        IHttpHeaders ContentTypeHeader { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using Zenject;
+
+namespace MultipartForm
+{
+    public class MultipartFormFactory : PlaceholderFactory<Dictionary<string, object>, IMultipartForm>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+public class HttpHeadersFactory : IHttpHeadersFactory
+{
+    public IHttpHeaders Create(Dictionary<string, List<string>> headers)
+    {
+        return new HttpHeaders(headers);
+    }
+}

@@ -1,0 +1,11 @@
+namespace CommonEnums
+{
+    public enum NotificationLevel
+    {
+        Info,
+        Warning,
+        Error,
+        WARNING = Warning,
+        ERROR = Error
+    }
+}

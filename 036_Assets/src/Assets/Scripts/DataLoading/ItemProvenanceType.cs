@@ -1,0 +1,13 @@
+public enum ItemProvenanceType
+{
+    None,
+    Project,
+    SmartSet,
+    JsonImported,
+    Merchandising,
+    ExportGuideline,
+    Campaign,
+    CampaignCategory,
+    CampaignSubCategory,
+    Planogram
+}

@@ -1,0 +1,9 @@
+namespace LORREDOR.UI.Interface
+{
+    /// <summary>
+    /// An inspector popup of an object.
+    /// </summary>
+    public class ObjectInspector
+    {
+    }
+}

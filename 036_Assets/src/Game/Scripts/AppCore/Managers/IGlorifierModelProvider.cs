@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IGlorifierModelProvider
+{
+	GameObject Create(Vector3 size);
+}

@@ -1,0 +1,9 @@
+public enum Setting
+{
+    HD,
+    AO,
+    DataCachePath,
+    UseHD = HD,
+    ModelHDMode = HD,
+    Shadows = AO
+}

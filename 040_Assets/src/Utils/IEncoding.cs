@@ -1,0 +1,4 @@
+public interface IEncoding
+{
+    byte[] GetUTF8Bytes(string text);
+}

@@ -1,0 +1,4 @@
+public interface ITimeUtils
+{
+    long GetUnixTime();
+}

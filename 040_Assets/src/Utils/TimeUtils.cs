@@ -1,0 +1,9 @@
+using System;
+
+public class TimeUtils : ITimeUtils
+{
+    public long GetUnixTime()
+    {
+        return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+    }
+}
