@@ -36,21 +36,95 @@ namespace Player
         }
 
         /// <summary>
-        /// The display scene: a SceneContext with the display installer; its objects are injected before they awake.
+        /// The display scene as Unity loads it: a SceneContext with the display installer, the GuidelineManager,
+        /// the main camera and the scene's services. They are injected before they awake.
         /// </summary>
-        public void CreateDisplayScene()
+        public void CreateDisplayScene(Action<GameObject, SceneContext> beforeActivation = null)
+        {
+            var contextObject = CreateContext<DisplayInstaller>();
+            GameObject[] sceneObjects =
+            {
+                NewSceneObject("GuidelineManager", typeof(GuidelineManager)),
+                NewCamera(typeof(GuidelineCameraController), typeof(PostProcessingSwitch)),
+                NewSceneObject("CollisionManager", typeof(CollisionManager)),
+                NewSceneObject("ServicesManager", typeof(ServicesManager)),
+                NewSceneObject("ErrorMonitorInitializer", typeof(ErrorMonitorInitializer)),
+                NewSceneObject("MainThreadDispatcher", typeof(MainThreadDispatcher)),
+                NewSceneObject("UIInit", typeof(UIInit))
+            };
+            // The GuidelineManager enables the camera controller once the managers exist.
+            sceneObjects[1].GetComponent<GuidelineCameraController>().enabled = false;
+            Activate(contextObject, sceneObjects, beforeActivation);
+        }
+
+        /// <summary>
+        /// Starts the display program as the web page does: the scene, then the session string sent to the GuidelineManager.
+        /// </summary>
+        public void StartDisplay(string sessionString, Action<GameObject, SceneContext> beforeActivation = null)
+        {
+            CreateDisplayScene(beforeActivation);
+            EngineLoop.Step();
+            GameObject.Find("GuidelineManager").SendMessage("SetClientSessionInfo", sessionString);
+            EngineLoop.Step();
+        }
+
+        /// <summary>
+        /// The screenshoter scene: a SceneContext with the screenshoter installer, the ScreenshoterManager and its camera.
+        /// </summary>
+        public void StartScreenshoter(string jobFile, Action<GameObject, SceneContext> beforeActivation = null)
+        {
+            var contextObject = CreateContext<ScreenshoterInstaller>();
+            GameObject[] sceneObjects =
+            {
+                NewSceneObject("ScreenshoterManager", typeof(ScreenshoterManager)),
+                NewCamera(typeof(ScreenshoterCameraController)),
+                NewSceneObject("CollisionManager", typeof(CollisionManager)),
+                NewSceneObject("MainThreadDispatcher", typeof(MainThreadDispatcher))
+            };
+            Activate(contextObject, sceneObjects, beforeActivation);
+            EngineLoop.Step();
+            ScreenshoterManager.GetInstance().StartJob(jobFile);
+        }
+
+        private GameObject CreateContext<TInstaller>() where TInstaller : MonoInstaller
         {
             var contextObject = new GameObject("SceneContext");
             contextObject.SetActive(false);
             Context = contextObject.AddComponent<SceneContext>();
-            Context.Installers.Add(contextObject.AddComponent<DisplayInstaller>());
-            contextObject.SetActive(true);
+            Context.Installers.Add(contextObject.AddComponent<TInstaller>());
+            return contextObject;
         }
 
-        public void StartDisplay(string sessionString)
+        private static GameObject NewSceneObject(string name, params Type[] components)
         {
-            CreateDisplayScene();
-            EngineLoop.Step();
+            var sceneObject = new GameObject(name);
+            sceneObject.SetActive(false);
+            foreach (Type component in components)
+            {
+                sceneObject.AddComponent(component);
+            }
+            return sceneObject;
+        }
+
+        private static GameObject NewCamera(params Type[] components)
+        {
+            GameObject cameraObject = NewSceneObject("Main Camera", typeof(Camera));
+            cameraObject.tag = "MainCamera";
+            foreach (Type component in components)
+            {
+                cameraObject.AddComponent(component);
+            }
+            return cameraObject;
+        }
+
+        private void Activate(GameObject contextObject, GameObject[] sceneObjects, Action<GameObject, SceneContext> beforeActivation)
+        {
+            beforeActivation?.Invoke(contextObject, Context);
+            contextObject.SetActive(true);
+            foreach (GameObject sceneObject in sceneObjects)
+            {
+                sceneObject.SetActive(true);
+            }
         }
 
         /// <summary>

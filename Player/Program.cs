@@ -12,10 +12,13 @@ namespace Player
                 return 2;
             }
             var host = new Host();
-            if (args[0] == "display")
+            if (args[0] == "screenshoter")
             {
-                host.StartDisplay(args[1]);
+                host.StartScreenshoter(args[1]);
+                UnityEngine.EngineLoop.RunUntil(() => UnityEngine.Application.HasQuit, Host.MaxFramesPerAction);
+                return UnityEngine.Application.ExitCode;
             }
+            host.StartDisplay(args[1]);
             return host.Run(Console.In);
         }
     }

@@ -15,6 +15,14 @@ public class DisplayInstaller : MonoInstaller
         Container.Bind<ILocalizer>().To<Localizer>().AsSingle().NonLazy();
         Container.Bind<ITranslationLoader>().To<TranslationLoader>().AsSingle();
         Container.Bind<IAppVersion>().FromInstance(AppVersion.Instance);
+        Container.Bind<IAppUpdateChecker>().To<AppUpdateChecker>().AsSingle();
+        Container.Bind<IAuthentication>().To<Authentication>().AsSingle();
+        Container.Bind<IActivityLogger>().FromInstance(ActivityLogger.Instance);
+        Container.Bind<ITwoSidedModelProvider>().To<TwoSidedModelProvider>().AsSingle();
+        Container.Bind<IGlorifierModelProvider>().To<GlorifierModelProvider>().AsSingle();
+        Container.BindFactory<ContourExtractor, ContourExtractorFactory>();
+        Container.BindFactory<UnityEngine.GameObject, HUDNoteV2, HUDNoteV2.Factory>()
+            .FromMethod((container, prefab) => container.InstantiatePrefab(prefab).GetComponent<HUDNoteV2>());
         Container.Bind<IUserSettings>().FromMethod(_ => UserSettings.GetInstance());
         Container.Bind<IErrorMonitor>().To<ErrorMonitor>().AsSingle();
         Container.Bind<IGuidelineBackup>().To<GuidelineBackup>().FromNewComponentOnNewGameObject().AsSingle();
