@@ -29,6 +29,18 @@ namespace Player
         public Host()
         {
             EngineLoop.Reset();
+            if (!File.Exists(Path.Combine(Application.dataPath, "Displayer.sln")))
+            {
+                // Started from elsewhere: the repository is the one the Player was built in.
+                for (var folder = new DirectoryInfo(AppContext.BaseDirectory); folder != null; folder = folder.Parent)
+                {
+                    if (File.Exists(Path.Combine(folder.FullName, "Displayer.sln")))
+                    {
+                        Application.dataPath = folder.FullName;
+                        break;
+                    }
+                }
+            }
             for (int i = 0; i < ProjectLayers.Length; i++)
             {
                 LayerMask.SetLayerName(8 + i, ProjectLayers[i]);
@@ -45,7 +57,8 @@ namespace Player
             GameObject[] sceneObjects =
             {
                 NewSceneObject("GuidelineManager", typeof(GuidelineManager)),
-                NewCamera(typeof(GuidelineCameraController), typeof(PostProcessingSwitch)),
+                NewCamera(typeof(GuidelineCameraController), typeof(PostProcessingSwitch), typeof(OrbitCameraMode), typeof(PanCameraMode),
+                    typeof(WalkCameraMode), typeof(ZoomCameraMode), typeof(AnimCameraMode), typeof(FreeCameraMode)),
                 NewSceneObject("CollisionManager", typeof(CollisionManager)),
                 NewSceneObject("ServicesManager", typeof(ServicesManager)),
                 NewSceneObject("ErrorMonitorInitializer", typeof(ErrorMonitorInitializer)),
@@ -54,6 +67,11 @@ namespace Player
             };
             // The GuidelineManager enables the camera controller once the managers exist.
             sceneObjects[1].GetComponent<GuidelineCameraController>().enabled = false;
+            // The camera modes are off until the controller switches one on.
+            foreach (CameraMode mode in sceneObjects[1].GetComponents<CameraMode>())
+            {
+                mode.enabled = false;
+            }
             Activate(contextObject, sceneObjects, beforeActivation);
         }
 

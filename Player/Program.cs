@@ -15,7 +15,7 @@ namespace Player
             if (args[0] == "screenshoter")
             {
                 host.StartScreenshoter(args[1]);
-                UnityEngine.EngineLoop.RunUntil(() => UnityEngine.Application.HasQuit, Host.MaxFramesPerAction);
+                UnityEngine.EngineLoop.RunUntil(() => UnityEngine.Application.HasQuit, int.MaxValue);
                 return UnityEngine.Application.ExitCode;
             }
             host.StartDisplay(args[1]);

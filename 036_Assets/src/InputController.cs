@@ -80,7 +80,7 @@ public class InputController : MonoBehaviour
 		m_inputModesStack = new Stack<string>();
 
 		// Register the input controller by name
-		m_inputControllers.Add(m_name, this);
+		m_inputControllers[m_name] = this;
 		
 		// Configure the controller
 		Configure();

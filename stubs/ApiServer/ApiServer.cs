@@ -152,6 +152,10 @@ namespace ApiServer
         private Answer Route(string method, string path, HttpListenerRequest request, byte[] body)
         {
             var segments = path.Split('/');
+            if (method == "POST" && path == "auth/login")
+            {
+                return LogIn(body);
+            }
             if (!path.StartsWith("files/") && !IsAuthorized(request.Headers["Authorization"]))
             {
                 return Answer.Error(401, "Missing or expired bearer token");
@@ -191,6 +195,25 @@ namespace ApiServer
                 default:
                     return Answer.Error(405, "Method not allowed");
             }
+        }
+
+        /// <summary>Logs in a user of the seed user data (auth/users.json) by email and password.</summary>
+        private Answer LogIn(byte[] body)
+        {
+            JObject login;
+            try
+            {
+                login = JObject.Parse(Encoding.UTF8.GetString(body));
+            }
+            catch (Exception e)
+            {
+                return Answer.Error(400, "Invalid log-in: " + e.Message);
+            }
+            var user = JArray.Parse(File.ReadAllText(Local("auth/users") + ".json"))
+                .FirstOrDefault(u => u["email"]?.ToString() == login["email"]?.ToString() && u["password"]?.ToString() == login["password"]?.ToString());
+            return user == null
+                ? Answer.Error(401, "Wrong email or password")
+                : Answer.Json(new { token = CreateToken(user["id"].ToString(), DateTimeOffset.UtcNow.AddDays(1)) });
         }
 
         private static bool IsAuthorized(string authorization)

@@ -189,6 +189,15 @@ public class HUDRuler : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        HUDRuler registered;
+        if (m_rulers.TryGetValue(m_id, out registered) && (object)registered == this)
+        {
+            m_rulers.Remove(m_id);
+        }
+    }
+
     public void Destroy()
     {
         m_rulers.Remove(m_id);

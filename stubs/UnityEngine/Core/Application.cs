@@ -109,6 +109,7 @@ namespace UnityEngine
         {
             s_PendingQuit = null;
             HasQuit = false;
+            targetFrameRate = -1;
             ExitCode = 0;
             wantsToQuit = null;
             OpenedUrls.Clear();

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -28,7 +29,8 @@ namespace UnityEngine
             if (!s_Loaded.TryGetValue(path, out Object asset) || asset == null)
             {
                 string file = FindFile(path);
-                asset = file != null ? new TextAsset(File.ReadAllBytes(file)) { name = name } : CreatePlaceholder(name);
+                asset = file == null ? CreatePlaceholder(name, new string[0])
+                    : file.EndsWith(".prefab") ? CreatePlaceholder(name, File.ReadAllLines(file)) : new TextAsset(File.ReadAllBytes(file)) { name = name };
                 s_Loaded[path] = asset;
             }
             if (systemTypeInstance.IsInstanceOfType(asset))
@@ -63,18 +65,46 @@ namespace UnityEngine
             return null;
         }
 
-        private static GameObject CreatePlaceholder(string name)
+        /// <summary>The placeholder prefab; a .prefab file describes it in lines "materials <name>...", "child <name>", "component <MonoBehaviour>" and "field <MonoBehaviour> <field> <prefab path>..." (one prefab, or a list).</summary>
+        private static GameObject CreatePlaceholder(string name, string[] description)
         {
             GameObject prefab = PlaceholderPrefab.Create(name);
             prefab.MarkAsAsset();
-            Type script = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-                .FirstOrDefault(t => t.Name == name && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition);
-            if (script != null)
+            foreach (string[] line in description.Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(l => l.Length > 1))
+            {
+                if (line[0] == "materials")
+                {
+                    prefab.GetComponent<MeshRenderer>().sharedMaterials = line.Skip(1).Select(m => new Material(Shader.Find("Standard")) { name = m }).ToArray();
+                }
+                else if (line[0] == "child")
+                {
+                    PlaceholderPrefab.Create(line[1]).transform.SetParent(prefab.transform, false);
+                }
+                else if (line[0] == "component" && FindScript(line[1]) != null)
+                {
+                    prefab.AddComponent(FindScript(line[1]));
+                }
+            }
+            Type script = FindScript(name);
+            if (script != null && prefab.GetComponent(script) == null)
             {
                 prefab.AddComponent(script);
             }
+            foreach (string[] line in description.Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries)).Where(l => l.Length > 3 && l[0] == "field"))
+            {
+                Component component = FindScript(line[1]) is Type type ? prefab.GetComponent(type) : null;
+                FieldInfo field = component?.GetType().GetField(line[2], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                List<GameObject> prefabs = line.Skip(3).Select(path => (GameObject)Load(path, typeof(GameObject))).ToList();
+                field?.SetValue(component, field.FieldType == typeof(List<GameObject>) ? prefabs : field.FieldType.IsArray ? prefabs.ToArray() : (object)prefabs[0]);
+            }
             return prefab;
+        }
+
+        private static Type FindScript(string name)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .FirstOrDefault(t => t.Name == name && typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition);
         }
 
         internal static void Reset()

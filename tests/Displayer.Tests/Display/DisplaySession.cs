@@ -23,7 +23,7 @@ namespace Displayer.Tests.Display
             Server = new ApiServer.ApiServer();
             Server.Start();
             string token = ApiServer.ApiServer.CreateToken(user, DateTimeOffset.UtcNow + tokenLifetime);
-            SessionString = "token=" + token + "|_|ClientBaseUrl=http://127.0.0.1:1/client|_|instanceName=demo|_|" + elementParameter
+            SessionString = "token=" + token + "|_|ClientBaseUrl=" + Server.Url + "/client|_|instanceName=demo|_|" + elementParameter
                 + "|_|apiUrl=" + Server.Url + "|_|locale=en_US" + extraParameters;
             Host.StartDisplay(SessionString, (contextObject, context) =>
             {
@@ -47,12 +47,14 @@ namespace Displayer.Tests.Display
             var session = new DisplaySession(elementParameter, versionFile, extraParameters, tokenLifetime ?? TimeSpan.FromHours(2), user);
             if (waitForUI)
             {
-                RunUntil(() => LORREDOR.UI.Interface.UIMainController.Instance.uiEnabled.Value);
+                RunUntil(() => LORREDOR.UI.Interface.UIMainController.Instance.uiEnabled.Value && !SceneManager.GetInstance().IsLoadingAnyScene);
             }
             return session;
         }
 
         public T Resolve<T>() => Container.Resolve<T>();
+
+        public bool IsStored(string path) => System.IO.File.Exists(System.IO.Path.Combine(Server.WorkFolder, path));
 
         public static void RunUntil(Func<bool> done, int maxFrames = 3000)
         {
@@ -66,6 +68,7 @@ namespace Displayer.Tests.Display
         {
             Server.Stop();
             EngineLoop.Reset();
+            LORREDOR.Displayer.Resources.LibEntry.Library.Clear();
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace Displayer.Tests.Models
     [Collection("Engine")]
     public class BayPartModelsTests
     {
-        [Fact(Skip = "Resources gives a blank placeholder for BayPartPrefabs/BayPartCube: no Customizer, one material")]
+        [Fact]
         public void CustomizesCubeAndCylinderWithColourAndTextures()
         {
             var provider = ModelsContainer.Create().Resolve<IBayPartModelsProvider>();

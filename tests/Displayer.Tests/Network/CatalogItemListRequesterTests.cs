@@ -30,7 +30,7 @@ namespace Displayer.Tests.Network
             Assert.Equal("LIP-001", lipstick.Code1);
             Assert.Equal("folder-1", lipstick.FolderId);
             Assert.Equal(session.Server.Url + "/files/textures/texture-1.png", lipstick.TextureLocation.HidefURL);
-            Assert.Single(lipstick.VariantInfoLists.Laid);
+            Assert.Equal(2, lipstick.VariantInfoLists.Laid.Count);
             Assert.Single(lipstick.VariantInfoLists.Hanging);
             Assert.Equal(session.Server.Url + "/items/fixture-1/files/source", items.Single(i => i.Id == "fixture-1").SourceUrl);
         }

@@ -284,6 +284,16 @@ public class CameraController : MonoBehaviour
         Destroy(this);
     }
 
+    protected virtual void OnDestroy()
+    {
+        if (m_cameraControllers != null && m_cameraControllers.TryGetValue(m_name, out CameraController registered) && registered == this)
+            m_cameraControllers.Remove(m_name);
+        if (m_cameraControllers != null && m_cameraControllers.Count == 0)
+            m_cameraControllers = null;
+        if (m_mainCameraController == this)
+            m_mainCameraController = null;
+    }
+
     private static Dictionary<string,CameraController> m_cameraControllers;
 
     static CameraController m_mainCameraController;

@@ -78,6 +78,10 @@ namespace LORREDOR.Utils.MER
                     }
                     else
                     {
+                        if (a.boundaryType != b.boundaryType)
+                        {
+                            return a.boundaryType == BoundaryType.Bottom ? -1 : 1;
+                        }
                         if (m_solidblockRects[a.rectIndex].xMin < m_solidblockRects[b.rectIndex].xMin)
                         {
                             return -1;
@@ -185,19 +189,7 @@ namespace LORREDOR.Utils.MER
                     AVLTreeNode<float, float> n = null;
                     if (m_tempTreeL.TryGetNode(Mathf.Floor(sideRect.xMin), out n))
                     {
-                        if (n.LeftChild != null)
-                        {
-                            w.l = n.LeftChild.Value;
-                        }
-                        else
-                        if (n.Parent != null)
-                        {
-                            w.l = n.Parent.Value;
-                        }
-                        else
-                        {
-                            w.l = m_floorplanRect.xMin;
-                        }
+                        w.l = NearestActiveSide(sideRect, true);
 
                         m_tempTreeL.Remove(Mathf.Floor(sideRect.xMin));
                     }
@@ -210,19 +202,7 @@ namespace LORREDOR.Utils.MER
 
                     if (m_tempTreeR.TryGetNode(Mathf.Floor(sideRect.xMax), out n))
                     {
-                        if (n.RightChild != null)
-                        {
-                            w.r = n.RightChild.Value;
-                        }
-                        else
-                        if (n.Parent != null)
-                        {
-                            w.r = n.Parent.Value;
-                        }
-                        else
-                        {
-                            w.r = m_floorplanRect.xMax;
-                        }
+                        w.r = NearestActiveSide(sideRect, false);
 
                         m_tempTreeR.Remove(Mathf.Floor(sideRect.xMax)); ;
                     }
@@ -238,6 +218,30 @@ namespace LORREDOR.Utils.MER
             }
 
             return (merRect.width * merRect.height) > 0;
+        }
+
+        /// <summary>
+        /// Nearest side, left or right of the block, of the blocks that the block's bottom side line crosses; else the floorplan's side.
+        /// </summary>
+        private float NearestActiveSide(Rect block, bool left)
+        {
+            float side = left ? m_floorplanRect.xMin : m_floorplanRect.xMax;
+            for (int i = 0; i < m_solidblockRects.Count; i++)
+            {
+                Rect other = m_solidblockRects[i];
+                if (other.yMin < block.yMax && other.yMax > block.yMax)
+                {
+                    if (left && other.xMax <= block.xMin)
+                    {
+                        side = Mathf.Max(side, other.xMax);
+                    }
+                    else if (!left && other.xMin >= block.xMax)
+                    {
+                        side = Mathf.Min(side, other.xMin);
+                    }
+                }
+            }
+            return side;
         }
     }
 

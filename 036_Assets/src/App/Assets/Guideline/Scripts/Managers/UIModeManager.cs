@@ -13,6 +13,7 @@ public abstract class UIModeManager : MonoBehaviour
 
     protected virtual void Start()
     {
+        m_container?.Resolve<NextVariantInspectorPanelDisplayer>();
     }
 
     public virtual void SetCurrentMode<T>() where T : UIMode

@@ -28,6 +28,11 @@ public class DisplayInstaller : MonoInstaller
         Container.Bind<IGuidelineBackup>().To<GuidelineBackup>().FromNewComponentOnNewGameObject().AsSingle();
         Container.Bind<ICacheStorage>().To<FileCacheStorage>().AsSingle();
         Container.Bind<IFileSystem>().To<FileSystem>().AsSingle();
+        Container.Bind<ManipulationsManager>().FromMethod(_ => ManipulationsManager.GetInstance());
+        Container.Bind<CommandManager>().FromMethod(_ => CommandManager.GetInstance());
+        Container.Bind<LORREDOR.UI.Interface.ILibraryController>().FromMethod(_ => LORREDOR.UI.Interface.UIMainController.Instance.LibraryController);
+        Container.BindInterfacesAndSelfTo<MultiVariantItemSelectionValidator>().AsSingle();
+        Container.Bind<NextVariantInspectorPanelDisplayer>().AsSingle();
         Container.Bind<IContourCropper>().To<ContourCropper>().AsSingle();
         Container.Bind<IImageToMeshExtruder>().To<ImageToMeshExtruder>().AsSingle();
         Container.Bind<ITransparencyDetector>().To<TransparencyDetector>().AsSingle();

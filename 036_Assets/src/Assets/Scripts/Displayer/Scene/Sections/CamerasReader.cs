@@ -15,6 +15,10 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
             {
                 var cameras = new XmlSerializer(typeof(SourceCameras)).Deserialize(sceneDocument.Reader) as SourceCameras;
                 GuidelineCameraController guidelineCC = CameraController.Main as GuidelineCameraController;
+                if (CameraController.Main != null)
+                {
+                    CameraController.Main.SourceAuthoringCamera = cameras?.List.Find(c => c.Uid == AuthoringCameraId);
+                }
                 if (cameras == null || guidelineCC == null)
                 {
                     return true;

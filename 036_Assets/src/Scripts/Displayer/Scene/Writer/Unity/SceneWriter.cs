@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml;
 using LORREDOR.Displayer.Items;
@@ -103,6 +104,7 @@ namespace LORREDOR.Displayer.Scene.Writer.Unity
         private bool WriteData(DataSerializer dataSerializer)
         {
             dataSerializer.Furnitures = Furniture.GetFurnitures(SceneManager.GetInstance().GetRootNode());
+            dataSerializer.Notes = HUDNoteV2Manager.Instance.GetAllNotes().Where(note => !note.IsDeleted).Select(note => note.Model).ToList();
             dataSerializer.StarIcons = new List<StarItemIcon>();
             foreach (Item item in SceneManager.GetInstance().GetRootNode().GetComponentsInChildren<Item>())
             {

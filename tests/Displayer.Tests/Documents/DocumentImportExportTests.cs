@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Displayer.Tests.Display;
+using LORREDOR.Command;
+using LORREDOR.Displayer.Commands;
+using LORREDOR.Displayer.Items;
+using LORREDOR.UI.Interface;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Displayer.Tests.Documents
+{
+    [Collection("Engine")]
+    public class DocumentImportExportTests
+    {
+        private static int Products() => DocumentSession.Items().Count(i => i.Model.GetExternalId().StartsWith("item-"));
+
+        private static void Run(Func<bool> done) => DisplaySession.RunUntil(done);
+
+        [Fact]
+        public void Guideline2dIsImportedOntoTheFloorAndUndone()
+        {
+            using var session = DisplaySession.Open();
+            var scene = DocumentSession.Loaded(session);
+
+            CommandManager.GetInstance().SetCommand<Import2dGuidelineCommand>("gl-2d-1", new Vector3(20, 0, 0), Quaternion.identity, scene.GetRootNode());
+            var command = (Import2dGuidelineCommand)CommandManager.GetInstance().GetUndoStack().Last();
+            Run(command.IsDone);
+            session.Host.Do("frames 10");
+            Assert.Equal(2, DocumentSession.Items().OfType<BayItem>().Count());
+            Assert.Equal(4, Products());
+
+            CommandManager.GetInstance().Undo();
+            Assert.Single(DocumentSession.Items().OfType<BayItem>());
+        }
+
+        [Fact]
+        public void Guideline3dIsImportedAndUndone()
+        {
+            using var session = DisplaySession.Open();
+            var scene = DocumentSession.Loaded(session);
+
+            CommandManager.GetInstance().SetCommand<Import3dGuidelineCommand>("gl-3d-1", new Vector3(20, 0, 0), scene.GetRootNode());
+            var command = (Import3dGuidelineCommand)CommandManager.GetInstance().GetUndoStack().Last();
+            Run(() => command.IsDone() && !scene.IsLoadingAnyScene);
+            Assert.Equal(14, DocumentSession.Items().Length);
+            Assert.Equal(2, HUDRuler.GetAll().Count(r => !r.IsDeleted));
+            Assert.Equal(2, HUDNoteV2Manager.Instance.GetAllNotes().Count(n => !n.IsDeleted));
+
+            CommandManager.GetInstance().Undo();
+            Assert.Equal(7, DocumentSession.Items().Length);
+            Assert.Single(HUDRuler.GetAll().Where(r => !r.IsDeleted));
+        }
+
+        [Theory]
+        [InlineData(0, "Slab")]
+        [InlineData(1, "Wall")]
+        public void ItemsAreImportedOntoASlabOrAWall(int option, string holder)
+        {
+            using var session = DisplaySession.Open();
+            DocumentSession.Loaded(session);
+            var requested = new List<ItemImportUtil.RequestedItem>
+            {
+                new ItemImportUtil.RequestedItem { id = "item-1", quantity = 2 },
+                new ItemImportUtil.RequestedItem { id = "item-2" }
+            };
+            var commandType = typeof(ItemImportUtil).Assembly.GetType("LORREDOR.Displayer.Commands.ImportItemsCommand");
+            var command = (ICommand)Activator.CreateInstance(commandType, requested, (ItemImportUtil.ImportOption)option);
+
+            Assert.True(CommandManager.GetInstance().Do(command));
+            Run(() => ((ISynchronizedCommand)command).IsDone());
+
+            var placed = DocumentSession.Items().OfType<InternalItem>().Single(i => i.name.Contains(holder));
+            Assert.Equal(3, placed.GetComponentsInChildren<Item>().Count(i => i.Model.GetExternalId().StartsWith("item-")));
+        }
+
+        [Fact]
+        public void SaveExportsTheJsonDataAndTheTextureLinks()
+        {
+            using var session = DisplaySession.Open();
+            DocumentSession.Loaded(session);
+
+            DocumentSession.Save(session);
+
+            var data = JObject.Parse(DocumentSession.Stored(session, "privates/guidelines/gl-3d-1/files/source.guidelineData"));
+            var bay = data["children"].Single(c => (string)c["type"] == "bay");
+            var shelf = bay["children"].Single(c => (string)c["type"] == "shelf");
+            Assert.Equal(new[] { "item-1", "item-2" }, shelf["children"].Select(i => (string)i["id"]));
+            Assert.Equal("Keep two facings", (string)shelf["children"][0]["note"]);
+            Assert.Equal("[{\"id\":\"texture-1\"}]", DocumentSession.Stored(session, "privates/guidelines/gl-3d-1/planogram/textures.json"));
+        }
+
+        [Fact]
+        public void SelectionIsSavedAsACompositeAndItsSheetOpened()
+        {
+            using var session = DisplaySession.Open();
+            var scene = DocumentSession.Loaded(session);
+            ManipulationsManager.GetInstance().Select(scene.GetNode(7));
+            Application.OpenedUrls.Clear();
+
+            scene.SaveSelectionAsComposite();
+            Run(() => Application.OpenedUrls.Count > 0);
+
+            Assert.Contains("composite-", Application.OpenedUrls.Single());
+        }
+
+        [Fact]
+        public void BackupIsKeptAndOfferedAfterACrash()
+        {
+            string dataPath = Application.persistentDataPath;
+            Application.persistentDataPath = System.IO.Directory.CreateTempSubdirectory("documents-backup").FullName;
+            try
+            {
+                OfferBackupAfterACrash();
+            }
+            finally
+            {
+                Application.persistentDataPath = dataPath;
+            }
+        }
+
+        private static void OfferBackupAfterACrash()
+        {
+            using var session = DisplaySession.Open();
+            var scene = DocumentSession.Loaded(session);
+            CommandManager.GetInstance().Do(new AddNoteV2Command(scene.GetNode(8), Vector3.one));
+            session.Host.Do("frames 2");
+            Thread.Sleep(1100);
+            Assert.True(session.Resolve<IGuidelineBackup>().Save()); // what the auto backup does after 5 minutes
+
+            DocumentSession.Restart(session);
+            Run(() => UnityEngine.Object.FindObjectOfType<PopupWindow>() != null);
+            UnityEngine.Object.FindObjectOfType<PopupWindow>().Ok();
+            DocumentSession.Loaded(session);
+
+            Assert.Equal(2, HUDNoteV2Manager.Instance.GetAllNotes().Count);
+        }
+    }
+}

@@ -1,0 +1,97 @@
+using System.Linq;
+using Displayer.Tests.Display;
+using LORREDOR.Displayer.Items;
+using UnityEngine;
+using Xunit;
+
+namespace Displayer.Tests.Documents
+{
+    [Collection("Engine")]
+    public class DocumentLoadSaveTests
+    {
+        [Fact]
+        public void Guideline3dSourceIsLoadedWithItsNotesRulersAndCamera()
+        {
+            using var session = DisplaySession.Open();
+            var scene = DocumentSession.Loaded(session);
+
+            var shelf = DocumentSession.Items().OfType<BayShelfItem>().Single();
+            Assert.IsType<BayItem>(shelf.Parent);
+            Assert.Equal(new[] { "item-1", "item-2" }, shelf.GetComponentsInChildren<Item>().Where(i => i != shelf).Select(i => i.Model.GetExternalId()));
+            Assert.Equal(7, scene.LoadedItemFullCount);
+            Assert.Same(scene.GetNode(7), HUDNoteV2Manager.Instance.GetAllNotes().Single().Model.ParentNode);
+            var ruler = HUDRuler.GetAll().Single();
+            Assert.Equal(10f, Vector3.Distance(ruler.StartPoint.Position, ruler.EndPoint.Position), 3);
+            Assert.Equal(new Vector3(0, 8, -25), CameraController.Main.transform.position);
+            Assert.Equal("user-1", scene.DocumentCreatorId);
+        }
+
+        [Fact]
+        public void Guideline2dDocumentIsLoadedAsBays()
+        {
+            using var session = DisplaySession.Open("GuidelineId=gl-2d-1");
+            DocumentSession.Loaded(session);
+
+            var bay = DocumentSession.Items().OfType<BayItem>().Single();
+            Assert.Equal(2, bay.GetComponentsInChildren<Item>().Count(i => i.Model.GetExternalId().StartsWith("item-")));
+            Assert.Single(bay.GetComponentsInChildren<BayShelfItem>());
+        }
+
+        [Fact]
+        public void CompositeIsLoaded()
+        {
+            using var session = DisplaySession.Open("ItemId=composite-1");
+            DocumentSession.Loaded(session);
+
+            Assert.Equal(new[] { "item-1", "item-2" }, DocumentSession.Items().Select(i => i.Model.GetExternalId()));
+        }
+
+        [Fact]
+        public void SavedSceneLoadsBackTheSame()
+        {
+            using var session = DisplaySession.Open();
+            DocumentSession.Loaded(session);
+            GraphicsManager.GetInstance().ShowGrid = false;
+            GraphicsManager.GetInstance().ShowBackground = false;
+            string saved = DocumentSession.Save(session);
+
+            DocumentSession.Reopen(session);
+
+            Assert.False(GraphicsManager.GetInstance().ShowGrid);
+            Assert.False(GraphicsManager.GetInstance().ShowBackground);
+            Assert.Equal(7, DocumentSession.Items().Length);
+            Assert.Equal(saved, DocumentSession.Save(session));
+        }
+
+        [Fact]
+        public void MalformedNodeIsSkippedWithTheRestLoaded()
+        {
+            using var session = DisplaySession.Open();
+            DocumentSession.Loaded(session);
+            string source = DocumentSession.Stored(session, "privates/guidelines/gl-3d-1/files/source");
+            DocumentSession.Store(session, "privates/guidelines/gl-3d-1/files/source", source.Replace("internalId=\"7\" externalId=\"item-1\" index=\"-1\" translate=\"-4,0.1,-2\"", "internalId=\"7\" externalId=\"item-1\" index=\"-1\" translate=\"bad\""));
+
+            DocumentSession.Reopen(session);
+
+            Assert.Equal(new[] { "item-2" }, DocumentSession.Items().Where(i => i.Model.GetExternalId().StartsWith("item-")).Select(i => i.Model.GetExternalId()));
+            Assert.Single(DocumentSession.Items().OfType<BayShelfItem>());
+        }
+
+        [Fact]
+        public void SaveIsRefusedWhileOneIsRunning()
+        {
+            using var session = DisplaySession.Open();
+            var scene = DocumentSession.Loaded(session);
+            int saves = 0;
+            scene.AddOnGuidelineSavedCallback(_ => saves++);
+
+            scene.Save();
+            scene.Save();
+            Assert.True(scene.IsSaving);
+            DisplaySession.RunUntil(() => !scene.IsSaving);
+            session.Host.Do("frames 20");
+
+            Assert.Equal(1, saves);
+        }
+    }
+}
