@@ -26,6 +26,10 @@ namespace UnityEngine
             {
                 return new Material(Shader.Find("Standard")) { name = name };
             }
+            if (systemTypeInstance == typeof(Texture2D) && FindFile(path) == null)
+            {
+                return new Texture2D(8, 8) { name = name };
+            }
             if (!s_Loaded.TryGetValue(path, out Object asset) || asset == null)
             {
                 string file = FindFile(path);
@@ -65,7 +69,7 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>The placeholder prefab; a .prefab file describes it in lines "materials <name>...", "child <name>", "component <MonoBehaviour>" and "field <MonoBehaviour> <field> <prefab path>..." (one prefab, or a list).</summary>
+        /// <summary>The placeholder prefab; a .prefab file describes it in lines "materials <name>...", "child <name>", "component <MonoBehaviour>" and "field <MonoBehaviour> <field> <asset path>..." (one asset, or a list).</summary>
         private static GameObject CreatePlaceholder(string name, string[] description)
         {
             GameObject prefab = PlaceholderPrefab.Create(name);
@@ -94,8 +98,18 @@ namespace UnityEngine
             {
                 Component component = FindScript(line[1]) is Type type ? prefab.GetComponent(type) : null;
                 FieldInfo field = component?.GetType().GetField(line[2], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                List<GameObject> prefabs = line.Skip(3).Select(path => (GameObject)Load(path, typeof(GameObject))).ToList();
-                field?.SetValue(component, field.FieldType == typeof(List<GameObject>) ? prefabs : field.FieldType.IsArray ? prefabs.ToArray() : (object)prefabs[0]);
+                if (field == null)
+                {
+                    continue;
+                }
+                Type assetType = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.IsGenericType ? field.FieldType.GetGenericArguments()[0] : field.FieldType;
+                var assets = Array.CreateInstance(assetType, line.Length - 3);
+                for (int i = 3; i < line.Length; i++)
+                {
+                    assets.SetValue(Load(line[i], assetType), i - 3);
+                }
+                field.SetValue(component, field.FieldType.IsArray ? assets
+                    : field.FieldType.IsGenericType ? Activator.CreateInstance(field.FieldType, assets) : assets.GetValue(0));
             }
             return prefab;
         }

@@ -123,15 +123,6 @@ public class AssetManager : MonoBehaviour
 
 		Logger.Log("Asset manager initialized\n", Logger.DebugMask.AssetManager);
 
-		if (m_cube == null)
-			m_cube = Resources.Load<GameObject>("Cube");
-		if (m_g2dTemplate == null)
-			m_g2dTemplate = Resources.Load<GameObject>("G2DTemplate");
-		if (m_g2dDefaultThemeObject == null)
-			m_g2dDefaultThemeObject = Resources.Load<GameObject>("G2dDefaultTheme");
-		if (m_defaultTexture == null)
-			m_defaultTexture = new Texture2D(8, 8);
-
 		m_requestedTextures = new Dictionary<string, TextureRequest>();
         m_loadedTextures = new Dictionary<string, Texture2DResource>();
         m_loadedHDTextures = new Dictionary<string, Texture2DResource>();
