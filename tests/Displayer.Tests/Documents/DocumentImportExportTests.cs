@@ -37,6 +37,52 @@ namespace Displayer.Tests.Documents
             Assert.Single(DocumentSession.Items().OfType<BayItem>());
         }
 
+        [Theory]
+        [InlineData("shelf_0-0", typeof(G2dMappingItem))]
+        [InlineData("Shelf_0", typeof(Fixture3DItem))]
+        public void Guideline2dIsImportedOntoAMappedItemAndUndone(string shelfName, Type itemType)
+        {
+            using var session = DisplaySession.Open();
+            DocumentSession.Loaded(session);
+            var fixture = MappedItem(session, shelfName);
+            Assert.IsType(itemType, fixture);
+            Func<Item[]> onShelf = () => fixture.GetComponentsInChildren<Item>().Where(i => !i.IsDeleted && i.Model.GetExternalId().StartsWith("item-")).ToArray();
+
+            CommandManager.GetInstance().SetCommand<Import2dGuidelineCommand>("gl-2d-1", Vector3.zero, Quaternion.identity, fixture);
+            Run(((Import2dGuidelineCommand)CommandManager.GetInstance().GetUndoStack().Last()).IsDone);
+            Assert.Equal(2, onShelf().Length);
+            Assert.All(onShelf(), i => Assert.Equal(.42f, i.Transform.position.y, 3)); // on the mapped shelf's top
+            Assert.Single(DocumentSession.Items().OfType<BayItem>());
+
+            CommandManager.GetInstance().Undo();
+            Assert.Empty(onShelf());
+            CommandManager.GetInstance().Redo();
+            Assert.Equal(2, onShelf().Length);
+        }
+
+        /// <summary>A catalog item whose model carries the fixture software's mapping tree tag_g2dmapping/bay_0/shelf, dropped into the scene.</summary>
+        private static Item MappedItem(DisplaySession session, string shelfName)
+        {
+            DocumentSession.Store(session, "privates/catalog/items/fixture-3d-1.json", DocumentSession.Stored(session, "privates/catalog/items/item-2.json").Replace("\"item-2\"", "\"fixture-3d-1\""));
+            LORREDOR.Displayer.Resources.LibEntry entry = null;
+            AssetManager.GetInstance().RequestLibEntry("fixture-3d-1", new ItemProvenance("gl-3d-1", ItemProvenanceType.Project), e => entry = e);
+            Run(() => entry != null);
+            var shelf = new GameObject(shelfName, typeof(MeshFilter), typeof(MeshRenderer)).transform;
+            shelf.GetComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one) };
+            shelf.localScale = new Vector3(1, .02f, .4f);
+            shelf.localPosition = new Vector3(0, .4f, 0);
+            shelf.SetParent(new GameObject("bay_0").transform, false);
+            shelf.parent.SetParent(new GameObject("tag_g2dmapping").transform, false);
+            shelf.parent.parent.SetParent(entry.VisualRepresentationSource.DefaultLaid.Transform, false);
+
+            Item created = null;
+            var create = new CreateItemCommand("fixture-3d-1", false, null, new Vector3(20, 0, 0), Quaternion.identity, SceneManager.GetInstance().GetRootNode(), DropSnapType.Default, false);
+            create.OnDone += info => created = info.loadedItem;
+            Assert.True(CommandManager.GetInstance().Do(create));
+            Run(create.IsDone);
+            return created;
+        }
+
         [Fact]
         public void Guideline3dIsImportedAndUndone()
         {

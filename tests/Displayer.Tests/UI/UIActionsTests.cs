@@ -214,5 +214,29 @@ namespace Displayer.Tests.UI
             Fire(session, "key F12");
             Assert.True(System.IO.File.Exists(DUISnapShot.Instance.LastSnapShotPath));
         }
+
+        [Fact]
+        public void BreakCompositeShortcutMakesItsPartsTopLevelItemsUntilUndone()
+        {
+            using var session = OpenLoaded();
+            var root = SceneManager.GetInstance().GetRootNode();
+            var create = new LORREDOR.Displayer.Commands.CreateItemCommand("composite-2", false, null, Vector3.zero, Quaternion.identity, root, DropSnapType.Default, false);
+            Assert.True(CommandManager.GetInstance().Do(create));
+            DisplaySession.RunUntil(() => create.IsDone());
+            var composite = UnityEngine.Object.FindObjectOfType<Composite3dItem>();
+            Item[] parts = composite.Children.OfType<Item>().ToArray();
+            Assert.Equal(2, parts.Length);
+
+            Select(composite);
+            Fire(session, "key LeftControl+LeftShift+B");
+            Assert.Equal("BreakCompositeCommand", LastCommand());
+            Assert.True(composite.IsDeleted);
+            Assert.All(parts, part => Assert.True(part.Parent == root && !part.Model.IsAssembledItemPart));
+
+            Fire(session, "Undo");
+            Assert.False(composite.IsDeleted);
+            Assert.All(parts, part => Assert.True(part.Parent == composite && part.Model.IsAssembledItemPart));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }

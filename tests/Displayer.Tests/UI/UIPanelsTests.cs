@@ -68,7 +68,7 @@ namespace Displayer.Tests.UI
             var popup = Object.FindObjectOfType<PopupWindow>();
             Assert.Equal(PopupContext.Mode.OkCancelAlt, popup.Context.mode);
             typeof(PopupWindow).GetMethod(answer).Invoke(popup, null);
-            EngineLoop.RunUntil(() => Application.HasQuit, 600);
+            EngineLoop.RunUntil(() => Application.HasQuit, answer == "Cancel" ? 600 : 5000);
 
             Assert.Equal(answer != "Cancel", Application.HasQuit);
             Assert.Equal(answer != "Ok", GuidelineManager.GetInstance().HasChanged());

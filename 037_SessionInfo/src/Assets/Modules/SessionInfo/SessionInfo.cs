@@ -73,6 +73,6 @@ public abstract class SessionInfo : ISessionInfo
 
 	public override string ToString()
 	{
-		return "\nelementId : " + ElementId + "\nisGuideline : " + GuidelineContext + "\nclientBaseUrl : " + ClientBaseUrl + "\ninstanceName : " + InstanceName + "\nForceReadOnly" + ForceReadOnly;
+		return "\nelementId : " + ElementId + "\nisGuideline : " + GuidelineContext + "\nclientBaseUrl : " + ClientBaseUrl + "\ninstanceName : " + InstanceName + "\nForceReadOnly : " + ForceReadOnly;
 	}
 }
