@@ -223,10 +223,10 @@ namespace ApiServer
                 return false;
             }
             var exp = ReadClaims(authorization.Substring(7))?["exp"];
-            return exp == null || exp.Value<long>() > DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            return exp != null && exp.Value<long>() > DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         }
 
-        private static string GetSubject(string authorization) => ReadClaims(authorization.Substring(7))?["sub"]?.ToString() ?? "user-1";
+        private static string GetSubject(string authorization) => ReadClaims(authorization.Substring(7))?["sub"]?.ToString();
 
         private static JObject ReadClaims(string token)
         {

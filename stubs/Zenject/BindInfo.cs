@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Zenject
 {
-    internal enum BindSource { New, Instance, Method, Hierarchy, NewGameObject }
+    internal enum BindSource { New, Instance, Method, NewGameObject }
 
     internal class BindInfo
     {

@@ -127,10 +127,6 @@ namespace Zenject
             throw new ZenjectException("Unable to resolve '" + contract + "': it has no binding in the container");
         }
 
-        public T TryResolve<T>() where T : class => TryResolve(typeof(T)) as T;
-
-        public object TryResolve(Type contract) => TryResolveInternal(contract, out var value) ? value : null;
-
         private bool TryResolveInternal(Type contract, out object value)
         {
             if (_bindings.TryGetValue(contract, out var list) && list.Count > 0)
@@ -179,9 +175,6 @@ namespace Zenject
             {
                 case BindSource.Method:
                     return info.Method(new InjectContext(this));
-                case BindSource.Hierarchy:
-                    return Object.FindObjectsOfType<MonoBehaviour>(true).FirstOrDefault(info.Concrete.IsInstanceOfType)
-                        ?? throw new ZenjectException("No component of type '" + info.Concrete + "' in the scene (FromComponentInHierarchy)");
                 case BindSource.NewGameObject:
                     return InstantiateComponentOnNewGameObject(info.Concrete);
                 default:
@@ -200,7 +193,7 @@ namespace Zenject
             if (type.IsAbstract || type.IsInterface)
                 throw new ZenjectException("Cannot instantiate '" + type + "': it is abstract or an interface; bind it To a concrete type");
             if (typeof(Component).IsAssignableFrom(type))
-                throw new ZenjectException("Cannot instantiate component '" + type + "' with new: use InstantiateComponent, FromComponentInHierarchy or FromNewComponentOnNewGameObject");
+                throw new ZenjectException("Cannot instantiate component '" + type + "' with new: use InstantiateComponent or FromNewComponentOnNewGameObject");
             if (!_building.Add(type))
                 throw new ZenjectException("Circular dependency while creating '" + type + "'");
             try

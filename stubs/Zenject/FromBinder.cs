@@ -15,10 +15,6 @@ namespace Zenject
             return this;
         }
 
-        public ScopeBinder FromNew() => From(BindSource.New);
-
-        public ScopeBinder FromComponentInHierarchy() => From(BindSource.Hierarchy);
-
         public ScopeBinder FromNewComponentOnNewGameObject() => From(BindSource.NewGameObject);
 
         public ScopeBinder FromInstance(TConcrete instance)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.RuntimePlatform, SendMessageOptions and LogType (Unity engine), with Unity's values.
+// Stand-in for UnityEngine.RuntimePlatform and LogType (Unity engine), with Unity's values.
 namespace UnityEngine
 {
     public enum RuntimePlatform
@@ -6,15 +6,7 @@ namespace UnityEngine
         OSXEditor = 0,
         OSXPlayer = 1,
         WindowsPlayer = 2,
-        WindowsEditor = 7,
-        LinuxPlayer = 13,
-        LinuxEditor = 16
-    }
-
-    public enum SendMessageOptions
-    {
-        RequireReceiver = 0,
-        DontRequireReceiver = 1
+        LinuxPlayer = 13
     }
 
     public enum LogType

@@ -7,25 +7,19 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Routine;
-        internal readonly string m_MethodName;
         private readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         private object m_Wait;
         private int m_WaitFrame;
         private float m_ResumeTime;
         internal bool m_Done;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Routine = routine;
-            m_MethodName = methodName;
             m_Stack.Push(routine);
         }
 
         internal override bool KeepWaiting => !m_Done;
-
-        internal bool WaitsForEndOfFrame => m_Wait is WaitForEndOfFrame;
 
         /// <summary>Whether the coroutine resumes now, in the update phase or the end-of-frame phase.</summary>
         internal bool Ready(bool endOfFrame)

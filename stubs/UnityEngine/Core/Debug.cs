@@ -22,8 +22,6 @@ namespace UnityEngine
 
         public static void LogException(Exception exception) => Write(LogType.Exception, exception, null);
 
-        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception, context);
-
         private static void Write(LogType type, object message, Object context)
         {
             string text = message is Exception e ? e.GetType().Name + ": " + e.Message : message?.ToString() ?? "Null";

@@ -42,8 +42,6 @@ namespace UnityEngine
 
         public Transform transform => (Transform)m_Components[0];
 
-        public GameObject gameObject => this;
-
         public int layer { get; set; }
 
         public string tag
@@ -110,7 +108,7 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in componentType.GetCustomAttributes<RequireComponent>(true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                foreach (Type required in new[] { require.m_Type0, require.m_Type1 })
                 {
                     if (required != null && !required.IsAbstract && GetComponent(required) == null)
                     {
@@ -178,8 +176,6 @@ namespace UnityEngine
             return found.Length > 0 ? found[0] : null;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => ToArray<T>(GetComponentsInParent(typeof(T), includeInactive));
-
         public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
         {
             var result = new List<Component>();
@@ -245,7 +241,7 @@ namespace UnityEngine
         }
 
         /// <summary>Calls the method of that name on every MonoBehaviour of this active object.</summary>
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        public void SendMessage(string methodName, object value = null)
         {
             bool received = false;
             if (activeInHierarchy)
@@ -258,13 +254,11 @@ namespace UnityEngine
                     }
                 }
             }
-            if (!received && options == SendMessageOptions.RequireReceiver)
+            if (!received)
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
         }
-
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 
         internal void DestroyTree()
         {

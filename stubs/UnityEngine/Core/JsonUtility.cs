@@ -37,18 +37,6 @@ namespace UnityEngine
             (objectToOverwrite as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null)
-            {
-                return string.Empty;
-            }
-            (obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
-            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_Settings);
-        }
-
         private sealed class FieldsResolver : DefaultContractResolver
         {
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)

@@ -148,8 +148,6 @@ namespace UnityEngine
             }
         }
 
-        public Coroutine StartCoroutine(IEnumerator routine) => StartCoroutine(routine, null);
-
         public Coroutine StartCoroutine(string methodName, object value = null)
         {
             MethodInfo method = FindMethod(GetType(), methodName);
@@ -167,10 +165,10 @@ namespace UnityEngine
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
                 return null;
             }
-            return StartCoroutine((IEnumerator)method.Invoke(this, args), methodName);
+            return StartCoroutine((IEnumerator)method.Invoke(this, args));
         }
 
-        private Coroutine StartCoroutine(IEnumerator routine, string methodName)
+        public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)
             {
@@ -181,7 +179,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
-            var coroutine = new Coroutine(this, routine, methodName);
+            var coroutine = new Coroutine(this, routine);
             EngineLoop.AddCoroutine(coroutine);
             coroutine.Advance();
             return coroutine;
@@ -194,11 +192,5 @@ namespace UnityEngine
                 routine.m_Done = true;
             }
         }
-
-        public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.m_Routine == routine);
-
-        public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, c => c.m_MethodName == methodName);
-
-        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, null);
     }
 }

@@ -83,8 +83,6 @@ namespace UnityEngine
 
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices?.ToArray();
 
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals?.ToArray();
-
         public void SetColors(Color[] inColors) => colors = inColors;
 
         public void SetColors(List<Color> inColors) => colors = inColors?.ToArray();

@@ -24,9 +24,5 @@ namespace UnityEngine
                 active = null;
             }
         }
-
-        public void Release()
-        {
-        }
     }
 }

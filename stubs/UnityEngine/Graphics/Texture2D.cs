@@ -49,16 +49,6 @@ namespace UnityEngine
             return Math.Clamp(i, 0, size - 1);
         }
 
-        public Color[] GetPixels()
-        {
-            var result = new Color[m_pixels.Length];
-            for (int i = 0; i < result.Length; i++)
-            {
-                result[i] = m_pixels[i];
-            }
-            return result;
-        }
-
         public Color32[] GetPixels32() => (Color32[])m_pixels.Clone();
 
         public void SetPixels32(Color32[] colors)

@@ -36,18 +36,6 @@ namespace LORREDOR.UI.Interface
             m_bindings.Remove(item);
         }
 
-        /// <summary>The contextual button of a bound item is clicked.</summary>
-        public bool Click(Item item)
-        {
-            KeyValuePair<string, Action> binding;
-            if (!m_bindings.TryGetValue(item, out binding))
-            {
-                return false;
-            }
-            binding.Value?.Invoke();
-            return true;
-        }
-
         public void RefreshInspector()
         {
         }

@@ -20,14 +20,12 @@ namespace LORREDOR.UI.Interface
         public bool EnableEdit { get; set; }
         public bool EnableDelete { get; set; }
         public bool Hover { get; private set; }
-        public bool IsDisposed { get; private set; }
 
         public event Action OnEdit;
         public event Action OnDelete;
 
         public void Dispose()
         {
-            IsDisposed = true;
             IsEnabled = false;
         }
     }
