@@ -1,5 +1,6 @@
 using System.Linq;
 using Displayer.Tests.Display;
+using LORREDOR.Displayer.Commands;
 using LORREDOR.Displayer.Items;
 using UnityEngine;
 using Xunit;
@@ -50,16 +51,24 @@ namespace Displayer.Tests.Documents
         public void SavedSceneLoadsBackTheSame()
         {
             using var session = DisplaySession.Open();
-            DocumentSession.Loaded(session);
+            string source = DocumentSession.Stored(session, "privates/guidelines/gl-3d-1/files/source");
+            DocumentSession.Store(session, "privates/guidelines/gl-3d-1/files/source", source // with a 2D guideline item of the older format, its document kept in the scene
+                .Replace("<globals>", "<globals><importedDocuments><list><document externalId=\"gl-2d-0\" index=\"0\" format=\"Guideline2D\"><Document><children><bay width=\"1000\" height=\"2000\" depth=\"400\"><parts><shelf width=\"1000\" height=\"20\" depth=\"400\" /></parts></bay></children></Document></document></list></importedDocuments>")
+                .Replace("<children><Bay ", "<children><Guideline internalId=\"9\" externalId=\"gl-2d-0\" index=\"0\" translate=\"-20,0,0\" rotate=\"0,0,0\" scale=\"1,1,1\" /><Bay "));
+            var scene = DocumentSession.Reopen(session);
+            CommandManager.GetInstance().SetCommand<Import2dGuidelineCommand>("gl-2d-1", new Vector3(20, 0, 0), Quaternion.identity, scene.GetRootNode());
+            DisplaySession.RunUntil(((Import2dGuidelineCommand)CommandManager.GetInstance().GetUndoStack().Last()).IsDone);
             GraphicsManager.GetInstance().ShowGrid = false;
             GraphicsManager.GetInstance().ShowBackground = false;
             string saved = DocumentSession.Save(session);
 
             DocumentSession.Reopen(session);
 
+            Assert.Equal(new SceneManager.G2dExternalIdInfo("gl-2d-0", "0"), SceneManager.GetInstance().GetAllGuideline2dDocuments().Keys.Single());
+            Assert.Single(DocumentSession.Items().OfType<G2dItem>());
             Assert.False(GraphicsManager.GetInstance().ShowGrid);
             Assert.False(GraphicsManager.GetInstance().ShowBackground);
-            Assert.Equal(7, DocumentSession.Items().Length);
+            Assert.Equal(2, DocumentSession.Items().OfType<BayItem>().Count());
             Assert.Equal(saved, DocumentSession.Save(session));
         }
 

@@ -88,7 +88,7 @@ public class G2dItem : VisibleItem
 	protected override void CreateVisualRepresentation(Action<IVisualRepresentation> onVisualRepresentationCreated)
 	{
 		Item parentItem = Parent as Item;
-		if (parentItem != null && parentItem.IsLoaded == false)
+		if (parentItem != null && parentItem.IsLoaded == false && parentItem.m_id != -1)
 		{
 			StartCoroutine(WaitForParentLoaded(onVisualRepresentationCreated));
 			return;
