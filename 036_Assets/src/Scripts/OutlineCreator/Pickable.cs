@@ -151,32 +151,9 @@ public class Pickable : PickableBase
 
     private static void EncapsulateMesh(Mesh mesh, Transform meshTransform, Transform frame, ref bool found, ref Vector3 min, ref Vector3 max)
     {
-        if (mesh == null)
+        if (mesh != null)
         {
-            return;
-        }
-
-        Bounds meshBounds = mesh.bounds;
-        Vector3 c = meshBounds.center;
-        Vector3 e = meshBounds.extents;
-        for (int corner = 0; corner < 8; corner++)
-        {
-            Vector3 p = new Vector3(
-                c.x + ((corner & 1) == 0 ? -e.x : e.x),
-                c.y + ((corner & 2) == 0 ? -e.y : e.y),
-                c.z + ((corner & 4) == 0 ? -e.z : e.z));
-            Vector3 local = frame.InverseTransformPoint(meshTransform.TransformPoint(p));
-            if (!found)
-            {
-                min = local;
-                max = local;
-                found = true;
-            }
-            else
-            {
-                min = Vector3.Min(min, local);
-                max = Vector3.Max(max, local);
-            }
+            LORREDOR.Utils.MiscUtils.EncapsulateMeshBounds(mesh, meshTransform, frame, ref found, ref min, ref max);
         }
     }
 }

@@ -49,17 +49,7 @@ namespace LORREDOR.Utils
                 }
                 else
                 {
-                    Bounds meshBounds = mesh.bounds;
-                    Vector3 c = meshBounds.center;
-                    Vector3 e = meshBounds.extents;
-                    for (int corner = 0; corner < 8; corner++)
-                    {
-                        Vector3 p = new Vector3(
-                            c.x + ((corner & 1) == 0 ? -e.x : e.x),
-                            c.y + ((corner & 2) == 0 ? -e.y : e.y),
-                            c.z + ((corner & 4) == 0 ? -e.z : e.z));
-                        Encapsulate(ToFrame(meshTransform.TransformPoint(p), referenceFrame), ref found, ref min, ref max);
-                    }
+                    EncapsulateMeshBounds(mesh, meshTransform, referenceFrame, ref found, ref min, ref max);
                 }
             }
 
@@ -71,6 +61,24 @@ namespace LORREDOR.Utils
             Bounds bounds = new Bounds();
             bounds.SetMinMax(min, max);
             return bounds;
+        }
+
+        /// <summary>
+        /// Grows min/max by the 8 corners of the mesh bounds, expressed in the reference frame (world when null).
+        /// </summary>
+        public static void EncapsulateMeshBounds(Mesh mesh, Transform meshTransform, Transform referenceFrame, ref bool found, ref Vector3 min, ref Vector3 max)
+        {
+            Bounds meshBounds = mesh.bounds;
+            Vector3 c = meshBounds.center;
+            Vector3 e = meshBounds.extents;
+            for (int corner = 0; corner < 8; corner++)
+            {
+                Vector3 p = new Vector3(
+                    c.x + ((corner & 1) == 0 ? -e.x : e.x),
+                    c.y + ((corner & 2) == 0 ? -e.y : e.y),
+                    c.z + ((corner & 4) == 0 ? -e.z : e.z));
+                Encapsulate(ToFrame(meshTransform.TransformPoint(p), referenceFrame), ref found, ref min, ref max);
+            }
         }
 
         public static long CurrentTimeToUnixTimestamp()

@@ -25,16 +25,7 @@ public class GuidelineMigratedSourceRequester : IGuidelineSourceRequester
             throw new ArgumentNullException(nameof(onSourceAvailable));
         }
 
-        _network.SendRequestAsync(_api.Url + "/privates/guidelines/" + guidelineId + "/files/source", response =>
-        {
-            if (!response.StatusDone)
-            {
-                Logger.LogError("Error requesting : " + response.RequestURI + "\n");
-                onSourceAvailable(null);
-                return;
-            }
-
-            onSourceAvailable(response.Text);
-        }, Priority.HIGH);
+        _network.SendRequestAsync(_api.Url + "/privates/guidelines/" + guidelineId + "/files/source",
+            response => GuidelineSourceRequester.OnSourceAvailable(response, onSourceAvailable), Priority.HIGH);
     }
 }

@@ -59,7 +59,7 @@ public class GuidelineSourceRequester : IGuidelineSourceRequester
         _network.SendRequestAsync(sourceUrl, sourceResponse => OnSourceAvailable(sourceResponse, onSourceAvailable), Priority.HIGH);
     }
 
-    private static void OnSourceAvailable(IHttpResponse response, Action<string> onSourceAvailable)
+    internal static void OnSourceAvailable(IHttpResponse response, Action<string> onSourceAvailable)
     {
         if (!response.StatusDone)
         {
