@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -40,16 +41,37 @@ namespace Displayer.Tests.Screenshoter
             Assert.Equal(new Vector3(0, 8, -25), CameraController.Main.transform.position);
         }
 
-        /// <summary>One image per fixture (the bay), then trimmed by ImageMagick: without `magick` on the PATH the trim fails the job.</summary>
+        /// <summary>One image per fixture (the bay), then trimmed by ImageMagick's `magick` (the stand-in of stubs/magick on the PATH).</summary>
         [Fact]
-        public void GuidelineFixturesAreShotOneImageEach()
+        public void GuidelineFixturesAreShotOneImageEachAndTrimmed()
         {
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Application.dataPath, "stubs", "magick") + Path.PathSeparator + path);
             using var run = new ScreenshoterRun();
-            int exitCode = run.Run("GuidelineDocument", GuidelineDocumentSettings("Fixtures"));
+            try
+            {
+                Assert.Equal(ScreenshoterManager.EXIT_SUCCESS, run.Run("GuidelineDocument", GuidelineDocumentSettings("Fixtures")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
 
-            Assert.Equal(new[] { "2-bayView.png" }, Directory.GetFiles(Path.Combine(run.Folder, "screenshots")).Select(Path.GetFileName));
-            bool magickOnPath = Environment.GetEnvironmentVariable("PATH").Split(Path.PathSeparator).Any(folder => File.Exists(Path.Combine(folder, "magick")));
-            Assert.Equal(magickOnPath ? ScreenshoterManager.EXIT_SUCCESS : ScreenshoterManager.EXIT_JOB_FAILED, exitCode);
+            string image = Assert.Single(Directory.GetFiles(Path.Combine(run.Folder, "screenshots")));
+            Assert.Equal("2-bayView.png", Path.GetFileName(image));
+            var texture = new Texture2D(2, 2);
+            bool Trimmed()
+            {
+                try
+                {
+                    return texture.LoadImage(File.ReadAllBytes(image)) && texture.width < 400;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+            Assert.True(SpinWait.SpinUntil(Trimmed, 10000));
         }
 
         [Theory]
