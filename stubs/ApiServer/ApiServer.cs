@@ -297,7 +297,7 @@ namespace ApiServer
             return Answer.Error(404, "Not found: /" + path);
         }
 
-        /// <summary>Keeps an element of a listing when it meets every known filter of the query (id, type, code, format, folderId, q).</summary>
+        /// <summary>Keeps an element of a listing when it meets every known filter of the query (id, type, code, format, folderId, model3dIds, q).</summary>
         private static bool Matches(JToken element, HttpListenerRequest request)
         {
             foreach (string key in request.QueryString.AllKeys.Where(k => k != null))
@@ -312,6 +312,10 @@ namespace ApiServer
                         break;
                     case "folderId":
                         if (!values.Contains(element["folder"]?["id"]?.ToString()))
+                            return false;
+                        break;
+                    case "model3dIds":
+                        if (!values.Contains(element["model3d"]?["id"]?.ToString()))
                             return false;
                         break;
                     case "id":

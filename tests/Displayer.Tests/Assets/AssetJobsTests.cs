@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using Displayer.Tests.Display;
+using Displayer.Tests.Documents;
+using Displayer.Tests.UI;
 using LORREDOR.Displayer.Resources;
+using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
@@ -10,24 +13,6 @@ namespace Displayer.Tests.Assets
     [Collection("Engine")]
     public class AssetJobsTests
     {
-        [Fact]
-        public void RequestsLibraryEntriesByIdInBatches()
-        {
-            using var session = DisplaySession.Open();
-            var received = new Dictionary<string, LibEntry>();
-            var provenance = new ItemProvenance("gl-3d-1", ItemProvenanceType.Project);
-            foreach (var id in new[] { "visual-1", "floorplan-1", "composite-1", "item-gone" })
-            {
-                AssetManager.GetInstance().RequestLibEntry(id, provenance, e => received[id] = e);
-            }
-
-            DisplaySession.RunUntil(() => received.Count == 4);
-
-            Assert.Null(received["item-gone"]);
-            Assert.True(received["visual-1"].HasVisualRepresentation);
-            Assert.Same(received["floorplan-1"], LibEntry.GetLibEntry("floorplan-1"));
-        }
-
         [Fact]
         public void RequestsTexturesInLowAndHighDefinitionCountingTheirReferences()
         {
@@ -76,27 +61,19 @@ namespace Displayer.Tests.Assets
         }
 
         [Fact]
-        public void CreatesAVisualRepresentationForEachVariantType()
+        public void RequestsLibraryEntriesByIdInBatchesWithAVisualRepresentationForEachVariantType()
         {
             using var session = DisplaySession.Open();
-            var filter = session.Resolve<ElementFilterFactory<ICatalogItemFilter>>().Create(new Dictionary<ElementFilter.FilterCategory, List<string>>
+            var received = new Dictionary<string, LibEntry>();
+            foreach (var id in new[] { "item-1", "visual-1", "floorplan-1", "model-1", "composite-1", "item-gone" })
             {
-                { ElementFilter.FilterCategory.ID, new List<string> { "item-1", "visual-1", "floorplan-1", "model-1" } }
-            });
-            List<ICatalogItem> items = null;
-            session.Resolve<ICatalogItemListRequester>().Request(filter, "gl-3d-1", (i, u) => items = i);
-            DisplaySession.RunUntil(() => items != null);
-            var model = new AssetBundleResourceLocation();
-            model.Populate("{\"fileURL\":\"" + session.Server.Url + "/files/models/model-3d-1_unity5-4.assetbundle\",\"checksum\":\"v1\"}");
-            items.Single(i => i.Id == "model-1").VariantInfoLists.Laid[0].Model3D.AssetBundleResourceLocation = model;
-            var created = new Dictionary<string, IVisualRepresentation>();
-
-            foreach (var item in items)
-            {
-                new VisualRepresentationCreator().Create(item, vr => created[item.Id] = vr);
+                AssetManager.GetInstance().RequestLibEntry(id, new ItemProvenance("gl-3d-1", ItemProvenanceType.Project), e => received[id] = e);
             }
-            DisplaySession.RunUntil(() => created.Count == 4);
+            DisplaySession.RunUntil(() => received.Count == 6);
 
+            Assert.Null(received["item-gone"]);
+            Assert.Same(received["composite-1"], LibEntry.GetLibEntry("composite-1"));
+            var created = received.Where(e => e.Value != null).ToDictionary(e => e.Key, e => e.Value.VisualRepresentationSource);
             var lipstick = created["item-1"];
             Assert.Equal(2, lipstick.ShapeCount);
             AssertSize(new Vector3(.02f, .08f, .02f), lipstick.DefaultLaid);
@@ -105,6 +82,30 @@ namespace Displayer.Tests.Assets
             AssertSize(new Vector3(.4f, .001f, .6f), created["visual-1"].DefaultLaid);
             AssertSize(new Vector3(8, 0, 6), created["floorplan-1"].DefaultLaid);
             Assert.NotNull(created["model-1"].DefaultLaid.Transform.GetComponent<Pickable>());
+        }
+
+        /// <summary>A model variant placed from the library gets its bundle's location from the backend; a model it doesn't know leaves the item undefined.</summary>
+        [Fact]
+        public void ModelVariantPlacedFromTheLibraryIsBuiltFromItsServedBundle()
+        {
+            using var session = UIActionsTests.OpenLoaded();
+            DocumentSession.Store(session, "privates/catalog/items/model-2.json",
+                DocumentSession.Stored(session, "privates/catalog/items/model-1.json").Replace("model-1", "model-2").Replace("model-3d-1", "model-3d-9"));
+            var log = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => log.Add(type + " " + message);
+            Vector2 shelf = Camera.main.WorldToScreenPoint(UIActionsTests.ItemWithId(6).transform.position);
+
+            foreach (var id in new[] { "model-1", "model-2" })
+            {
+                GuidelineUIManager.GetInstance().LibraryItemHandler(JsonConvert.DeserializeObject<CatalogItem>("{\"id\":\"" + id + "\",\"type\":\"product\"}"));
+                session.Host.Do("frames 2");
+                session.Host.Do("mouse " + shelf.x + " " + shelf.y + " click");
+                DisplaySession.RunUntil(() => log.Any(line => line.Contains("Lib entry : " + id)) && !CommandManager.GetInstance().BlockCommandsAlteringScene);
+                session.Host.Do("frames 5");
+            }
+
+            Assert.True(Object.FindObjectsOfType<Item>().Single(item => item.Model.LibEntry?.CatalogItem.Id == "model-1").IsLoaded);
+            Assert.Contains(log, line => line.Contains("model-2 3D content is undefined!"));
         }
 
         private static void AssertSize(Vector3 expected, IVariant variant)

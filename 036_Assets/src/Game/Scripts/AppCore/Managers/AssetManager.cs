@@ -95,6 +95,8 @@ public class AssetManager : MonoBehaviour
 	private INetwork _network;
 	private ElementFilterFactory<ICatalogItemFilter> _catalogFilterFactory;
 	private ICatalogItemListRequester _itemListRequester;
+	private ElementFilterFactory<IAssetFilter> _assetFilterFactory;
+	private IAssetBundleResourceLocationListRequester _assetBundleLocationsRequester;
 	private IItemTypes _itemTypes;
 	private IExtrudedImageModelProvider _extrudedImageModelProvider;
 	private ContourExtractorFactory _contourFactory;
@@ -381,6 +383,8 @@ public class AssetManager : MonoBehaviour
 		INetwork network,
 		ElementFilterFactory<ICatalogItemFilter> catalogItemFilterFactory,
 		ICatalogItemListRequester itemListRequester,
+		ElementFilterFactory<IAssetFilter> assetFilterFactory,
+		IAssetBundleResourceLocationListRequester assetBundleLocationsRequester,
 		IItemTypes itemTypes,
 		IExtrudedImageModelProvider extrudedImageModelProvider,
 		ContourExtractorFactory contourFactory,
@@ -395,6 +399,8 @@ public class AssetManager : MonoBehaviour
 		_network = network;
 		_catalogFilterFactory = catalogItemFilterFactory;
 		_itemListRequester = itemListRequester;
+		_assetFilterFactory = assetFilterFactory;
+		_assetBundleLocationsRequester = assetBundleLocationsRequester;
 		_itemTypes = itemTypes;
 		_sessionInfo = sessionInfo;
 		_extrudedImageModelProvider = extrudedImageModelProvider;
@@ -1053,13 +1059,40 @@ public class AssetManager : MonoBehaviour
 		try
 		{
 			var catalogItemFilter = _catalogFilterFactory.Create(filter);
-			_itemListRequester.Request(catalogItemFilter, provenance.Id, OnCatalogItemsReceived);
+			_itemListRequester.Request(catalogItemFilter, provenance.Id, RequestAssetBundleResourceLocations);
 		}
 		catch (Exception e)
 		{
 			Debug.LogWarning("Could not request catalog items.\n" + e.Message);
 			OnCatalogItemsReceived(null, libEntriesIds);
 		}
+	}
+
+	private void RequestAssetBundleResourceLocations(List<ICatalogItem> items, List<string> unavailableItemsId)
+	{
+		var models = items?.Where(ci => ci != null)
+			.SelectMany(ci => (ci.VariantInfoLists?.All ?? new List<IVariantInfo>()).Select(v => v.Model3D).Append(ci.Model3D))
+			.Where(m => m != null).ToList();
+		if (models == null || models.Count == 0)
+		{
+			OnCatalogItemsReceived(items, unavailableItemsId);
+			return;
+		}
+
+		var filter = _assetFilterFactory.Create(new Dictionary<ElementFilter.FilterCategory, List<string>>
+		{
+			{
+				ElementFilter.FilterCategory.MODEL3D_IDS, models.Select(m => m.Id).Distinct().ToList()
+			}
+		});
+		_assetBundleLocationsRequester.Request(filter, locations =>
+		{
+			foreach (var model in models)
+			{
+				model.AssetBundleResourceLocation = locations?.FirstOrDefault(l => l.Model3dId == model.Id);
+			}
+			OnCatalogItemsReceived(items, unavailableItemsId);
+		});
 	}
 
 	private void OnCatalogItemsReceived(List<ICatalogItem> items, List<string> unavailableItemsId)

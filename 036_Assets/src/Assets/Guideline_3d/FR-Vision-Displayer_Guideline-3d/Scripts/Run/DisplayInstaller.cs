@@ -64,6 +64,7 @@ public class DisplayInstaller : MonoInstaller
         Container.Bind<ILocalesRequester>().To<LocalesRequester>().AsSingle();
         Container.Bind<IFolderListRequester>().To<FolderListRequester>().AsSingle();
         Container.Bind<ICatalogItemListRequester>().To<CatalogItemListRequester>().AsSingle();
+        Container.Bind<IAssetBundleResourceLocationListRequester>().To<AssetBundleResourceLocationListRequester>().AsSingle();
         Container.Bind<IGuidelineListRequester>().To<GuidelineListRequester>().AsSingle();
         Container.Bind<IGuidelineSourceRequester>().To<GuidelineSourceRequester>().AsSingle();
         Container.Bind<IPlanogramTexturesRequester>().To<PlanogramTexturesRequester>().AsSingle();

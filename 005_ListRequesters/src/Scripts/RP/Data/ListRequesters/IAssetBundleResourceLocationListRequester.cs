@@ -1,0 +1,7 @@
+using System;
+using System.Collections.Generic;
+
+public interface IAssetBundleResourceLocationListRequester
+{
+    void Request(IAssetFilter filter, Action<List<IAssetBundleResourceLocation>> onLocationsReceived);
+}
