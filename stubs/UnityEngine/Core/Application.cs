@@ -57,7 +57,7 @@ namespace UnityEngine
 
         public static int targetFrameRate { get; set; } = -1;
 
-        /// <summary>URLs the program asked to open, in order (nothing is opened).</summary>
+        /// <summary>URLs the program asked to open, in order (nothing is opened; each is written to the log).</summary>
         public static List<string> OpenedUrls { get; } = new List<string>();
 
         /// <summary>Whether the application has quit (Quit accepted by every wantsToQuit handler).</summary>
@@ -66,7 +66,11 @@ namespace UnityEngine
         /// <summary>The exit code given to Quit.</summary>
         public static int ExitCode { get; private set; }
 
-        public static void OpenURL(string url) => OpenedUrls.Add(url);
+        public static void OpenURL(string url)
+        {
+            OpenedUrls.Add(url);
+            Debug.Log("OpenURL: " + url);
+        }
 
         public static void Quit() => Quit(0);
 

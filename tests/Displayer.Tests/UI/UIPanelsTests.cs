@@ -47,10 +47,12 @@ namespace Displayer.Tests.UI
             uiManager.ReplaceItemHandler(Element<CatalogItem>("item-1", "product"));
             Assert.Equal("ReplaceCommand", LastCommand());
 
-            var log = new System.Collections.Generic.List<string>();
-            Application.logMessageReceived += (message, stack, type) => log.Add(message);
+            string clientBaseUrl = session.Server.Url + "/client";
             uiManager.GetItemInfoHandler("MAS-002");
-            Assert.Contains(log, message => message.Contains(session.SessionString.Split("ClientBaseUrl=")[1].Split("|")[0] + "/catalog/MAS-002"));
+            Fire(session, "OpenGuidelineDoc");
+            Object.FindObjectOfType<PopupWindow>().Ok();
+            DisplaySession.RunUntil(() => Application.OpenedUrls.Count == 2);
+            Assert.Equal(new[] { clientBaseUrl + "/catalog/MAS-002", clientBaseUrl + "/guidelines/gl-3d-1/document" }, Application.OpenedUrls);
         }
 
         [Theory]

@@ -750,7 +750,7 @@ public class SceneEditionUIMode : UIMode
         var url = _sessionInfo.Value.ClientBaseUrl + "/guidelines/" + _sessionInfo.Value.ElementId + "/document";
         try
         {
-            System.Diagnostics.Process.Start(url);
+            Application.OpenURL(url);
         }
         catch (Exception e)
         {

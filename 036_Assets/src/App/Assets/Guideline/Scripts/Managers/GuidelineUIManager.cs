@@ -6,7 +6,6 @@ using JetBrains.Annotations;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using UnityEngine;
 using Zenject;
 
@@ -643,7 +642,7 @@ public class GuidelineUIManager : UIModeManager
 
         try
         {
-            Process.Start(url);
+            Application.OpenURL(url);
         }
         catch (Exception e)
         {
