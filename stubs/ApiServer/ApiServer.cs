@@ -297,7 +297,8 @@ namespace ApiServer
             return Answer.Error(404, "Not found: /" + path);
         }
 
-        /// <summary>Keeps an element of a listing when it meets every known filter of the query (id, type, code, format, folderId, model3dIds, q).</summary>
+        /// <summary>Keeps an element of a listing when it meets every known filter of the query (id, type, code, folderId, model3dIds, q);
+        /// a guideline's type is its format (GUIDELINE_2D, GUIDELINE_3D), which stands for the type filter when given.</summary>
         private static bool Matches(JToken element, HttpListenerRequest request)
         {
             foreach (string key in request.QueryString.AllKeys.Where(k => k != null))
@@ -318,11 +319,16 @@ namespace ApiServer
                         if (!values.Contains(element["model3d"]?["id"]?.ToString()))
                             return false;
                         break;
+                    case "type" when request.QueryString["format[]"] != null:
+                        break;
                     case "id":
                     case "type":
                     case "code":
-                    case "format":
                         if (!values.Contains(element[name]?.ToString()))
+                            return false;
+                        break;
+                    case "format":
+                        if (!values.Contains(element["type"]?.ToString()))
                             return false;
                         break;
                 }

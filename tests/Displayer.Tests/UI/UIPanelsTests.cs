@@ -38,10 +38,16 @@ namespace Displayer.Tests.UI
             Assert.Equal("CreateItemCommand", LastCommand());
             Assert.Equal("default", InputController.Main.GetActiveInputModeName());
 
-            uiManager.LibraryGuidelineHandler(Element<Guideline>("gl-2d-1", "GUIDELINE_2D"));
-            session.Host.Do("frames 2");
-            session.Host.Do("mouse " + shelf.x + " " + shelf.y + " click");
-            Assert.Equal("Import2dGuidelineCommand", LastCommand());
+            System.Collections.Generic.List<IGuideline> guidelines = null;
+            ServicesManager.GetInstance().GetUserGuidelinesInFolder("personal-1", (list, _) => guidelines = list);
+            DisplaySession.RunUntil(() => guidelines != null);
+            foreach (var (id, command) in new[] { ("gl-2d-1", "Import2dGuidelineCommand"), ("gl-3d-1", "Import3dGuidelineCommand") })
+            {
+                uiManager.LibraryGuidelineHandler(guidelines.Single(guideline => guideline.Id == id));
+                session.Host.Do("frames 2");
+                session.Host.Do("mouse " + shelf.x + " " + shelf.y + " click");
+                Assert.Equal(command, LastCommand());
+            }
 
             Select(ItemWithId(8));
             uiManager.ReplaceItemHandler(Element<CatalogItem>("item-1", "product"));
