@@ -98,6 +98,20 @@ namespace Displayer.Tests.UI
         }
 
         [Fact]
+        public void PngExportPopupSendsTheJobAndOpensItsFile()
+        {
+            using var session = OpenLoaded();
+            var notifications = (NotificationController)NotificationFactory.NotificationController;
+
+            Fire(session, "ExportPNG");
+            var popup = Object.FindObjectOfType<PopupWindow>();
+            Assert.Equal(PopupSkin.PNGExport, popup.Skin);
+            popup.Ok();
+            DisplaySession.RunUntil(() => notifications.Notifications.Any(n => n.Skin == NotificationSkin.Download));
+            Assert.StartsWith(session.Server.Url + "/files/exports/job-", Application.OpenedUrls.Single());
+        }
+
+        [Fact]
         public void InputModesArePushedAndPopped()
         {
             new Player.Host();

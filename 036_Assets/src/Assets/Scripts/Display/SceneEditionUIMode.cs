@@ -29,6 +29,7 @@ public class SceneEditionUIMode : UIMode
     private bool m_allowQuitting = false;
 
     private ExportHandlerFactory _exportHandlerFactory;
+    private ExportModelFactory<IPNGExportModel> _pngExportModelFactory;
     private LazyInject<ISessionInfo> _sessionInfo;
     private List<Node> _selectedMultiVariantItems;
 
@@ -36,9 +37,11 @@ public class SceneEditionUIMode : UIMode
     [UsedImplicitly]
     private void Init(
         ExportHandlerFactory exportHandlerFactory,
+        ExportModelFactory<IPNGExportModel> pngExportModelFactory,
         LazyInject<ISessionInfo> sessionInfo)
     {
         _exportHandlerFactory = exportHandlerFactory;
+        _pngExportModelFactory = pngExportModelFactory;
         _sessionInfo = sessionInfo;
     }
 
@@ -760,20 +763,36 @@ public class SceneEditionUIMode : UIMode
 
     private void ExcelExportRequest()
     {
-        var notificationData = new NotificationDataLoading("guideline.3d.notification.generatingExcel");
+        ExportRequest("guideline.3d.notification.generatingExcel", ExportType.EXCEL, null);
+    }
+
+    private void PNGExportRequest()
+    {
+        var model = _pngExportModelFactory.Create();
+        model.SetUseMainAuthoringCamera(true);
+        model.SetExportCamera(GuidelineManager.GetInstance().GetExportCamera());
+        model.SetUISettings(GuidelineManager.GetInstance().GetExportUISettings());
+
+        ExportRequest("guideline.3d.notification.generatingPNG", ExportType.PNG, model);
+    }
+
+    private void ExportRequest(string notificationText, ExportType exportType, IExportModel model)
+    {
+        var notificationData = new NotificationDataLoading(notificationText);
         var notification = NotificationFactory.NotificationController.DisplayNotification(notificationData,
             NotificationSkin.Loading, true);
 
-        var exportHandler = _exportHandlerFactory.Create(_sessionInfo.Value.ElementId, ExportType.EXCEL);
+        var exportHandler = _exportHandlerFactory.Create(_sessionInfo.Value.ElementId, exportType);
         notification.OnDestroyEvent += exportHandler.CancelExport;
-        exportHandler.CreateExport(null, ((NotificationManagerLoading)notification).OnExportEnd);
+        exportHandler.CreateExport(model, ((NotificationManagerLoading)notification).OnExportEnd);
     }
 
     private void PNGExportPopup()
     {
         var popup = new PopupContext()
         {
-            mode = PopupContext.Mode.OkCancel
+            mode = PopupContext.Mode.OkCancel,
+            okCallback = PNGExportRequest
         };
 
         if (SceneNeedsSaving())
