@@ -108,19 +108,22 @@ namespace Displayer.Tests.Documents
         {
             using var session = DisplaySession.Open();
             DocumentSession.Loaded(session);
-            var requested = new List<ItemImportUtil.RequestedItem>
-            {
-                new ItemImportUtil.RequestedItem { id = "item-1", quantity = 2 },
-                new ItemImportUtil.RequestedItem { id = "item-2" }
-            };
-            var commandType = typeof(ItemImportUtil).Assembly.GetType("LORREDOR.Displayer.Commands.ImportItemsCommand");
-            var command = (ICommand)Activator.CreateInstance(commandType, requested, (ItemImportUtil.ImportOption)option);
+            UIMainController.Instance.TriggerAction(ActionName.ImportItems);
+            var popup = UnityEngine.Object.FindObjectOfType<PopupWindow>();
+            var context = (ImportItemsPopupContext)popup.Context;
+            context.requestedItems.Add(new ItemImportUtil.RequestedItem { id = "item-1", quantity = 2 });
+            context.requestedItems.Add(new ItemImportUtil.RequestedItem { id = "item-2" });
+            context.requestedItems.Add(new ItemImportUtil.RequestedItem { id = "unknown-item" });
+            context.importOption = (ItemImportUtil.ImportOption)option;
 
-            Assert.True(CommandManager.GetInstance().Do(command));
-            Run(() => ((ISynchronizedCommand)command).IsDone());
+            var log = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => log.Add(message);
+            popup.Ok();
+            Run(() => ((ISynchronizedCommand)CommandManager.GetInstance().GetUndoStack().Last()).IsDone());
 
             var placed = DocumentSession.Items().OfType<InternalItem>().Single(i => i.name.Contains(holder));
             Assert.Equal(3, placed.GetComponentsInChildren<Item>().Count(i => i.Model.GetExternalId().StartsWith("item-")));
+            Assert.Contains(log, message => message.Contains("Lib entry : unknown-item unavailable!"));
         }
 
         [Fact]

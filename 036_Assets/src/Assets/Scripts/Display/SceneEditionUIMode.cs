@@ -844,8 +844,9 @@ public class SceneEditionUIMode : UIMode
 
     private void ShowImportItemsPanel()
     {
-        PopupContext popup = new PopupContext();
+        ImportItemsPopupContext popup = new ImportItemsPopupContext();
         popup.mode = PopupContext.Mode.OkCancel;
+        popup.okCallback = () => _commandManager.SetCommand<ImportItemsCommand>(popup.requestedItems, popup.importOption);
 
         UIMainController.Instance.DisplayPopup(popup, PopupSkin.ImportItems);
     }
