@@ -2,6 +2,7 @@ using LORREDOR.Displayer.Commands;
 using UnityEngine;
 using Xunit;
 using static Displayer.Tests.Commands.SceneItems;
+using static Displayer.Tests.UI.UIActionsTests;
 
 namespace Displayer.Tests.Commands
 {
@@ -20,6 +21,42 @@ namespace Displayer.Tests.Commands
             DoUndoRedo<AddToSelectionCommand>(() => Assert.Equal(new Node[] { a, b }, Manipulations.SelectedNodes),
                                               () => Assert.Equal(new Node[] { a }, Manipulations.SelectedNodes), b);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static Vector3 ScreenPointOf(Node node) => Camera.main.WorldToScreenPoint(node.HierarchyAABB.Center);
+
+        [Fact]
+        public void ItemMovedWithTheMouseIsDroppedWhereReleasedAndStaysInTheTree()
+        {
+            using var session = OpenEditable();
+            Item item = ItemWithId(8);
+            Node shelf = item.Parent;
+            Vector3 p = ScreenPointOf(item);
+
+            session.Host.Do("key M");
+            session.Host.Do($"mouse {p.x} {p.y} click");
+            session.Host.Do($"mouse {p.x} {p.y} down");
+            session.Host.Do($"mouse {p.x + 10} {p.y}");
+            session.Host.Do($"mouse {p.x + 60} {p.y}");
+            session.Host.Do("frames 1");
+            session.Host.Do($"mouse {p.x + 60} {p.y} up");
+            Assert.Same(shelf, item.Parent);
+            Assert.Contains(item, shelf.Children);
+            Assert.Equal(p.x + 60, Camera.main.WorldToScreenPoint(item.Transform.position).x, 0);
+        }
+
+        [Fact]
+        public void HiddenItemIsNotPickedByTheMouse()
+        {
+            using var session = OpenEditable();
+            Item item = ItemWithId(7);
+            Vector3 p = ScreenPointOf(item);
+
+            session.Host.Do($"mouse {p.x} {p.y} click");
+            session.Host.Do("key H");
+            session.Host.Do($"mouse {p.x} {p.y} click");
+            Assert.False(item.IsVisible);
+            Assert.DoesNotContain(item, Manipulations.SelectedNodes);
         }
     }
 }

@@ -278,7 +278,7 @@ public class ManipulationsManager : MonoBehaviour
             return;
         }
 
-        int layerMask = LayerDefines.allPickablesMask;
+        int layerMask = 1 << LayerDefines.pickable;
         if (EnableSnapColliderPicking)
         {
             layerMask |= 1 << LayerDefines.snapCollider;
