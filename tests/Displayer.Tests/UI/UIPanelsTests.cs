@@ -37,6 +37,7 @@ namespace Displayer.Tests.UI
             session.Host.Do("mouse " + shelf.x + " " + shelf.y + " click");
             Assert.Equal("CreateItemCommand", LastCommand());
             Assert.Equal("default", InputController.Main.GetActiveInputModeName());
+            Assert.Null(GameObject.Find("item_creator_dummy").transform.parent);
 
             System.Collections.Generic.List<IGuideline> guidelines = null;
             ServicesManager.GetInstance().GetUserGuidelinesInFolder("personal-1", (list, _) => guidelines = list);

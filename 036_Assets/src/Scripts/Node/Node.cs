@@ -91,6 +91,10 @@ public class Node : MonoBehaviour, IBoundedObject
                     Transform.SetParent(m_parent.Transform, true);
                 }
             }
+            else
+            {
+                Transform.SetParent(null, true);
+            }
         }
     }
 
