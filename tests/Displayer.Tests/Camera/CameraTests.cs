@@ -176,6 +176,31 @@ namespace Displayer.Tests.Cameras
         }
 
         [Fact]
+        public void CameraStaysStillOnceItsShortcutIsReleasedOrAToolIsChosen()
+        {
+            using var session = Open();
+            Player.Host host = session.Host;
+            Item item = UI.UIActionsTests.ItemWithId(8);
+            Vector3 p = Main.Camera.WorldToScreenPoint(item.HierarchyAABB.Center);
+            Vector3 start = CameraTransform.position;
+
+            foreach (string shortcut in new[] { "key Space", "mouse 960 540 click 1" })
+            {
+                host.Do("mouse 960 540");
+                host.Do(shortcut);
+                host.Do("mouse 1060 540");
+                Near(start, CameraTransform.position, shortcut);
+            }
+            host.Do("key Z");
+            host.Do("key V");
+            host.Do($"mouse {p.x} {p.y} down");
+            host.Do($"mouse {p.x} {p.y + 20}");
+            host.Do($"mouse {p.x} {p.y + 20} up");
+            Near(start, CameraTransform.position, "select tool");
+            Assert.Contains(item, SceneItems.Manipulations.SelectedNodes);
+        }
+
+        [Fact]
         public void ViewButtonsAndTransitionsMoveTheCameraOverFrames()
         {
             using var session = Open();

@@ -66,6 +66,11 @@ public class ManipulationsManager : MonoBehaviour
             {
                 CancelRuler();
             }
+            var cameraController = CameraController.Main as GuidelineCameraController;
+            if (cameraController != null)
+            {
+                cameraController.DisableAllCameraModes();
+            }
             m_manipMode = value;
             RefreshGizmos();
         }
