@@ -53,7 +53,7 @@ namespace Displayer.Tests.Commands
         }
 
         [Fact]
-        public void OutlinePointIsDraggedAndDeletedWithTheMouse()
+        public void OutlinePointIsDraggedWithTheMouseAndDeletedWithItsKey()
         {
             using var session = OpenEditable();
             ModeledPointOfSaleModifier modifier = CreateFloorPlan();
@@ -72,10 +72,12 @@ namespace Displayer.Tests.Commands
             History.Redo();
             Assert.Equal(first.x + 1, Position(outline, 0).x, 2);
 
-            Assert.True(UIMainController.Instance.TriggerAction(ActionName.Delete));
+            session.Host.Do("key Delete");
             Assert.Equal(3, outline.Controllers.Count);
             History.Undo();
             Assert.Equal(4, outline.Controllers.Count);
+            session.Host.Do("key P");
+            Assert.True(((GuidelineCameraController)CameraController.Main).PanCameraEnabled);
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

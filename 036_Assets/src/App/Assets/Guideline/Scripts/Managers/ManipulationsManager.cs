@@ -71,6 +71,14 @@ public class ManipulationsManager : MonoBehaviour
             {
                 cameraController.DisableAllCameraModes();
             }
+            if (value == ManipMode.ModifyItem)
+            {
+                InputController.Main.SetActiveInputMode("modifyItem");
+            }
+            else if (m_manipMode == ManipMode.ModifyItem)
+            {
+                InputController.Main.SetActiveInputMode("default");
+            }
             m_manipMode = value;
             RefreshGizmos();
         }
