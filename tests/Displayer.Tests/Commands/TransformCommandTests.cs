@@ -34,7 +34,7 @@ namespace Displayer.Tests.Commands
         }
 
         [Fact]
-        public void RotateRotateAxisScalePushPullAndPutToScaleAreUndoneAndRedone()
+        public void RotateRotateAxisScaleAndPutToScaleAreUndoneAndRedone()
         {
             using var session = OpenEditable();
             Item a = Add("a", Vector3.zero);
@@ -51,10 +51,25 @@ namespace Displayer.Tests.Commands
             DoUndoRedo<ScaleCommand>(() => Near(new Vector3(2, 1, 1), a.AssetLocalScale), () => Near(Vector3.one, a.AssetLocalScale), new Vector3(2, 1, 1));
             DoUndoRedo<PutToScaleCommand>(() => Near(new Vector3(3, 1.5f, 1.5f), a.AssetLocalScale), () => Near(new Vector3(2, 1, 1), a.AssetLocalScale),
                                           (Node)a, 1.5f);
-            DoUndoRedo<PushPullCommand>(() => Assert.True(a.Transform.position == Vector3.forward && a.AssetLocalScale == Vector3.one),
-                                        () => Assert.True(a.Transform.position == Vector3.zero && a.AssetLocalScale != Vector3.one),
-                                        a.Reference, Vector3.forward, Vector3.zero, Vector3.one);
-            Assert.True(PushPullGizmo.GetInstance().IsActive());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ScaleToolDragPullsAFaceOfTheItemUndoably()
+        {
+            using var session = OpenEditable();
+            Item item = UI.UIActionsTests.ItemWithId(8);
+            Vector3 bottom = item.GetAnchor(), extents = item.GetExtents();
+            Vector3 top = Camera.main.WorldToScreenPoint(item.GetCenter() + extents.y * Vector3.up);
+
+            session.Host.Do("key T");
+            session.Host.Do($"mouse {top.x} {top.y} down");
+            session.Host.Do($"mouse {top.x} {top.y + 40}");
+            session.Host.Do($"mouse {top.x} {top.y + 40} up");
+            Assert.True(item.GetExtents().y > extents.y + 0.1f, item.GetExtents().ToString());
+            Near(bottom, item.GetAnchor());
+            History.Undo();
+            Near(extents, item.GetExtents());
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

@@ -484,6 +484,10 @@ public class ManipulationsManager : MonoBehaviour
         }
 
         m_dragReferenceNode = node != null && m_selectedNodes.Contains(node) ? node as DragableNode : null;
+        if (m_manipMode == ManipMode.PushPull)
+        {
+            PushPullGizmo.GetInstance().BeginDrag(hover);
+        }
     }
 
     private void OnMouseDrag()
@@ -503,6 +507,10 @@ public class ManipulationsManager : MonoBehaviour
             {
                 DragMove();
             }
+        }
+        else if (m_manipMode == ManipMode.PushPull && PushPullGizmo.GetInstance().IsDragging())
+        {
+            PushPullGizmo.GetInstance().Drag(Input.mousePosition);
         }
     }
 
@@ -525,6 +533,10 @@ public class ManipulationsManager : MonoBehaviour
             {
                 CommandManager.GetInstance().SetCommand<RotateCommand>(angle, (Node)m_dragReferenceNode, SelectedNodes);
             }
+        }
+        else if (m_manipMode == ManipMode.PushPull && PushPullGizmo.GetInstance().IsDragging())
+        {
+            PushPullGizmo.GetInstance().EndDrag();
         }
         m_dragReferenceNode = null;
     }
