@@ -413,7 +413,9 @@ namespace ApiServer
             {
                 stored.Add(log);
             }
-            File.WriteAllText(file, stored.ToString(Formatting.None));
+            // Written aside then moved, so that a reader never sees a half-written file.
+            File.WriteAllText(file + ".tmp", stored.ToString(Formatting.None));
+            File.Move(file + ".tmp", file, true);
             return Answer.Json(new { count = logs.Count }, 201);
         }
 

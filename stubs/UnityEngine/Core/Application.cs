@@ -116,6 +116,7 @@ namespace UnityEngine
             targetFrameRate = -1;
             ExitCode = 0;
             wantsToQuit = null;
+            logMessageReceived = null;
             OpenedUrls.Clear();
         }
 

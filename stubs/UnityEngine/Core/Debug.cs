@@ -35,7 +35,7 @@ namespace UnityEngine
             {
                 Console.Error.WriteLine(stackTrace.Length > 0 ? line + "\n" + stackTrace : line);
             }
-            Application.Log(text, stackTrace, type);
+            Application.Log(text, stackTrace.Length > 0 || type != LogType.Error ? stackTrace : new System.Diagnostics.StackTrace(2).ToString(), type);
         }
     }
 }

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
+using Displayer.Tests.Display;
+using Displayer.Tests.Documents;
 using LogModules.LogSender;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -61,6 +64,23 @@ namespace Displayer.Tests.Network
 
             Assert.True(sent);
             Assert.Equal(2, StoredCount(session, "privates/logs/display3d/techlogs/gl-3d-1.json"));
+        }
+
+        /// <summary>The errors that a display run logs reach the backend as tech logs, with their level, message and stack.</summary>
+        [Fact]
+        public void DisplayRunSendsItsLoggedErrorsAsTechLogs()
+        {
+            using var session = DisplaySession.Open();
+            const string techLogsFile = "privates/logs/display3d/techlogs/gl-3d-1.json";
+            Logger.LogCritical("Scene lost");
+            DisplaySession.RunUntil(() => session.IsStored(techLogsFile) && DocumentSession.Stored(session, techLogsFile).Contains("Scene lost"));
+
+            var logs = JArray.Parse(DocumentSession.Stored(session, techLogsFile));
+            var loadError = logs.First(l => l["message"].ToString().Contains("Model3D could not be created"));
+            Assert.Equal(3, (int)loadError["level"]);
+            Assert.StartsWith("(" + AppVersion.Instance + ")", loadError["message"].ToString());
+            Assert.Contains("Logger.LogError", loadError["stackTrace"].ToString());
+            Assert.Equal(2, (int)logs.Last()["level"]);
         }
     }
 }

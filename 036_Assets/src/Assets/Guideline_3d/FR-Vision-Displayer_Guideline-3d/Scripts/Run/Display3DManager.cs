@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Zenject;
 
@@ -16,6 +17,12 @@ public abstract class Display3DManager : MonoBehaviour
     protected LazyInject<AuthenticationKeyFactory> _authKeyFactory;
     [Inject]
     protected DiContainer _container;
+    [Inject]
+    private LogFactory _logFactory;
+    [Inject]
+    private TechLogFactory _techLogFactory;
+    [Inject]
+    private LazyInject<LogModules.LogSender.ILogSender<ITechLog>> _techLogSender;
 
     protected ISessionInfo _sessionInfo;
 
@@ -52,6 +59,16 @@ public abstract class Display3DManager : MonoBehaviour
         if (HUDNoteV2Manager.Instance == null)
             InstantiateInjectedManager(m_hudNoteManagerName);
         Logger.Log("Managers instantiated\n", Logger.DebugMask.Managers);
+        Application.logMessageReceived += SendTechLog;
+    }
+
+    private void SendTechLog(string message, string stackTrace, LogType type)
+    {
+        if (type == LogType.Error || type == LogType.Assert || type == LogType.Exception)
+        {
+            var level = type == LogType.Exception || message.StartsWith("[CRITICAL]") ? LogLevel.CRITICAL : LogLevel.ERROR;
+            _techLogSender.Value.Enqueue(new List<ITechLog> { _techLogFactory.Create(_logFactory.Create(level, message, stackTrace)) });
+        }
     }
 
     protected GameObject InstantiateInjectedManager(string managerName)
