@@ -86,6 +86,25 @@ namespace Displayer.Tests.Documents
             Assert.Single(DocumentSession.Items().OfType<BayShelfItem>());
         }
 
+        /// <summary>A composite named by reference, not known yet, is loaded with its children and the scene ends loading.</summary>
+        [Theory]
+        [InlineData("composite-1")]
+        [InlineData("composite-2")]
+        public void CompositeNamedByReferenceIsLoadedWithItsChildren(string compositeId)
+        {
+            using var session = DisplaySession.Open();
+            string source = DocumentSession.Stored(session, "privates/guidelines/gl-3d-1/files/source");
+            DocumentSession.Store(session, "privates/guidelines/gl-3d-1/files/source", source.Replace("</Bay></children>",
+                "</Bay><Product internalId=\"17\" externalId=\"" + compositeId + "\" index=\"-1\" translate=\"20,0,0\" rotate=\"0,0,0\" scale=\"1,1,1\" /></children>"));
+
+            DocumentSession.Reopen(session);
+
+            var composite = DocumentSession.Items().OfType<Composite3dItem>().Single();
+            Assert.Equal(20f, composite.transform.position.x, 0);
+            Assert.Equal(2, composite.Children.Count);
+            Assert.All(composite.Children, child => Assert.InRange(child.transform.position.x, 19f, 21f));
+        }
+
         [Fact]
         public void SaveIsRefusedWhileOneIsRunning()
         {

@@ -514,6 +514,11 @@ public class DummyLibItem : Item
             }
         }
 
+        if (SceneManager.GetInstance().NodesToLoadCount > 0)
+        {
+            SceneManager.GetInstance().NodesToLoadCount--;
+        }
+
         // Notify here to let the root process know about the recursively loaded children grand grand..... items
         m_onLoadedCallback?.Invoke(loadInfo);
     }
