@@ -45,6 +45,8 @@ namespace Player
             {
                 LayerMask.SetLayerName(8 + i, ProjectLayers[i]);
             }
+            // The input manager enables the next input mode in its Update, before the scripts that read it.
+            EngineLoop.SetExecutionOrder(typeof(InputController), -100);
         }
 
         /// <summary>

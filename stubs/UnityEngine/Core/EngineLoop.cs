@@ -1,6 +1,7 @@
 // Stand-in for Unity's player loop: the scene's objects, one frame per Step, destruction at the end of the frame.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 
 namespace UnityEngine
@@ -12,6 +13,7 @@ namespace UnityEngine
         private static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         private static readonly List<(Object obj, float time)> s_PendingDestroy = new List<(Object, float)>();
         private static readonly FrameSynchronizationContext s_Context = new FrameSynchronizationContext();
+        private static readonly Dictionary<Type, int> s_ExecutionOrder = new Dictionary<Type, int>();
 
         /// <summary>Exceptions thrown by scripts' callbacks and coroutines (logged, as Unity does, and kept here).</summary>
         public static List<Exception> Exceptions { get; } = new List<Exception>();
@@ -26,7 +28,7 @@ namespace UnityEngine
             try
             {
                 Time.BeginFrame();
-                foreach (MonoBehaviour behaviour in s_Behaviours.ToArray())
+                foreach (MonoBehaviour behaviour in Ordered())
                 {
                     if (behaviour.m_OnEnableCalled && !behaviour.m_Started && !behaviour.m_Destroyed)
                     {
@@ -99,6 +101,12 @@ namespace UnityEngine
             Application.Reset();
             Resources.Reset();
         }
+
+        /// <summary>Unity's script execution order (a project setting, set by the host): lower orders run first, the default is 0.</summary>
+        public static void SetExecutionOrder(Type type, int order) => s_ExecutionOrder[type] = order;
+
+        private static MonoBehaviour[] Ordered() =>
+            s_Behaviours.OrderBy(b => s_ExecutionOrder.TryGetValue(b.GetType(), out int order) ? order : 0).ToArray();
 
         internal static void ReportException(Exception e)
         {
@@ -179,7 +187,7 @@ namespace UnityEngine
 
         internal static void CallAll(string methodName)
         {
-            foreach (MonoBehaviour behaviour in s_Behaviours.ToArray())
+            foreach (MonoBehaviour behaviour in Ordered())
             {
                 bool running = behaviour.m_OnEnableCalled && !behaviour.m_Destroyed;
                 if (running && (behaviour.m_Started || methodName == "OnApplicationQuit"))

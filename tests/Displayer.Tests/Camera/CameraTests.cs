@@ -168,6 +168,20 @@ namespace Displayer.Tests.Cameras
             Near(Vector3.Lerp(start, target, 0.2f), CameraTransform.position, "zoom");
 
             Main.FocusOnScene(View.Front, false);
+            Main.FocusOnScene(View.Front, false);
+            host.Do("key V");
+            host.Do("mouse 960 540");
+            host.Do("mouse 960 540 down 1");
+            host.Do("frames 3");
+            host.Do("mouse 1060 540");
+            host.Do("mouse 1160 540");
+            host.Do("mouse 1160 540 up 1");
+            Near(20, Vector3.Angle(Vector3.forward, CameraTransform.forward), "right-button orbit", 0.5f);
+            Quaternion turned = CameraTransform.rotation;
+            host.Do("mouse 1260 540");
+            Assert.True(Quaternion.Angle(turned, CameraTransform.rotation) < 1e-3f, "still after the release");
+
+            Main.FocusOnScene(View.Front, false);
             host.Do("key LeftShift+W");
             Vector3 walkStart = CameraTransform.position;
             host.Do("key UpArrow");
@@ -198,6 +212,26 @@ namespace Displayer.Tests.Cameras
             host.Do($"mouse {p.x} {p.y + 20} up");
             Near(start, CameraTransform.position, "select tool");
             Assert.Contains(item, SceneItems.Manipulations.SelectedNodes);
+
+            // the move tool drags the item; the camera tools leave the mouse to the camera: a drag over it pans, a click selects nothing
+            Vector3 itemAt = item.transform.position;
+            host.Do("key M");
+            host.Do($"mouse {p.x} {p.y} down");
+            host.Do($"mouse {p.x + 60} {p.y}");
+            host.Do($"mouse {p.x + 60} {p.y} up");
+            Assert.NotEqual(itemAt, item.transform.position);
+            itemAt = item.transform.position;
+            p = Main.Camera.WorldToScreenPoint(item.HierarchyAABB.Center);
+            host.Do("key P");
+            host.Do($"mouse {p.x} {p.y} down");
+            host.Do($"mouse {p.x + 60} {p.y}");
+            host.Do($"mouse {p.x + 60} {p.y} up");
+            Near(new Vector3(p.x + 60, p.y, 0), Vector3.Scale(Main.Camera.WorldToScreenPoint(item.HierarchyAABB.Center), new Vector3(1, 1, 0)), "pan over an item", 0.5f);
+            Near(itemAt, item.transform.position, "item under the pan");
+            Vector3 q = Main.Camera.WorldToScreenPoint(UI.UIActionsTests.ItemWithId(7).HierarchyAABB.Center);
+            host.Do("key O");
+            host.Do($"mouse {q.x} {q.y} click");
+            Assert.Equal(new List<Node> { item }, SceneItems.Manipulations.SelectedNodes);
         }
 
         [Fact]

@@ -401,7 +401,9 @@ public class ManipulationsManager : MonoBehaviour
 
     private void Update()
     {
-        if (CommandManager.GetInstance() == null || m_manipMode == ManipMode.ModifyItem)
+        var cameraController = CameraController.Main as GuidelineCameraController;
+        if (CommandManager.GetInstance() == null || m_manipMode == ManipMode.ModifyItem
+            || (cameraController != null && cameraController.AnyCameraModeEnabled))
         {
             return;
         }
