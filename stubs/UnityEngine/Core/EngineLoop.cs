@@ -1,7 +1,6 @@
 // Stand-in for Unity's player loop: the scene's objects, one frame per Step, destruction at the end of the frame.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 
 namespace UnityEngine
@@ -28,7 +27,7 @@ namespace UnityEngine
             try
             {
                 Time.BeginFrame();
-                foreach (MonoBehaviour behaviour in Ordered())
+                foreach (MonoBehaviour behaviour in s_Behaviours.ToArray())
                 {
                     if (behaviour.m_OnEnableCalled && !behaviour.m_Started && !behaviour.m_Destroyed)
                     {
@@ -105,8 +104,14 @@ namespace UnityEngine
         /// <summary>Unity's script execution order (a project setting, set by the host): lower orders run first, the default is 0.</summary>
         public static void SetExecutionOrder(Type type, int order) => s_ExecutionOrder[type] = order;
 
-        private static MonoBehaviour[] Ordered() =>
-            s_Behaviours.OrderBy(b => s_ExecutionOrder.TryGetValue(b.GetType(), out int order) ? order : 0).ToArray();
+        private static int ExecutionOrder(MonoBehaviour behaviour) => s_ExecutionOrder.TryGetValue(behaviour.GetType(), out int order) ? order : 0;
+
+        /// <summary>Keeps the behaviours in execution order, each after those registered before it with the same order.</summary>
+        private static void AddBehaviour(MonoBehaviour behaviour)
+        {
+            int order = ExecutionOrder(behaviour);
+            s_Behaviours.Insert(s_Behaviours.FindLastIndex(b => ExecutionOrder(b) <= order) + 1, behaviour);
+        }
 
         internal static void ReportException(Exception e)
         {
@@ -116,7 +121,7 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => s_Objects.Add(go);
 
-        internal static void Register(MonoBehaviour behaviour) => s_Behaviours.Add(behaviour);
+        internal static void Register(MonoBehaviour behaviour) => AddBehaviour(behaviour);
 
         internal static GameObject[] SceneObjects() => s_Objects.FindAll(o => o.m_InScene && !o.m_Destroyed).ToArray();
 
@@ -178,7 +183,7 @@ namespace UnityEngine
                 {
                     if (component is MonoBehaviour behaviour)
                     {
-                        s_Behaviours.Add(behaviour);
+                        AddBehaviour(behaviour);
                     }
                 }
             }
@@ -187,7 +192,7 @@ namespace UnityEngine
 
         internal static void CallAll(string methodName)
         {
-            foreach (MonoBehaviour behaviour in Ordered())
+            foreach (MonoBehaviour behaviour in s_Behaviours.ToArray())
             {
                 bool running = behaviour.m_OnEnableCalled && !behaviour.m_Destroyed;
                 if (running && (behaviour.m_Started || methodName == "OnApplicationQuit"))
