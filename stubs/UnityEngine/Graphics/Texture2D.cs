@@ -72,7 +72,7 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>Reads from the active render target; nothing is drawn, so the read area becomes blank.</summary>
+        /// <summary>Reads from the active render target; nothing is drawn, so the read area becomes blank (opaque in a format without alpha).</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
             int w = (int)source.width;
@@ -83,7 +83,7 @@ namespace UnityEngine
                 {
                     if (x >= 0 && y >= 0)
                     {
-                        m_pixels[y * width + x] = new Color32(0, 0, 0, 0);
+                        m_pixels[y * width + x] = new Color32(0, 0, 0, format == TextureFormat.RGB24 ? (byte)255 : (byte)0);
                     }
                 }
             }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -16,17 +15,21 @@ namespace Displayer.Tests.Screenshoter
         private static string GuidelineDocumentSettings(string type) => "\"GuidelineDocumentSettings\":{\"Item\":{\"Id\":\"gl-3d-1\",\"ImageSize\":\"400,300\","
             + "\"ImagePpi\":\"150\",\"Type\":\"" + type + "\",\"Orientation\":\"Front\"}}";
 
-        [Fact]
-        public void CompositeThumbnailsAreShotOneImagePerCameraSetting()
+        /// <summary>The Telreno context shoots on a transparent background.</summary>
+        [Theory]
+        [InlineData(false, 255)]
+        [InlineData(true, 0)]
+        public void CompositeThumbnailsAreShotOneImagePerCameraSetting(bool telreno, int alpha)
         {
             using var run = new ScreenshoterRun();
-            int exitCode = run.Run("CompositeThumbnails", "\"ThumbnailSettings\":{\"Item\":{\"Id\":\"composite-1\",\"ImageSize\":\"320,240\",\"ImagePpi\":\"72\","
+            int exitCode = run.Run("CompositeThumbnails", "\"ThumbnailSettings\":{\"Telreno\":" + (telreno ? "true" : "false") + ",\"Item\":{\"Id\":\"composite-1\",\"ImageSize\":\"320,240\",\"ImagePpi\":\"72\","
                 + "\"CamSettings\":[{\"FileName\":\"thumbs/front.png\"},{\"FileName\":\"thumbs/côté\"}]}}");
 
             Assert.Equal(ScreenshoterManager.EXIT_SUCCESS, exitCode);
             var image = new Texture2D(2, 2);
             image.LoadImage(File.ReadAllBytes(Path.Combine(run.Folder, "thumbs", "front.png")));
             Assert.Equal((320, 240), (image.width, image.height));
+            Assert.Equal(alpha, image.GetPixels32()[0].a);
             Assert.True(File.Exists(Path.Combine(run.Folder, "thumbs", "cote.png")));
         }
 
@@ -60,23 +63,33 @@ namespace Displayer.Tests.Screenshoter
             string image = Assert.Single(Directory.GetFiles(Path.Combine(run.Folder, "screenshots")));
             Assert.Equal("2-bayView.png", Path.GetFileName(image));
             var texture = new Texture2D(2, 2);
-            bool Trimmed()
+            Assert.True(texture.LoadImage(File.ReadAllBytes(image)) && texture.width < 400, "trimmed when the job ends");
+        }
+
+        [Fact]
+        public void GuidelineFixturesJobFailsWhenTheTrimFails()
+        {
+            string path = Environment.GetEnvironmentVariable("PATH");
+            using var run = new ScreenshoterRun();
+            string tools = Directory.CreateDirectory(Path.Combine(run.Folder, "tools")).FullName;
+            File.WriteAllText(Path.Combine(tools, "magick"), "#!/bin/sh\nexit 1\n");
+            File.SetUnixFileMode(Path.Combine(tools, "magick"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+            Environment.SetEnvironmentVariable("PATH", tools + Path.PathSeparator + path);
+            try
             {
-                try
-                {
-                    return texture.LoadImage(File.ReadAllBytes(image)) && texture.width < 400;
-                }
-                catch (Exception)
-                {
-                    return false;
-                }
+                Assert.Equal(ScreenshoterManager.EXIT_JOB_FAILED, run.Run("GuidelineDocument", GuidelineDocumentSettings("Fixtures")));
             }
-            Assert.True(SpinWait.SpinUntil(Trimmed, 10000));
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
         }
 
         [Theory]
         [InlineData("\"ImageSize\":\"320,240\",\"CamSettings\":[]", ScreenshoterManager.EXIT_JOB_FAILED)]
         [InlineData("\"ImageSize\":\"0,240\",\"CamSettings\":[{\"FileName\":\"front.png\"}]", ScreenshoterManager.EXIT_JOB_FAILED)]
+        [InlineData("\"ImageSize\":\"320,240\",\"CamSettings\":[{\"FileName\":\"\"}]", ScreenshoterManager.EXIT_JOB_FAILED)]
+        [InlineData("\"ImageSize\":\"320\",\"CamSettings\":[{\"FileName\":\"front.png\"}]", ScreenshoterManager.EXIT_JOB_FAILED)]
         [InlineData(null, ScreenshoterManager.EXIT_INVALID_JOB)]
         public void InvalidJobIsRefusedWithItsResultCode(string item, int expectedCode)
         {
@@ -85,6 +98,7 @@ namespace Displayer.Tests.Screenshoter
 
             Assert.Equal(expectedCode, run.Run("CompositeThumbnails", settings));
             Assert.Empty(Directory.GetFiles(run.Folder, "*.png", SearchOption.AllDirectories));
+            Assert.DoesNotContain(run.Log, message => message.StartsWith("Screenshoter job failed") && message.Contains("Exception"));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Player;
 using UnityEngine;
@@ -12,6 +13,7 @@ namespace Displayer.Tests.Screenshoter
     {
         public ApiServer.ApiServer Server { get; } = new ApiServer.ApiServer();
         public string Folder { get; } = Path.Combine(Path.GetTempPath(), "screenshoter-" + Guid.NewGuid().ToString("N"));
+        public List<string> Log { get; } = new List<string>();
 
         public ScreenshoterRun()
         {
@@ -25,7 +27,9 @@ namespace Displayer.Tests.Screenshoter
             string jobFile = Path.Combine(Folder, "job.json");
             File.WriteAllText(jobFile, "{\"ApiVersion\":\"1\",\"ApiUrl\":\"" + Server.Url + "\",\"InstanceName\":\"demo\",\"ClientBaseUrl\":\"" + Server.Url
                 + "/client\",\"UserEmail\":\"jane.doe@example.com\",\"Pwd\":\"" + password + "\",\"Type\":\"" + type + "\"," + settings + "}");
-            new Host().StartScreenshoter(jobFile);
+            var host = new Host();
+            Application.logMessageReceived += (message, stack, type) => Log.Add(message);
+            host.StartScreenshoter(jobFile);
             if (!EngineLoop.RunUntil(() => Application.HasQuit, 3000))
             {
                 throw new TimeoutException("The job did not end; exceptions: " + string.Join("\n", EngineLoop.Exceptions));

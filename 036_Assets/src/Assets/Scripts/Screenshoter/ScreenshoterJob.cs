@@ -28,7 +28,7 @@ namespace LORREDOR.Screenshoter
 			m_cameraController.ResetSceneOrthoSize();
 		}
 
-		protected void Initialize(IJobSettings settings, Action<bool, string> onDoneCallback)
+		protected bool Initialize(IJobSettings settings, Action<bool, string> onDoneCallback)
 		{
 			IItemModel item = settings.CurrentItem;
 			UpdateWithDefaultTimeout();
@@ -40,10 +40,12 @@ namespace LORREDOR.Screenshoter
 			if (!AreCamSettingsValid())
 			{
 				OnScreenshotDone(false, "Camera settings parameter is empty\n");
+				return false;
 			}
 			else if (!HasValidFilenamePath())
 			{
 				OnScreenshotDone(false, "An empty/null filename have been found\n");
+				return false;
 			}
 
 			InitImagesPaths();
@@ -58,6 +60,7 @@ namespace LORREDOR.Screenshoter
 				OnScreenshotDone(false, $"{nameof(ScreenshoterJob)}.{nameof(Initialize)}(): error while creating output path: {e.Message}");
 			}
 			m_currentRenderIndex = 0;
+			return true;
 		}
 
 		protected void SetupRender()
@@ -178,7 +181,7 @@ namespace LORREDOR.Screenshoter
 			{
 				string[] tab = item.ImageSize.Split(',');
 				int.TryParse(tab[0], out w);
-				int.TryParse(tab[1], out h);
+				int.TryParse(tab.ElementAtOrDefault(1), out h);
 			}
 
 			ImageWidth = w;

@@ -13,7 +13,10 @@ namespace LORREDOR.Screenshoter.Job
 
 		public CompositeThumbnailsScreenshoterJob(IJobSettings settings, Action<bool, string> onDoneCallback)
 		{
-			Initialize(settings, onDoneCallback);
+			if (!Initialize(settings, onDoneCallback))
+			{
+				return;
+			}
 			m_shoots = m_iCamSettings.ConvertAll(o => (ThumbnailSettings.ShootProperties)o);
 			SetupRender();
 		}
@@ -52,7 +55,7 @@ namespace LORREDOR.Screenshoter.Job
 
 		protected override void Shoot()
 		{
-			m_cameraController.TakeScreenshot(ImageWidth, ImageHeight, m_imagesPath[m_currentRenderIndex], false, OnScreenshotDone);
+			m_cameraController.TakeScreenshot(ImageWidth, ImageHeight, m_imagesPath[m_currentRenderIndex], m_preserveAlpha, OnScreenshotDone);
 		}
 
 		private void PrepareTelrenoModule()

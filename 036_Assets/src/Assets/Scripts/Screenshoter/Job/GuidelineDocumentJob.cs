@@ -90,8 +90,10 @@ namespace LORREDOR.Screenshoter.Job
                 SceneManager.GetInstance().IsFloorVisible = false;
             }
 
-            Initialize(settings, onDoneCallback);
-            SetupRender();
+            if (Initialize(settings, onDoneCallback))
+            {
+                SetupRender();
+            }
         }
 
         protected override bool AreCamSettingsValid()
@@ -186,7 +188,13 @@ namespace LORREDOR.Screenshoter.Job
                 CreateNoWindow = true,
                 UseShellExecute = false
             };
-            new Process { StartInfo = startInfo }.Start();
+            using var process = new Process { StartInfo = startInfo };
+            process.Start();
+            process.WaitForExit();
+            if (process.ExitCode != 0)
+            {
+                throw new Exception("magick exited with code " + process.ExitCode);
+            }
         }
 
         protected override void Shoot()
