@@ -159,6 +159,11 @@ namespace Displayer.Tests.Cameras
             host.Do("mouse 1060 600");
             host.Do("mouse 1060 600 up");
             Near(new Vector3(1060, 600, 0), Vector3.Scale(Main.Camera.WorldToScreenPoint(target), new Vector3(1, 1, 0)), "pan", 0.5f);
+            Vector3 panned = CameraTransform.position;
+            host.Do("mouse 5 5 down");
+            host.Do("mouse 105 5");
+            host.Do("mouse 105 5 up");
+            Near(panned, CameraTransform.position, "pan started over nothing");
 
             Main.FocusOnScene(View.Front, false);
             host.Do("key Z");
@@ -256,6 +261,9 @@ namespace Displayer.Tests.Cameras
             Near(Vector3.one, CameraTransform.position, "end");
             Near(30, Main.HorizontalFov, "fov");
             Near(0.5f, Main.Camera.nearClipPlane, "near");
+            Main.TransitionTo(Vector3.zero, Quaternion.identity, 45, 0.3f, 0);
+            Near(45, Main.HorizontalFov, "fov at once");
+            Near(0.3f, Main.Camera.nearClipPlane, "near at once");
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -290,6 +298,15 @@ namespace Displayer.Tests.Cameras
             Near(new Vector3(2, 0, 2), CameraTransform.position, "end");
             Near(40, Main.HorizontalFov, "fov");
             Near(0.2f, Main.Camera.nearClipPlane, "near");
+
+            // a waypoint turned in pitch only: the camera turns towards it over frames
+            history.Do(new AddCameraWayPointCommand(3, "d", new Vector3(2, 0, 2), new Vector3(30, 90, 0), 40, 0.2f));
+            Main.AnimCameraEnabled = false;
+            Main.Selected = Main.GetAnimWayPoint(3);
+            Main.AnimCameraEnabled = true;
+            session.Host.Do("frames 60");
+            float turned = Quaternion.Angle(Quaternion.Euler(0, 90, 0), CameraTransform.rotation);
+            Assert.True(turned > 0 && turned < 30, "pitch turned " + turned);
             Assert.Empty(EngineLoop.Exceptions);
         }
 

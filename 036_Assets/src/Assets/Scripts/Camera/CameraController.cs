@@ -211,9 +211,6 @@ public class CameraController : MonoBehaviour
         m_transform = transform;
         m_camera = GetComponent<Camera>();
 
-        // Reset field of view
-        SetStandardView(false);
-
         UIMainController.RealScreenWidth = screenWidth = Screen.width;
         UIMainController.RealScreenHeight = screenHeight = Screen.height;
 
@@ -222,6 +219,9 @@ public class CameraController : MonoBehaviour
             Logger.LogError("Unable to find Camera component!\n");
             return;
         }
+
+        // Reset field of view
+        SetStandardView(false);
 
         if (m_cameraControllers == null)
         {
@@ -483,6 +483,8 @@ public class CameraController : MonoBehaviour
         {
             m_transform.position = end.position;
             m_transform.rotation = end.rotation;
+            HorizontalFov = end.fov;
+            m_camera.nearClipPlane = end.nearClipPlane;
         }
 
 
@@ -803,6 +805,11 @@ public class CameraController : MonoBehaviour
                     {
                         dist = tmp;
                     }
+                }
+
+                if (isTelrenoContext)
+                {
+                    center = m_transform.TransformPoint(center);
                 }
 
                 CameraWayPoint beginWaypoint = new CameraWayPoint(string.Empty, m_transform.position, m_transform.rotation, HorizontalFov, m_camera.nearClipPlane);

@@ -217,7 +217,7 @@ public class AnimCameraMode : CameraMode
 
         if (cameraYDelta < m_slowDownAngularDelta)
             cameraDestForwardAlignmentSpeed = UnityEngine.Mathf.Lerp(
-                m_minCameraAngularSpeed, m_maxCameraAngularSpeed, cameraYDelta / absCameraYDelta);
+                m_minCameraAngularSpeed, m_maxCameraAngularSpeed, cameraYDelta / m_slowDownAngularDelta);
 
         float finalAngularSpeed = UnityEngine.Mathf.Min(cameraAngularSpeed, cameraDestForwardAlignmentSpeed);
 

@@ -8,12 +8,12 @@ public class PanCameraMode : CameraMode
 
     public override void Enable()
     {
-        base.Enable();
-
         PickInfo mouseHoveredPickInfo = ManipulationsManager.GetInstance().GetMouseHoverPickInfo();
 
         if (mouseHoveredPickInfo.collider != null)
         {
+            base.Enable();
+
             m_pickedPointWorldPos = mouseHoveredPickInfo.pickPoint;
 
             m_pickedPointToCameraPlaneDist = UnityEngine.Vector3.Dot(
