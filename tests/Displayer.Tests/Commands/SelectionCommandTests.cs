@@ -46,6 +46,28 @@ namespace Displayer.Tests.Commands
         }
 
         [Fact]
+        public void AltDragThatCannotCloneIsNotRetriedEveryFrame()
+        {
+            using var session = OpenEditable();
+            Item item = ItemWithId(8);
+            Node shelf = item.Parent;
+            int childCount = shelf.Children.Count;
+            Vector3 p = ScreenPointOf(item);
+
+            session.Host.Do("key M");
+            session.Host.Do($"mouse {p.x} {p.y} click");
+            History.BlockCommandsAlteringScene = true;
+            Input.SetKey(KeyCode.LeftAlt, true);
+            session.Host.Do($"mouse {p.x} {p.y} down");
+            session.Host.Do($"mouse {p.x + 10} {p.y}");
+            session.Host.Do($"mouse {p.x + 30} {p.y}");
+            session.Host.Do($"mouse {p.x + 60} {p.y}");
+            session.Host.Do($"mouse {p.x + 60} {p.y} up");
+            Input.SetKey(KeyCode.LeftAlt, false);
+            Assert.InRange(shelf.Children.Count, childCount, childCount + 1);
+        }
+
+        [Fact]
         public void HiddenItemIsNotPickedByTheMouse()
         {
             using var session = OpenEditable();

@@ -552,6 +552,7 @@ public class ManipulationsManager : MonoBehaviour
             int referenceIndex = m_selectedNodes.IndexOf(m_dragReferenceNode);
             if (!CloneSelection())
             {
+                m_dragReferenceNode = null;
                 return;
             }
             m_dragReferenceNode = m_clonedSelection[Mathf.Max(0, referenceIndex)].Node as DragableNode;
@@ -573,6 +574,7 @@ public class ManipulationsManager : MonoBehaviour
         if (!m_isDragEnabled)
         {
             EndDrag(false);
+            m_dragReferenceNode = null;
         }
     }
 
