@@ -53,6 +53,21 @@ namespace Displayer.Tests.Commands
         }
 
         [Fact]
+        public void DrawnOutlineClosesOnAClickOnItsFirstPoint()
+        {
+            using var session = OpenEditable();
+            ModeledPointOfSaleModifier modifier = CreateFloorPlan();
+            Transform floor = Manipulations.CurrentModifiedItem.AssetTransform;
+            UIMainController.Instance.editMode.SetValueAndForceEvents(EditMode.DrawOutline);
+            foreach (Vector3 local in new[] { Vector3.zero, Vector3.right, new Vector3(1, 0, 1), Vector3.zero })
+            {
+                Vector3 p = CameraController.Main.Camera.WorldToScreenPoint(floor.TransformPoint(local));
+                session.Host.Do($"mouse {p.x} {p.y} click");
+            }
+            Assert.Equal(3, Assert.Single(modifier.ControlOutlines).Controllers.Count);
+        }
+
+        [Fact]
         public void OutlinePointIsDraggedWithTheMouseAndDeletedWithItsKey()
         {
             using var session = OpenEditable();

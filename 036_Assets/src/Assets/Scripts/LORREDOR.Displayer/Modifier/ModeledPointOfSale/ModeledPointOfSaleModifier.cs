@@ -354,7 +354,7 @@ namespace LORREDOR.Displayer.Modifier
 				if (!onPlane)
 					return;
 				Vector3 localPoint = m_parent.InverseTransformPoint(planePoint);
-				if (m_drawnPoints.Count >= 3 && (camera.WorldToScreenPoint(m_parent.TransformPoint(m_drawnPoints[0])) - Input.mousePosition).magnitude < PickPixelDistance)
+				if (m_drawnPoints.Count >= 3 && ((Vector2)camera.WorldToScreenPoint(m_parent.TransformPoint(m_drawnPoints[0])) - (Vector2)Input.mousePosition).magnitude < PickPixelDistance)
 				{
 					AddOutline(new List<Vector3>(m_drawnPoints));
 					SetDefaultMode();
