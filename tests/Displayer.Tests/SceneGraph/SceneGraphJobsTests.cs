@@ -63,6 +63,23 @@ namespace Displayer.Tests.SceneGraph
         }
 
         [Fact]
+        public void SnapColliderOfAHiddenNodeShownWhileManipulatedGetsItsLayerBack()
+        {
+            using var s = new SceneGraphScene();
+            var shelf = s.Item(s.Root, Vector3.zero, Vector3.one);
+            var snapCollider = new GameObject("pivot").AddComponent<PivotSnapCollider>();
+            snapCollider.transform.SetParent(shelf.AssetTransform, false);
+            shelf.AssetTransform.GetComponent<Pickable>().RegisterSnapColliderWithCollider(snapCollider);
+
+            shelf.IsVisible = false;
+            shelf.IgnoreRayCastInternal(true);
+            shelf.IsVisible = true;
+            Assert.Equal(LayerDefines.camRaycastInvisible, snapCollider.gameObject.layer);
+            shelf.IgnoreRayCastInternal(false);
+            Assert.Equal(LayerDefines.snapCollider, snapCollider.gameObject.layer);
+        }
+
+        [Fact]
         public void UpdatesTheBoundsOfAHierarchyAfterAMove()
         {
             using var s = new SceneGraphScene();

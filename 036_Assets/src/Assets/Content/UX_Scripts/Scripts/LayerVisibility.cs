@@ -44,7 +44,7 @@ public class LayerVisibility : MonoBehaviour
 		{
 			Logger.LogError("Unhandled layer : " + LayerMask.LayerToName(curGOLayer) + "\n");
 		}
-		if (curGOLayer != gameObject.layer)
+		if (curGOLayer != gameObject.layer && !IsInvisibleLayer(curGOLayer))
 		{
 			previousGOLayer = curGOLayer;
 		}
@@ -53,10 +53,10 @@ public class LayerVisibility : MonoBehaviour
 	public static void SetLayerRecursively(Transform t, int layer, Action<Transform, int> func = null)
 	{
 		t.gameObject.layer = layer;
+		if (func != null)
+			func(t, layer);
 		for(int i = 0; i < t.childCount; ++i)
 		{
-			if (func != null)
-				func(t, layer);
 			SetLayerRecursively(t.GetChild(i), layer, func);
 		}
 	}
