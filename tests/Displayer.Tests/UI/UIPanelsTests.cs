@@ -31,6 +31,7 @@ namespace Displayer.Tests.UI
             uiManager.LibraryItemHandler(Element<CatalogItem>("item-2", "product"));
             session.Host.Do("key Escape");
             Assert.Equal("default", InputController.Main.GetActiveInputModeName());
+            Assert.False(ManipulationsManager.GetInstance().EnableSnapColliderPicking);
 
             uiManager.LibraryItemHandler(Element<CatalogItem>("item-2", "product"));
             session.Host.Do("frames 2");

@@ -149,6 +149,7 @@ public class GuidelineUIManager : UIModeManager
         if (m_inputEventListener.GetInputEvent("cancelItemCreation"))
         {
             m_inputController.SetActiveInputMode("default");
+            m_manipulationManager.EnableSnapColliderPicking = false;
         }
 
         if (m_inputEventListener.GetInputEvent("importGuideline"))
