@@ -1,4 +1,6 @@
+using System.Reflection;
 using Displayer.Tests.Display;
+using Displayer.Tests.UI;
 using LORREDOR.Displayer.Commands;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Modifier;
@@ -65,6 +67,28 @@ namespace Displayer.Tests.Commands
                 session.Host.Do($"mouse {p.x} {p.y} click");
             }
             Assert.Equal(3, Assert.Single(modifier.ControlOutlines).Controllers.Count);
+        }
+
+        [Fact]
+        public void FloorPlanLeftAfterItsEditGivesTheSceneBackItsDeleteAndContextualBar()
+        {
+            using var session = OpenEditable();
+            CreateFloorPlan();
+            ModeledPointOfSaleItem floorPlan = Manipulations.CurrentModifiedItem;
+            var library = (LibraryController)UIMainController.Instance.LibraryController;
+            Assert.True(UIMainController.Instance.TriggerAction(ActionName.AddOutlineTemplate0));
+            library.Inspectable.Confirm();
+            Item other = UIActionsTests.ItemWithId(8);
+            Manipulations.Select(other);
+            Assert.True(UIMainController.Instance.TriggerAction(ActionName.Delete));
+            Assert.True(other.IsDeleted);
+
+            Manipulations.Select(floorPlan);
+            floorPlan.EnterModifyMode();
+            library.Inspectable.Confirm();
+            Manipulations.Select(null);
+            var bindings = (System.Collections.IDictionary)typeof(LibraryController).GetField("m_bindings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(library);
+            Assert.False(bindings.Contains(floorPlan));
         }
 
         [Fact]

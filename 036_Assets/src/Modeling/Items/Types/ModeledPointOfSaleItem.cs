@@ -131,6 +131,7 @@ public class ModeledPointOfSaleItem : Item
 	private void EndModify()
 	{
 		m_isInModifyMode = false;
+		m_manipulationManager.CurrentModifiedItem = null;
 		OnExitModify();
 
 		DestroyInspector();
@@ -171,7 +172,7 @@ public class ModeledPointOfSaleItem : Item
 		enabled = false;
 		m_modifier.IsEnabled = false;
 		
-		m_isSelected = false;
+		m_isSelected = m_manipulationManager.SelectedNodes.Contains(this);
 
 		if (m_modifier.ControlOutlines.Count == 0)
 		{
