@@ -108,7 +108,14 @@ public class ModeledPosUIMode : UIMode
 
     private void AddOutlineTemplate0()
     {
-        _modeledPosItem.AddPosTemplate();
+        if (_modeledPosItem != null)
+        {
+            _modeledPosItem.AddPosTemplate();
+        }
+        else
+        {
+            Logger.LogError("Unable to add outline template as modeled POS item is undefined\n");
+        }
     }
 
     private void DrawOutline()
