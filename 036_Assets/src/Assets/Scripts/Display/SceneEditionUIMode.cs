@@ -686,7 +686,8 @@ public class SceneEditionUIMode : UIMode
                 // unregister from the callback
                 SceneManager.GetInstance().RemoveOnGuidelineSavedCallback(afterSaveCallback);
 
-                afterSaveAction.Invoke();
+                if (success)
+                    afterSaveAction.Invoke();
             };
 
             var sceneManager = SceneManager.GetInstance();
