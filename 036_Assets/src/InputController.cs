@@ -218,7 +218,7 @@ public class InputController : MonoBehaviour
 					inputEventConfig.name = inputEvent.name;
 					inputEventConfig.eventType = inputEvent.eventType;
 					inputEventConfig.mouseButton = inputEvent.mouseButton;
-					inputEventConfig.keyComboChain = inputEvent.keyComboChain.ToString();
+					inputEventConfig.keyComboChain = inputEvent.keyComboChain != null ? inputEvent.keyComboChain.ToString() : inputEvent.key.ToString();
 					inputEventConfig.enableOverUI = inputEvent.enableOverUI.ToString();
 					inputEventConfig.requireRWAccess = inputEvent.requireRWAccess.ToString();
 					inputEventConfig.activeInCompositeMode = inputEvent.activeInCompositeMode.ToString();
@@ -238,7 +238,7 @@ public class InputController : MonoBehaviour
 	/// <param name="inputModeName">input mode name</param>
 	public void SetActiveInputMode(string inputModeName)
 	{
-		if (m_activeInputMode.m_name.Equals(inputModeName)) {
+		if (m_activeInputMode != null && m_activeInputMode.m_name.Equals(inputModeName)) {
 			return;
 		}
 		
@@ -279,7 +279,7 @@ public class InputController : MonoBehaviour
 	/// <returns>True if input mode is the active one</returns>
 	public bool IsInputModeActive(string inputModeName)
 	{
-		if (m_activeInputMode.m_name.Equals(inputModeName)) {
+		if (m_activeInputMode != null && m_activeInputMode.m_name.Equals(inputModeName)) {
 			return true;
 		}
 		return false;
@@ -293,7 +293,7 @@ public class InputController : MonoBehaviour
 	public InputMode GetInputMode(string inputModeName)
 	{
 		InputMode inputMode = null;
-		if (!m_inputModes.TryGetValue(inputModeName, out inputMode)) {
+		if (m_inputModes == null || !m_inputModes.TryGetValue(inputModeName, out inputMode)) {
 			Logger.LogError("Input mode : " + inputModeName + " does not exists!\n");
 		}
 		return inputMode;
