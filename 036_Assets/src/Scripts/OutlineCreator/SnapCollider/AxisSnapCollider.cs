@@ -16,7 +16,7 @@ public class AxisSnapCollider : SnapCollider
         base.Start();
 
         var collider = GetComponent<CustomMeshCollider>();
-        GetComponent<MeshFilter>().sharedMesh = collider.Mesh;
+        GetComponent<MeshFilter>().sharedMesh = collider != null ? collider.Mesh : null;
         var mat = new Material(GraphicsManager.GetInstance().m_transparentColorOverlayShader);
         mat.color = new Color(1, 0, 0, 0.3f);
         m_renderer = GetComponent<Renderer>();

@@ -81,6 +81,11 @@ public class TopEdgeSnapCollider : SnapCollider
             }
         }
 
+        if (snapSegment == null)
+        {
+            return false;
+        }
+
         effector.SetAnchor(closestPoint);
         
         Vector3 fromVector = effector.Transform.up;
