@@ -16,9 +16,8 @@ public class MeasurementManipulator : MonoBehaviour, IManipulatorRenderer, IMani
         {
             if (_label == null) {
                 _label = UIMainController.Instance.MeasureLabelController.Create();
+                _label.DrawInFront = true;
             }
-
-            _label.DrawInFront = true;
 
             return _label;
         }
@@ -57,7 +56,7 @@ public class MeasurementManipulator : MonoBehaviour, IManipulatorRenderer, IMani
 			Vector3 axis = Vector3.Cross(currentForward, desiredForward);
 			transform.Rotate(axis, angle, Space.World);
 		} else {
-			transform.Rotate(transform.up, 180.0f);
+			transform.Rotate(transform.up, 180.0f, Space.World);
 		}
 	}
 	
