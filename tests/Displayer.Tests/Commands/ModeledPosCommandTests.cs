@@ -1,4 +1,6 @@
+using System.Reflection;
 using Displayer.Tests.Display;
+using Displayer.Tests.UI;
 using LORREDOR.Displayer.Commands;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Modifier;
@@ -50,6 +52,43 @@ namespace Displayer.Tests.Commands
                                                            outline, 1);
             DoUndoRedo<RemoveManipulatorCommand>(() => Assert.Empty(modifier.ControlOutlines), () => Assert.Single(modifier.ControlOutlines), item, 0, outline);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void DrawnOutlineClosesOnAClickOnItsFirstPoint()
+        {
+            using var session = OpenEditable();
+            ModeledPointOfSaleModifier modifier = CreateFloorPlan();
+            Transform floor = Manipulations.CurrentModifiedItem.AssetTransform;
+            UIMainController.Instance.editMode.SetValueAndForceEvents(EditMode.DrawOutline);
+            foreach (Vector3 local in new[] { Vector3.zero, Vector3.right, new Vector3(1, 0, 1), Vector3.zero })
+            {
+                Vector3 p = CameraController.Main.Camera.WorldToScreenPoint(floor.TransformPoint(local));
+                session.Host.Do($"mouse {p.x} {p.y} click");
+            }
+            Assert.Equal(3, Assert.Single(modifier.ControlOutlines).Controllers.Count);
+        }
+
+        [Fact]
+        public void FloorPlanLeftAfterItsEditGivesTheSceneBackItsDeleteAndContextualBar()
+        {
+            using var session = OpenEditable();
+            CreateFloorPlan();
+            ModeledPointOfSaleItem floorPlan = Manipulations.CurrentModifiedItem;
+            var library = (LibraryController)UIMainController.Instance.LibraryController;
+            Assert.True(UIMainController.Instance.TriggerAction(ActionName.AddOutlineTemplate0));
+            library.Inspectable.Confirm();
+            Item other = UIActionsTests.ItemWithId(8);
+            Manipulations.Select(other);
+            Assert.True(UIMainController.Instance.TriggerAction(ActionName.Delete));
+            Assert.True(other.IsDeleted);
+
+            Manipulations.Select(floorPlan);
+            floorPlan.EnterModifyMode();
+            library.Inspectable.Confirm();
+            Manipulations.Select(null);
+            var bindings = (System.Collections.IDictionary)typeof(LibraryController).GetField("m_bindings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(library);
+            Assert.False(bindings.Contains(floorPlan));
         }
 
         [Fact]
