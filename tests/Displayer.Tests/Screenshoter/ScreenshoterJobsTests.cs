@@ -74,6 +74,19 @@ namespace Displayer.Tests.Screenshoter
             Assert.True(SpinWait.SpinUntil(Trimmed, 10000));
         }
 
+        /// <summary>A served facing that is no image is replaced by the default texture, and the items are still shot.</summary>
+        [Fact]
+        public void FacingThatIsNoImageIsShotWithTheDefaultTexture()
+        {
+            using var run = new ScreenshoterRun();
+            File.WriteAllText(Path.Combine(run.Server.WorkFolder, "files", "textures", "texture-1.png"), "not an image");
+            int exitCode = run.Run("CompositeThumbnails", "\"ThumbnailSettings\":{\"Item\":{\"Id\":\"composite-1\",\"ImageSize\":\"320,240\",\"ImagePpi\":\"72\","
+                + "\"CamSettings\":[{\"FileName\":\"front.png\"}]}}");
+
+            Assert.Equal(ScreenshoterManager.EXIT_SUCCESS, exitCode);
+            Assert.True(File.Exists(Path.Combine(run.Folder, "front.png")));
+        }
+
         [Theory]
         [InlineData("\"ImageSize\":\"320,240\",\"CamSettings\":[]", ScreenshoterManager.EXIT_JOB_FAILED)]
         [InlineData("\"ImageSize\":\"0,240\",\"CamSettings\":[{\"FileName\":\"front.png\"}]", ScreenshoterManager.EXIT_JOB_FAILED)]

@@ -768,7 +768,7 @@ public class AssetManager : MonoBehaviour
 			Logger.LogError("Error downloading texture : " + requestedTextureURL + "\n");
 		}
 
-		if (ScreenshoterManager.GetInstance() != null && (textureRetrieved.name.Length == 0 && textureRetrieved.width == 8 &&textureRetrieved.height == 8) || textureRetrieved == null)
+		if (textureRetrieved == null || ScreenshoterManager.GetInstance() != null && (textureRetrieved.name.Length == 0 && textureRetrieved.width == 8 &&textureRetrieved.height == 8))
 		{
 			Logger.LogError("Error downloading texture : " + requestedTextureURL + " replacing by default texture\n");
 			textureRetrieved = m_defaultTexture;
@@ -854,7 +854,7 @@ public class AssetManager : MonoBehaviour
 			Logger.LogError("Error downloading texture : " + requestedTextureURL + "\n");
 		}
 
-		if (ScreenshoterManager.GetInstance() != null && (textureRetrieved.name.Length == 0 && textureRetrieved.width == 8 &&textureRetrieved.height == 8) || textureRetrieved == null)
+		if (textureRetrieved == null || ScreenshoterManager.GetInstance() != null && (textureRetrieved.name.Length == 0 && textureRetrieved.width == 8 &&textureRetrieved.height == 8))
 		{
 			Logger.LogError("Error downloading texture : " + requestedTextureURL + " replacing by default texture\n");
 			textureRetrieved = m_defaultTexture;
