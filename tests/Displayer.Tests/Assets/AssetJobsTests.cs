@@ -43,6 +43,27 @@ namespace Displayer.Tests.Assets
             Assert.Equal(3, ld.GetReferencesCount());
         }
 
+        /// <summary>A texture already loaded and downloaded again for a new caller counts that caller's reference too.</summary>
+        [Fact]
+        public void TextureRequestedAgainOnceLoadedCountsTheNewCallersReference()
+        {
+            using var session = DisplaySession.Open();
+            var assets = AssetManager.GetInstance();
+            var url = session.Server.Url + "/files/textures/texture-1.png";
+            var received = new List<Texture2DResource>();
+            foreach (var request in new System.Action<string, string, System.Action<Texture2DResource, string>, bool, bool>[] { assets.RequestLDTexture, assets.RequestLDTexture, assets.RequestHDTexture, assets.RequestHDTexture })
+            {
+                int count = received.Count;
+                request("poster-1", url, (r, u) => received.Add(r), false, false);
+                DisplaySession.RunUntil(() => received.Count > count);
+            }
+
+            Assert.Same(received[0], received[1]);
+            Assert.Equal(2, received[0].GetReferencesCount());
+            Assert.Same(received[2], received[3]);
+            Assert.Equal(2, received[2].GetReferencesCount());
+        }
+
         [Fact]
         public void LoadsBayThemesBesideTheDefaultTheme()
         {

@@ -934,6 +934,7 @@ public class AssetManager : MonoBehaviour
 
 		Texture2DResource alreadyPresent;
 		m_loadedTextures.TryGetValue(textureId, out alreadyPresent);
+		AddReferencesOnAlreadyPresent(alreadyPresent, texture, referencesCount, destroyable);
 
 		return alreadyPresent;
 	}
@@ -965,8 +966,27 @@ public class AssetManager : MonoBehaviour
 		Logger.LogError("HD Texture " + textureId + " is already registered!");
 		Texture2DResource alreadyPresent;
 		m_loadedHDTextures.TryGetValue(textureId, out alreadyPresent);
+		AddReferencesOnAlreadyPresent(alreadyPresent, texture, referencesCount, destroyable);
 
 		return alreadyPresent;
+	}
+
+	private void AddReferencesOnAlreadyPresent(Texture2DResource alreadyPresent, Texture2D texture, int referencesCount, bool destroyable)
+	{
+		if (alreadyPresent == null)
+		{
+			return;
+		}
+
+		for (var i = 0; i < referencesCount; ++i)
+		{
+			alreadyPresent.AddReference();
+		}
+
+		if (destroyable && texture != alreadyPresent.texture)
+		{
+			Destroy(texture);
+		}
 	}
 
 	private void ProcessRequestedLibEntries()
