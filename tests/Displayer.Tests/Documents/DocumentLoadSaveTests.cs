@@ -38,6 +38,21 @@ namespace Displayer.Tests.Documents
             Assert.Single(bay.GetComponentsInChildren<BayShelfItem>());
         }
 
+        /// <summary>A bay side whose texture the backend doesn't know is drawn without it, and the 2D guideline ends loading.</summary>
+        [Fact]
+        public void BaySideWithAnUnknownTextureIsLoadedWithoutIt()
+        {
+            using var session = DisplaySession.Open("GuidelineId=gl-2d-1");
+            DocumentSession.Loaded(session);
+            string source = DocumentSession.Stored(session, "privates/guidelines/gl-2d-1/files/source");
+            DocumentSession.Store(session, "privates/guidelines/gl-2d-1/files/source", source.Replace("\"footerHeight\"", "\"leftSideWidth\":5,\"leftSideTextureId\":\"texture-gone\",\"footerHeight\""));
+
+            DocumentSession.Reopen(session);
+
+            var bay = DocumentSession.Items().OfType<BayItem>().Single();
+            Assert.True(bay.GetComponentsInChildren<BayLeftSideItem>().Single().IsLoaded);
+        }
+
         [Fact]
         public void CompositeIsLoaded()
         {

@@ -13,8 +13,10 @@ public class BayLeftSideItem : VisibleItem
             {
                 GetTexture(model.TextureId, (textureAsset, url) =>
                 {
-                    textureAsset.texture.wrapMode = TextureWrapMode.Repeat;
-                    Variant mainVariant = CreateLaidVariant(model.Size, model.Color, textureAsset.texture, model.TextureFillMode);
+                    Texture2D texture = textureAsset != null ? textureAsset.texture : null;
+                    if (texture != null)
+                        texture.wrapMode = TextureWrapMode.Repeat;
+                    Variant mainVariant = CreateLaidVariant(model.Size, model.Color, texture, model.TextureFillMode);
                     IVisualRepresentation visualRepresentation = new VisualRepresentation(new List<IVariant>() { mainVariant });
                     onVisualRepresentationCreated.Invoke(visualRepresentation);
                 });
