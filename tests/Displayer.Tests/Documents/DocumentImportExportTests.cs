@@ -60,8 +60,38 @@ namespace Displayer.Tests.Documents
             Assert.Equal(2, onShelf().Length);
         }
 
+        /// <summary>An import onto a mapped item that fails after a shelf was filled (the second bay's mapped shelf has no mesh) takes back the items it made.</summary>
+        [Fact]
+        public void Guideline2dImportFailingAfterAFilledShelfTakesBackItsItems()
+        {
+            using var session = DisplaySession.Open();
+            DocumentSession.Loaded(session);
+            var fixture = ImportWithASecondBay(session, ",\"shelves\":[{\"x\":0,\"y\":40,\"z\":0,\"width\":100,\"height\":2,\"depth\":40,\"products\":[{\"id\":\"item-1\",\"x\":10,\"y\":0,\"z\":0}]}]", false);
+
+            Assert.Empty(OnMappedShelves(fixture));
+        }
+
+        private static Item[] OnMappedShelves(Item fixture) => fixture.GetComponentsInChildren<Item>().Where(i => !i.IsDeleted && i.Model.GetExternalId().StartsWith("item-")).ToArray();
+
+        /// <summary>Imports gl-2d-1 with a second bay (its other fields given) onto a mapped item whose mapping has a second bay, its shelf with or without a mesh.</summary>
+        private static Item ImportWithASecondBay(DisplaySession session, string secondBayFields, bool withMesh)
+        {
+            string source = DocumentSession.Stored(session, "privates/guidelines/gl-2d-1/files/source");
+            DocumentSession.Store(session, "privates/guidelines/gl-2d-1/files/source", source.Replace("\"hooks\":[]}", "\"hooks\":[]},{\"x\":200,\"y\":0,\"z\":0,\"width\":100,\"height\":180,\"depth\":40" + secondBayFields + "}"));
+            var fixture = MappedItem(session, "shelf_0-0", mapping =>
+            {
+                var shelf = new GameObject("shelf_0-0", typeof(MeshFilter), typeof(MeshRenderer)).transform;
+                shelf.GetComponent<MeshFilter>().sharedMesh = withMesh ? new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one) } : null;
+                shelf.SetParent(new GameObject("bay_1").transform, false);
+                shelf.parent.SetParent(mapping, false);
+            });
+            CommandManager.GetInstance().SetCommand<Import2dGuidelineCommand>("gl-2d-1", Vector3.zero, Quaternion.identity, fixture);
+            Run(((Import2dGuidelineCommand)CommandManager.GetInstance().GetUndoStack().Last()).IsDone);
+            return fixture;
+        }
+
         /// <summary>A catalog item whose model carries the fixture software's mapping tree tag_g2dmapping/bay_0/shelf, dropped into the scene.</summary>
-        private static Item MappedItem(DisplaySession session, string shelfName)
+        private static Item MappedItem(DisplaySession session, string shelfName, Action<Transform> addToMapping = null)
         {
             DocumentSession.Store(session, "privates/catalog/items/fixture-3d-1.json", DocumentSession.Stored(session, "privates/catalog/items/item-2.json").Replace("\"item-2\"", "\"fixture-3d-1\""));
             LORREDOR.Displayer.Resources.LibEntry entry = null;
@@ -74,6 +104,7 @@ namespace Displayer.Tests.Documents
             shelf.SetParent(new GameObject("bay_0").transform, false);
             shelf.parent.SetParent(new GameObject("tag_g2dmapping").transform, false);
             shelf.parent.parent.SetParent(entry.VisualRepresentationSource.DefaultLaid.Transform, false);
+            addToMapping?.Invoke(shelf.parent.parent);
 
             Item created = null;
             var create = new CreateItemCommand("fixture-3d-1", false, null, new Vector3(20, 0, 0), Quaternion.identity, SceneManager.GetInstance().GetRootNode(), DropSnapType.Default, false);

@@ -187,10 +187,7 @@ public class Fixture3DItemsImporter
     {
         foreach (var loadedItem in _loadedItems.loadedNodes)
         {
-            if (loadedItem is BayItem)
-            {
-                loadedItem.DestroyRecursively(true);
-            }
+            loadedItem.DestroyRecursively(true);
         }
     }
 

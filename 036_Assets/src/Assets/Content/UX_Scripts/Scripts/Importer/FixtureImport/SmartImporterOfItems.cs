@@ -177,10 +177,7 @@ public class SmartImporterOfItems
     {
         foreach (var node in _loadedItems.loadedNodes)
         {
-            if (node is BayItem)
-            {
-                node.DestroyRecursively(true);
-            }
+            node.DestroyRecursively(true);
         }
     }
 
