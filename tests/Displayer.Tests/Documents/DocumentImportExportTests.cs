@@ -60,6 +60,19 @@ namespace Displayer.Tests.Documents
             Assert.Equal(2, onShelf().Length);
         }
 
+        /// <summary>A 2D guideline whose second bay has no shelves: the first bay's items are imported onto the mapped item, and undone.</summary>
+        [Fact]
+        public void Guideline2dWithABayWithoutShelvesIsImportedOntoAMappedItemAndUndone()
+        {
+            using var session = DisplaySession.Open();
+            DocumentSession.Loaded(session);
+            var fixture = ImportWithASecondBay(session, "", true);
+
+            Assert.Equal(2, OnMappedShelves(fixture).Length);
+            CommandManager.GetInstance().Undo();
+            Assert.Empty(OnMappedShelves(fixture));
+        }
+
         /// <summary>An import onto a mapped item that fails after a shelf was filled (the second bay's mapped shelf has no mesh) takes back the items it made.</summary>
         [Fact]
         public void Guideline2dImportFailingAfterAFilledShelfTakesBackItsItems()

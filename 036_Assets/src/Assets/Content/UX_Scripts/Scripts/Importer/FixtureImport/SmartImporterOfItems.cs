@@ -205,7 +205,7 @@ public class SmartImporterOfItems
                 continue;
             }
             var shelves3DWithIndex = bayMappingInfos.shelfMappingInfos;
-            var shelves2DWithIndex = Create2DShelvesIndexes(bay2D.Shelves);
+            var shelves2DWithIndex = Create2DShelvesIndexes(bay2D.Shelves ?? new List<Shelf2D>());
 
             foreach (var shelf2DWithIndex in shelves2DWithIndex)
             {
