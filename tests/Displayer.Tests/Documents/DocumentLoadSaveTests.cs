@@ -87,6 +87,22 @@ namespace Displayer.Tests.Documents
             Assert.Equal(saved, DocumentSession.Save(session));
         }
 
+        /// <summary>A 2D guideline item of the older format whose document has a bay with no parts beside a full one: it is broken into its bays, the empty one is dropped, and the scene ends loading.</summary>
+        [Fact]
+        public void Guideline2dItemWithAnEmptyBayIsBrokenIntoItsOtherBay()
+        {
+            using var session = DisplaySession.Open();
+            string source = DocumentSession.Stored(session, "privates/guidelines/gl-3d-1/files/source");
+            DocumentSession.Store(session, "privates/guidelines/gl-3d-1/files/source", source
+                .Replace("<globals>", "<globals><importedDocuments><list><document externalId=\"gl-2d-0\" index=\"0\" format=\"Guideline2D\"><Document><children><bay width=\"1000\" height=\"2000\" depth=\"400\"><parts><shelf width=\"1000\" height=\"20\" depth=\"400\" /></parts></bay><bay x=\"1000\" width=\"1000\" height=\"2000\" depth=\"400\" /></children></Document></document></list></importedDocuments>")
+                .Replace("<children><Bay ", "<children><Guideline internalId=\"9\" externalId=\"gl-2d-0\" index=\"0\" translate=\"-20,0,0\" rotate=\"0,0,0\" scale=\"1,1,1\" /><Bay "));
+
+            DocumentSession.Reopen(session);
+            session.Host.Do("frames 5");
+
+            Assert.Single(DocumentSession.Items().OfType<G2dItem>());
+        }
+
         [Fact]
         public void MalformedNodeIsSkippedWithTheRestLoaded()
         {

@@ -698,18 +698,21 @@ public class G2dItem : VisibleItem
 	{
 		g2dNode.AssetTransform = g2dNode.AssetTransform; //The children don't get positioned if the assetTransform is initialized afterwards
 
-		Bounds shelfZoneBounds = g2dNode.AssetTransform.GetHierarchicalBounds();
-		shelfZoneBounds.center = g2dNode.AssetTransform.InverseTransformPoint(shelfZoneBounds.center);
-		shelfZoneBounds.extents = new Vector3(shelfZoneBounds.extents.x, shelfZoneBounds.extents.y, shelfZoneBounds.extents.z + 0.05f);
-
-		List<Node> childrenCopy = ChildrenCopy;
-		for(int i = 0; i < childrenCopy.Count; ++i)
+		if (g2dNode.AssetTransform != null)
 		{
-			Node currenChild = childrenCopy[i];
+			Bounds shelfZoneBounds = g2dNode.AssetTransform.GetHierarchicalBounds();
+			shelfZoneBounds.center = g2dNode.AssetTransform.InverseTransformPoint(shelfZoneBounds.center);
+			shelfZoneBounds.extents = new Vector3(shelfZoneBounds.extents.x, shelfZoneBounds.extents.y, shelfZoneBounds.extents.z + 0.05f);
 
-			if (shelfZoneBounds.Contains(g2dNode.AssetTransform.InverseTransformPoint(currenChild.Transform.position)))
+			List<Node> childrenCopy = ChildrenCopy;
+			for(int i = 0; i < childrenCopy.Count; ++i)
 			{
-				currenChild.Parent = g2dNode;
+				Node currenChild = childrenCopy[i];
+
+				if (shelfZoneBounds.Contains(g2dNode.AssetTransform.InverseTransformPoint(currenChild.Transform.position)))
+				{
+					currenChild.Parent = g2dNode;
+				}
 			}
 		}
 		--_g2dBayItemsToLoad;
