@@ -129,6 +129,24 @@ namespace Displayer.Tests.Assets
             Assert.Contains(log, line => line.Contains("model-2 3D content is undefined!"));
         }
 
+        /// <summary>A model whose renderer has an empty material slot is built all the same.</summary>
+        [Fact]
+        public void ModelWithAnEmptyMaterialSlotIsBuilt()
+        {
+            using var session = DisplaySession.Open();
+            AssetBundle bundle = null;
+            DataLoadingManager.Instance.GetAssetBundle("model-3d-1", session.Server.Url + "/files/models/model-3d-1_unity5-4.assetbundle", "9470855044e65a3b2352b0e30df48026", (ab, url) => bundle = ab);
+            DisplaySession.RunUntil(() => bundle != null);
+            var renderer = bundle.LoadAsset<GameObject>("placeholder").GetComponent<MeshRenderer>();
+            renderer.sharedMaterials = new[] { renderer.sharedMaterial, null };
+
+            LibEntry entry = null;
+            AssetManager.GetInstance().RequestLibEntry("model-1", new ItemProvenance("gl-3d-1", ItemProvenanceType.Project), e => entry = e);
+            DisplaySession.RunUntil(() => entry != null);
+
+            Assert.NotNull(entry.VisualRepresentationSource?.DefaultLaid);
+        }
+
         private static void AssertSize(Vector3 expected, IVariant variant)
         {
             Assert.True((expected - variant.Size).magnitude < 1e-4f, expected + " expected, got " + variant.Size.ToString("F4"));

@@ -763,7 +763,7 @@ public class VisualRepresentationCreator
 			Material[] sharedMaterials = renderer.sharedMaterials;
 			foreach (Material material in sharedMaterials)
 			{
-				if (material.name.ToLower().StartsWith(prefix))
+				if (!(material == null) && material.name.ToLower().StartsWith(prefix))
 				{
 					materials.Add(material);
 				}
