@@ -11,7 +11,7 @@ public class AnimatedVariant : IAnimatedVariant, IVariant
 
     public string Id { get; }
 
-    public string Name { get; }
+    public string Name => _variant.Name;
 
     public Transform Transform => _variant.Transform;
 
