@@ -18,6 +18,7 @@ public class BayItemsCreator
     private BayProvenanceType _provenanceType;
     private ItemProvenance _itemsProvenance;
     private Document2D _document2D;
+    private List<Item> _preloadedItems = new List<Item>();
 
     public BayItemsCreator(string source, string provenanceId, BayProvenanceType provenanceType, Node parent, Vector3 worldOrigin, Quaternion commonRotation, Action<ItemLoadInfo> onItemLoadedCallback)
     {
@@ -42,12 +43,10 @@ public class BayItemsCreator
 
     public async Task Create()
     {
-        Item[] preloadItems = Array.Empty<Item>();
-
         try
         {
             // We preload all CatalogItems, so we get all necessary bounds before creating their visual representation.
-            preloadItems = await PreloadItems();
+            await PreloadItems();
 
             await CreateBays(parent: _parent, 
                              worldOrigin: _worldOrigin, 
@@ -60,7 +59,7 @@ public class BayItemsCreator
         }
         finally
         {
-            CleanPreloadNodes(preloadItems);
+            CleanPreloadNodes(_preloadedItems.ToArray());
         }
 
         _onItemLoadedCallback.Invoke(_loadedItems);
@@ -147,6 +146,7 @@ public class BayItemsCreator
             else
             {
                 itemLoadInfo.loadedItem.IsDeleted = true;
+                _preloadedItems.Add(itemLoadInfo.loadedItem);
                 taskCompletion.TrySetResult(itemLoadInfo.loadedItem);
             }
         });

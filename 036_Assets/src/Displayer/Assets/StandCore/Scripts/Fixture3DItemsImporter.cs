@@ -43,6 +43,7 @@ public class Fixture3DItemsImporter
     private ItemProvenance _itemsProvenance;
     private LORREDOR.Displayer.Items.ItemLoadInfo _loadedItems = new ItemLoadInfo(new List<Node>());
     private Document2D _document2D;
+    private List<Item> _preloadedItems = new List<Item>();
 
     public Fixture3DItemsImporter(string source, string guidelineId, Fixture3DItem parent, System.Action<ItemLoadInfo> onItemLoadedCallback)
     {
@@ -61,10 +62,9 @@ public class Fixture3DItemsImporter
     /// </summary>
     public async Task Import()
     {
-        Item[] preloadItems = System.Array.Empty<Item>();
         try
         {
-            preloadItems = await PreloadItems();
+            await PreloadItems();
             await CreateItems(_parent);
         }
         catch (Exception)
@@ -74,7 +74,7 @@ public class Fixture3DItemsImporter
         }
         finally
         {
-            CleanPreloadedItems(preloadItems);
+            CleanPreloadedItems(_preloadedItems.ToArray());
         }
 
         _onItemLoadedCallback(_loadedItems);
@@ -134,6 +134,7 @@ public class Fixture3DItemsImporter
                 return;
             }
             itemLoadInfo.loadedItem.IsDeleted = true;
+            _preloadedItems.Add(itemLoadInfo.loadedItem);
             taskCompletion.TrySetResult(itemLoadInfo.loadedItem);
         });
 

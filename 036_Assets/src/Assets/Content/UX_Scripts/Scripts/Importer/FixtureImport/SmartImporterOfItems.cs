@@ -24,6 +24,7 @@ public class SmartImporterOfItems
     
     // loaded items infos : needed to correctly clean loaded items in case of error during the process
     private ItemLoadInfo _loadedItems = new ItemLoadInfo(new List<Node>());
+    private List<Item> _preloadedItems = new List<Item>();
 
     // Internal class needed to handle robustness
     private class Shelf2DWithIndex
@@ -48,10 +49,9 @@ public class SmartImporterOfItems
     // The items are created as child of parent object ( ex, if parent is a floor, imported bays items will be children of their corresponding floor's bay )
     public async Task Import()
     {
-        Item[] preloadItems = Array.Empty<Item>();
         try
         {
-            preloadItems = await PreloadItems();
+            await PreloadItems();
             await CreateItems(_parent);
         }
         catch (System.Exception)
@@ -61,7 +61,7 @@ public class SmartImporterOfItems
         }
         finally
         {
-            CleanPreloadedItems(preloadItems);
+            CleanPreloadedItems(_preloadedItems.ToArray());
         }
         
         _onItemLoadedCallback(_loadedItems);
@@ -126,6 +126,7 @@ public class SmartImporterOfItems
             }
 
             itemLoadInfo.loadedItem.IsDeleted = true;
+            _preloadedItems.Add(itemLoadInfo.loadedItem);
             taskCompletion.TrySetResult(itemLoadInfo.loadedItem);
         });
         return taskCompletion.Task;
