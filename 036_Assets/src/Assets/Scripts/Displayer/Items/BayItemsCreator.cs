@@ -33,7 +33,7 @@ public class BayItemsCreator
         _itemsProvenance = new ItemProvenance(_provenanceId, itemProvenanceType);
 
         _document2D = JsonConvert.DeserializeObject<Document2D>(source);
-        if (_document2D.Bays.Count <= 0)
+        if (_document2D?.Bays == null || _document2D.Bays.Count <= 0)
         {
             throw new EmptyOrNullBaysException("No Bays found in the Document2D");
         }

@@ -51,7 +51,7 @@ public class Fixture3DItemsImporter
         _onItemLoadedCallback = onItemLoadedCallback;
         _itemsProvenance = new ItemProvenance(guidelineId, global::ItemProvenanceType.ExportGuideline);
         _document2D = JsonConvert.DeserializeObject<Document2D>(source);
-        if (_document2D.Bays.Count <= 0)
+        if (_document2D?.Bays == null || _document2D.Bays.Count <= 0)
         {
             throw new EmptyOrNullBaysException("No Bays found in the Document2D");
         }
