@@ -265,9 +265,9 @@ public class G2dItem : VisibleItem
 			XmlNode partsNode = node.GetXmlNode("parts");
 			if (partsNode != null)
 			{
-				Transform partsTransform = null;
 				foreach (XmlNode partNode in partsNode)
 				{
+					Transform partsTransform = null;
 					GenerateGuideline2dPart(partNode, nodeTransform, ref partsTransform);
 
 					if (partsTransform == null)
@@ -447,7 +447,7 @@ public class G2dItem : VisibleItem
 			CreatePartObject(partNode.Name, out partObject, parentTransform);
 			generatedTransform = partObject.transform;
 
-			Bounds objBounds = partObject.GetComponentInChildren<MeshFilter>().mesh.bounds;
+			Bounds objBounds = partObject.GetComponentInChildren<MeshFilter>().sharedMesh.bounds;
 			Vector3 extents = objBounds.extents;
 
 			Vector3 scale = new Vector3(size.x / objBounds.size.x, size.y / objBounds.size.y, size.z / objBounds.size.z);
@@ -529,7 +529,7 @@ public class G2dItem : VisibleItem
 
 		GameObject obj;
 		bool success = CreatePartObject(holderType.ToString(), out obj, parent);
-		Bounds objBounds = obj.GetComponent<MeshFilter>().mesh.bounds;
+		Bounds objBounds = obj.GetComponent<MeshFilter>().sharedMesh.bounds;
 
 		Vector3 objBoundsSize = objBounds.size;
 
