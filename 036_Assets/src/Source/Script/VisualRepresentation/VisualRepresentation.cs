@@ -90,10 +90,9 @@ public class VisualRepresentation : IVisualRepresentation
     public VisualRepresentation(List<IVariant> laid, List<IVariant> hanging = null, List<IVariant> mannequin = null)
     {
         if (laid != null && laid.Count > 0) {
+            ContainsOnlyAnimatedVariants = laid[0] is IAnimatedVariant;
             foreach (IVariant variant in laid) {
-                if (variant is IAnimatedVariant) {
-                    ContainsOnlyAnimatedVariants = true;
-                } else if (ContainsOnlyAnimatedVariants) {
+                if ((variant is IAnimatedVariant) != ContainsOnlyAnimatedVariants) {
                     throw new Exception("Can't create a visual representation from both Variant and AnimatedVariant");
                 }
 
@@ -263,7 +262,7 @@ public class VisualRepresentation : IVisualRepresentation
 
         IVariant variant;
 
-        if (index == 0) {
+        if (index <= 0) {
             variant = GetAll(CurrentShape).Last();
         } else {
             variant = GetAll(CurrentShape)[index - 1];
