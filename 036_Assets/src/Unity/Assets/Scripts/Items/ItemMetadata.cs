@@ -56,7 +56,7 @@ namespace LORREDOR.Displayer.Items
                 }
                 set
                 {
-                    if (models.Count == 1)
+                    if (models.Count > 0)
                     {
                         models[0] = value;
                     }

@@ -78,6 +78,7 @@ namespace LORREDOR.Displayer.Items.Model
             AnimIndex = model.AnimIndex;
             IsKnownComposite3DItem = model.IsKnownComposite3DItem;
             m_modifiers = model.Modifiers;
+            Provenance = model.Provenance;
         }
 
         public DummyLibItemModel(ItemModel model) : base(model)
