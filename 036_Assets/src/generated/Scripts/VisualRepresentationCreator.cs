@@ -601,6 +601,7 @@ public class VisualRepresentationCreator
 				onReceived(assetBundles, textures);
 			}
 		}
+		verifyDone();
 		foreach (KeyValuePair<string, IModel3D> assetBundleRequest in assetBundleRequests)
 		{
 			string assetBundleId = assetBundleRequest.Key;
@@ -1397,7 +1398,7 @@ public class VisualRepresentationCreator
 		}
 		else if (textureName.ToLower().Contains("specular"))
 		{
-			slot = "_SpecularGlossMap";
+			slot = "_SpecGlossMap";
 		}
 		else if (textureName.ToLower().EndsWith("ao"))
 		{
