@@ -331,6 +331,9 @@ public class SmartImporterOfItems
                 float minX = float.PositiveInfinity;
                 for (int j = 0; j < shelHandlers.Count; j++)
                 {
+                    if (shelHandlers[j].Index[1] != i)
+                        continue;
+
                     float x = shelHandlers[j].Shelf2D.PositionInMeters.x;
                     minX = x < minX ? x : minX;
                     maxX = x > maxX ? x : maxX;
