@@ -73,7 +73,15 @@ public class DataSerializer
         }
         else if (type == "Guideline" || type == "Bay")
         {
-            dataObject = new BayObject(itemInternalId);
+            try
+            {
+                dataObject = new BayObject(itemInternalId);
+            }
+            catch (Exception e)
+            {
+                Logger.LogError("Error, skipping object serialization!\n" + e);
+                dataObject = parent;
+            }
         }
         else if (type == "BayBackPanel")
         {
