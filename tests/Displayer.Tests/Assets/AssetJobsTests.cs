@@ -43,6 +43,27 @@ namespace Displayer.Tests.Assets
             Assert.Equal(3, ld.GetReferencesCount());
         }
 
+        /// <summary>A texture already loaded and downloaded again for a new caller counts that caller's reference too.</summary>
+        [Fact]
+        public void TextureRequestedAgainOnceLoadedCountsTheNewCallersReference()
+        {
+            using var session = DisplaySession.Open();
+            var assets = AssetManager.GetInstance();
+            var url = session.Server.Url + "/files/textures/texture-1.png";
+            var received = new List<Texture2DResource>();
+            foreach (var request in new System.Action<string, string, System.Action<Texture2DResource, string>, bool, bool>[] { assets.RequestLDTexture, assets.RequestLDTexture, assets.RequestHDTexture, assets.RequestHDTexture })
+            {
+                int count = received.Count;
+                request("poster-1", url, (r, u) => received.Add(r), false, false);
+                DisplaySession.RunUntil(() => received.Count > count);
+            }
+
+            Assert.Same(received[0], received[1]);
+            Assert.Equal(2, received[0].GetReferencesCount());
+            Assert.Same(received[2], received[3]);
+            Assert.Equal(2, received[2].GetReferencesCount());
+        }
+
         [Fact]
         public void LoadsBayThemesBesideTheDefaultTheme()
         {
@@ -106,6 +127,24 @@ namespace Displayer.Tests.Assets
 
             Assert.True(Object.FindObjectsOfType<Item>().Single(item => item.Model.LibEntry?.CatalogItem.Id == "model-1").IsLoaded);
             Assert.Contains(log, line => line.Contains("model-2 3D content is undefined!"));
+        }
+
+        /// <summary>A model whose renderer has an empty material slot is built all the same.</summary>
+        [Fact]
+        public void ModelWithAnEmptyMaterialSlotIsBuilt()
+        {
+            using var session = DisplaySession.Open();
+            AssetBundle bundle = null;
+            DataLoadingManager.Instance.GetAssetBundle("model-3d-1", session.Server.Url + "/files/models/model-3d-1_unity5-4.assetbundle", "9470855044e65a3b2352b0e30df48026", (ab, url) => bundle = ab);
+            DisplaySession.RunUntil(() => bundle != null);
+            var renderer = bundle.LoadAsset<GameObject>("placeholder").GetComponent<MeshRenderer>();
+            renderer.sharedMaterials = new[] { renderer.sharedMaterial, null };
+
+            LibEntry entry = null;
+            AssetManager.GetInstance().RequestLibEntry("model-1", new ItemProvenance("gl-3d-1", ItemProvenanceType.Project), e => entry = e);
+            DisplaySession.RunUntil(() => entry != null);
+
+            Assert.NotNull(entry.VisualRepresentationSource?.DefaultLaid);
         }
 
         private static void AssertSize(Vector3 expected, IVariant variant)

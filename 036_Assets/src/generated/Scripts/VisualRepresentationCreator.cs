@@ -601,6 +601,7 @@ public class VisualRepresentationCreator
 				onReceived(assetBundles, textures);
 			}
 		}
+		verifyDone();
 		foreach (KeyValuePair<string, IModel3D> assetBundleRequest in assetBundleRequests)
 		{
 			string assetBundleId = assetBundleRequest.Key;
@@ -763,7 +764,7 @@ public class VisualRepresentationCreator
 			Material[] sharedMaterials = renderer.sharedMaterials;
 			foreach (Material material in sharedMaterials)
 			{
-				if (material.name.ToLower().StartsWith(prefix))
+				if (!(material == null) && material.name.ToLower().StartsWith(prefix))
 				{
 					materials.Add(material);
 				}
@@ -1397,7 +1398,7 @@ public class VisualRepresentationCreator
 		}
 		else if (textureName.ToLower().Contains("specular"))
 		{
-			slot = "_SpecularGlossMap";
+			slot = "_SpecGlossMap";
 		}
 		else if (textureName.ToLower().EndsWith("ao"))
 		{

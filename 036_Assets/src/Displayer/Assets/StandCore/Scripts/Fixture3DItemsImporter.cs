@@ -43,6 +43,7 @@ public class Fixture3DItemsImporter
     private ItemProvenance _itemsProvenance;
     private LORREDOR.Displayer.Items.ItemLoadInfo _loadedItems = new ItemLoadInfo(new List<Node>());
     private Document2D _document2D;
+    private List<Item> _preloadedItems = new List<Item>();
 
     public Fixture3DItemsImporter(string source, string guidelineId, Fixture3DItem parent, System.Action<ItemLoadInfo> onItemLoadedCallback)
     {
@@ -50,7 +51,7 @@ public class Fixture3DItemsImporter
         _onItemLoadedCallback = onItemLoadedCallback;
         _itemsProvenance = new ItemProvenance(guidelineId, global::ItemProvenanceType.ExportGuideline);
         _document2D = JsonConvert.DeserializeObject<Document2D>(source);
-        if (_document2D.Bays.Count <= 0)
+        if (_document2D?.Bays == null || _document2D.Bays.Count <= 0)
         {
             throw new EmptyOrNullBaysException("No Bays found in the Document2D");
         }
@@ -61,10 +62,9 @@ public class Fixture3DItemsImporter
     /// </summary>
     public async Task Import()
     {
-        Item[] preloadItems = System.Array.Empty<Item>();
         try
         {
-            preloadItems = await PreloadItems();
+            await PreloadItems();
             await CreateItems(_parent);
         }
         catch (Exception)
@@ -74,7 +74,7 @@ public class Fixture3DItemsImporter
         }
         finally
         {
-            CleanPreloadedItems(preloadItems);
+            CleanPreloadedItems(_preloadedItems.ToArray());
         }
 
         _onItemLoadedCallback(_loadedItems);
@@ -134,6 +134,7 @@ public class Fixture3DItemsImporter
                 return;
             }
             itemLoadInfo.loadedItem.IsDeleted = true;
+            _preloadedItems.Add(itemLoadInfo.loadedItem);
             taskCompletion.TrySetResult(itemLoadInfo.loadedItem);
         });
 
@@ -187,10 +188,7 @@ public class Fixture3DItemsImporter
     {
         foreach (var loadedItem in _loadedItems.loadedNodes)
         {
-            if (loadedItem is BayItem)
-            {
-                loadedItem.DestroyRecursively(true);
-            }
+            loadedItem.DestroyRecursively(true);
         }
     }
 

@@ -768,7 +768,7 @@ public class AssetManager : MonoBehaviour
 			Logger.LogError("Error downloading texture : " + requestedTextureURL + "\n");
 		}
 
-		if (ScreenshoterManager.GetInstance() != null && (textureRetrieved.name.Length == 0 && textureRetrieved.width == 8 &&textureRetrieved.height == 8) || textureRetrieved == null)
+		if (textureRetrieved == null || ScreenshoterManager.GetInstance() != null && (textureRetrieved.name.Length == 0 && textureRetrieved.width == 8 &&textureRetrieved.height == 8))
 		{
 			Logger.LogError("Error downloading texture : " + requestedTextureURL + " replacing by default texture\n");
 			textureRetrieved = m_defaultTexture;
@@ -854,7 +854,7 @@ public class AssetManager : MonoBehaviour
 			Logger.LogError("Error downloading texture : " + requestedTextureURL + "\n");
 		}
 
-		if (ScreenshoterManager.GetInstance() != null && (textureRetrieved.name.Length == 0 && textureRetrieved.width == 8 &&textureRetrieved.height == 8) || textureRetrieved == null)
+		if (textureRetrieved == null || ScreenshoterManager.GetInstance() != null && (textureRetrieved.name.Length == 0 && textureRetrieved.width == 8 &&textureRetrieved.height == 8))
 		{
 			Logger.LogError("Error downloading texture : " + requestedTextureURL + " replacing by default texture\n");
 			textureRetrieved = m_defaultTexture;
@@ -934,6 +934,7 @@ public class AssetManager : MonoBehaviour
 
 		Texture2DResource alreadyPresent;
 		m_loadedTextures.TryGetValue(textureId, out alreadyPresent);
+		AddReferencesOnAlreadyPresent(alreadyPresent, texture, referencesCount, destroyable);
 
 		return alreadyPresent;
 	}
@@ -965,8 +966,27 @@ public class AssetManager : MonoBehaviour
 		Logger.LogError("HD Texture " + textureId + " is already registered!");
 		Texture2DResource alreadyPresent;
 		m_loadedHDTextures.TryGetValue(textureId, out alreadyPresent);
+		AddReferencesOnAlreadyPresent(alreadyPresent, texture, referencesCount, destroyable);
 
 		return alreadyPresent;
+	}
+
+	private void AddReferencesOnAlreadyPresent(Texture2DResource alreadyPresent, Texture2D texture, int referencesCount, bool destroyable)
+	{
+		if (alreadyPresent == null)
+		{
+			return;
+		}
+
+		for (var i = 0; i < referencesCount; ++i)
+		{
+			alreadyPresent.AddReference();
+		}
+
+		if (destroyable && texture != alreadyPresent.texture)
+		{
+			Destroy(texture);
+		}
 	}
 
 	private void ProcessRequestedLibEntries()

@@ -265,9 +265,9 @@ public class G2dItem : VisibleItem
 			XmlNode partsNode = node.GetXmlNode("parts");
 			if (partsNode != null)
 			{
-				Transform partsTransform = null;
 				foreach (XmlNode partNode in partsNode)
 				{
+					Transform partsTransform = null;
 					GenerateGuideline2dPart(partNode, nodeTransform, ref partsTransform);
 
 					if (partsTransform == null)
@@ -447,7 +447,7 @@ public class G2dItem : VisibleItem
 			CreatePartObject(partNode.Name, out partObject, parentTransform);
 			generatedTransform = partObject.transform;
 
-			Bounds objBounds = partObject.GetComponentInChildren<MeshFilter>().mesh.bounds;
+			Bounds objBounds = partObject.GetComponentInChildren<MeshFilter>().sharedMesh.bounds;
 			Vector3 extents = objBounds.extents;
 
 			Vector3 scale = new Vector3(size.x / objBounds.size.x, size.y / objBounds.size.y, size.z / objBounds.size.z);
@@ -529,7 +529,7 @@ public class G2dItem : VisibleItem
 
 		GameObject obj;
 		bool success = CreatePartObject(holderType.ToString(), out obj, parent);
-		Bounds objBounds = obj.GetComponent<MeshFilter>().mesh.bounds;
+		Bounds objBounds = obj.GetComponent<MeshFilter>().sharedMesh.bounds;
 
 		Vector3 objBoundsSize = objBounds.size;
 
@@ -698,18 +698,21 @@ public class G2dItem : VisibleItem
 	{
 		g2dNode.AssetTransform = g2dNode.AssetTransform; //The children don't get positioned if the assetTransform is initialized afterwards
 
-		Bounds shelfZoneBounds = g2dNode.AssetTransform.GetHierarchicalBounds();
-		shelfZoneBounds.center = g2dNode.AssetTransform.InverseTransformPoint(shelfZoneBounds.center);
-		shelfZoneBounds.extents = new Vector3(shelfZoneBounds.extents.x, shelfZoneBounds.extents.y, shelfZoneBounds.extents.z + 0.05f);
-
-		List<Node> childrenCopy = ChildrenCopy;
-		for(int i = 0; i < childrenCopy.Count; ++i)
+		if (g2dNode.AssetTransform != null)
 		{
-			Node currenChild = childrenCopy[i];
+			Bounds shelfZoneBounds = g2dNode.AssetTransform.GetHierarchicalBounds();
+			shelfZoneBounds.center = g2dNode.AssetTransform.InverseTransformPoint(shelfZoneBounds.center);
+			shelfZoneBounds.extents = new Vector3(shelfZoneBounds.extents.x, shelfZoneBounds.extents.y, shelfZoneBounds.extents.z + 0.05f);
 
-			if (shelfZoneBounds.Contains(g2dNode.AssetTransform.InverseTransformPoint(currenChild.Transform.position)))
+			List<Node> childrenCopy = ChildrenCopy;
+			for(int i = 0; i < childrenCopy.Count; ++i)
 			{
-				currenChild.Parent = g2dNode;
+				Node currenChild = childrenCopy[i];
+
+				if (shelfZoneBounds.Contains(g2dNode.AssetTransform.InverseTransformPoint(currenChild.Transform.position)))
+				{
+					currenChild.Parent = g2dNode;
+				}
 			}
 		}
 		--_g2dBayItemsToLoad;

@@ -24,6 +24,7 @@ public class SmartImporterOfItems
     
     // loaded items infos : needed to correctly clean loaded items in case of error during the process
     private ItemLoadInfo _loadedItems = new ItemLoadInfo(new List<Node>());
+    private List<Item> _preloadedItems = new List<Item>();
 
     // Internal class needed to handle robustness
     private class Shelf2DWithIndex
@@ -38,7 +39,7 @@ public class SmartImporterOfItems
         _onItemLoadedCallback       = onItemLoadedCallback;
         _itemsProvenance            = new ItemProvenance(guidelineId, ItemProvenanceType.JsonImported);
         _document2D = JsonConvert.DeserializeObject<Document2D>(source);
-        if (_document2D.Bays.Count <= 0)
+        if (_document2D?.Bays == null || _document2D.Bays.Count <= 0)
         {
             throw new EmptyOrNullBaysException("No Bays found in the Document2D");
         }
@@ -48,10 +49,9 @@ public class SmartImporterOfItems
     // The items are created as child of parent object ( ex, if parent is a floor, imported bays items will be children of their corresponding floor's bay )
     public async Task Import()
     {
-        Item[] preloadItems = Array.Empty<Item>();
         try
         {
-            preloadItems = await PreloadItems();
+            await PreloadItems();
             await CreateItems(_parent);
         }
         catch (System.Exception)
@@ -61,7 +61,7 @@ public class SmartImporterOfItems
         }
         finally
         {
-            CleanPreloadedItems(preloadItems);
+            CleanPreloadedItems(_preloadedItems.ToArray());
         }
         
         _onItemLoadedCallback(_loadedItems);
@@ -126,6 +126,7 @@ public class SmartImporterOfItems
             }
 
             itemLoadInfo.loadedItem.IsDeleted = true;
+            _preloadedItems.Add(itemLoadInfo.loadedItem);
             taskCompletion.TrySetResult(itemLoadInfo.loadedItem);
         });
         return taskCompletion.Task;
@@ -177,10 +178,7 @@ public class SmartImporterOfItems
     {
         foreach (var node in _loadedItems.loadedNodes)
         {
-            if (node is BayItem)
-            {
-                node.DestroyRecursively(true);
-            }
+            node.DestroyRecursively(true);
         }
     }
 
@@ -208,7 +206,7 @@ public class SmartImporterOfItems
                 continue;
             }
             var shelves3DWithIndex = bayMappingInfos.shelfMappingInfos;
-            var shelves2DWithIndex = Create2DShelvesIndexes(bay2D.Shelves);
+            var shelves2DWithIndex = Create2DShelvesIndexes(bay2D.Shelves ?? new List<Shelf2D>());
 
             foreach (var shelf2DWithIndex in shelves2DWithIndex)
             {
@@ -333,6 +331,9 @@ public class SmartImporterOfItems
                 float minX = float.PositiveInfinity;
                 for (int j = 0; j < shelHandlers.Count; j++)
                 {
+                    if (shelHandlers[j].Index[1] != i)
+                        continue;
+
                     float x = shelHandlers[j].Shelf2D.PositionInMeters.x;
                     minX = x < minX ? x : minX;
                     maxX = x > maxX ? x : maxX;
