@@ -61,5 +61,21 @@ namespace Displayer.Tests.Network
             Assert.Contains("bearer token", response.Text);
             Assert.Equal(new[] { CommonEnums.NotificationLevel.Error }, notifications);
         }
+
+        [Fact]
+        public void AnswersARequestThatCannotBeMadeAsFailed()
+        {
+            using var session = NetworkSession.Start();
+            var network = session.Resolve<INetwork>();
+            var responses = new List<IHttpResponse>();
+
+            for (var i = 0; i < 5; i++)
+            {
+                network.SendRequestAsync(session.Server.Url.Replace("http://", "") + "/privates/user/acl", r => responses.Add(r));
+            }
+            NetworkSession.RunUntil(() => responses.Count == 5);
+
+            Assert.All(responses, r => Assert.False(r.StatusDone));
+        }
     }
 }

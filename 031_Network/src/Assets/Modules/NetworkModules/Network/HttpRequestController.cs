@@ -80,13 +80,13 @@ public class HttpRequestController : IHttpRequestController
     }
 
     /// <summary>
-    /// Sends the request once. Returns the answer (any status), a failed response on timeout, or null when the server cannot be reached.
+    /// Sends the request once. Returns the answer (any status), a failed response on timeout or when the request cannot be made, or null when the server cannot be reached.
     /// </summary>
     private async Task<IHttpResponse> SendOnceAsync(float timeoutMS)
     {
-        var webRequest = _httpWebRequestFactory.Create(_uri);
         try
         {
+            var webRequest = _httpWebRequestFactory.Create(_uri);
             webRequest.Method = GetMethodName(_methodType);
             webRequest.CookieContainer = new CookieContainer();
             var cookies = _cookies.Get;
@@ -134,6 +134,11 @@ public class HttpRequestController : IHttpRequestController
         {
             Logger.LogWarning("No answer from " + _uri + ": " + e.Message, Logger.DebugMask.Network);
             return null;
+        }
+        catch (Exception e)
+        {
+            Logger.LogError("Could not send " + _uri + "\n" + e.Message);
+            return new HttpResponse(_uri, _requestUID);
         }
     }
 
