@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Player;
@@ -57,6 +58,30 @@ namespace Displayer.Tests.Foundation
             english.Init(loader.LoadRequestedOrDefault("xx_XX"), "in");
             Assert.Equal("Save", english.Localize("POPUP.SAVE.TITLE"));
             Assert.Equal("12/31/2026", english.Localize(new DateTime(2026, 12, 31)));
+        }
+
+        [Fact]
+        public void TranslationsAfterABlankLineAreLoaded()
+        {
+            var loader = DisplayContainer().Resolve<ITranslationLoader>();
+            string dataPath = Application.dataPath;
+            Application.dataPath = Directory.CreateTempSubdirectory("translations").FullName;
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(Application.dataPath, "Resources"));
+                File.WriteAllText(Path.Combine(Application.dataPath, "Resources", "en_US.txt"), "popup.save.title;Save\n\nguideline.popup.export.cancel;Cancel\n");
+                EngineLoop.Reset();
+
+                var localizer = new Localizer();
+                localizer.Init(loader.LoadRequestedOrDefault("en_US"), "mm");
+
+                Assert.Equal("Cancel", localizer.Localize("guideline.popup.export.cancel"));
+            }
+            finally
+            {
+                Application.dataPath = dataPath;
+                EngineLoop.Reset();
+            }
         }
 
         [Fact]

@@ -47,7 +47,7 @@ public class TranslationLoader : ITranslationLoader
         //Parcours a line and parse it to a translation
         var stringReader = new StringReader(fileContent);
         string line = stringReader.ReadLine();
-        while (!string.IsNullOrEmpty(line))
+        while (line != null)
         {
             var keyAndTranslation = line.Split(new[] { ';' }, 2);
             if (keyAndTranslation.Length > 1  && !string.IsNullOrEmpty(keyAndTranslation[0])  && !string.IsNullOrEmpty(keyAndTranslation[1]))
