@@ -22,24 +22,25 @@ public class UserPrivilegesRequester : IUserPrivilegesRequester {
   }
 
   private void OnUserPrivilegesRequestAnswered(IHttpResponse response) {
+    IUserPrivileges result = _userPrivileges;
     if (response.StatusDone) {
       try {
         _userPrivileges.Populate(response.Text);
       } catch (Exception e) {
         Logger.LogError("User privileges deserialization failed: " + e.Message + "\nSerialized content: " +
                         response.Text);
-        _userPrivileges = null;
+        result = null;
       }
     }
     else {
       Logger.LogError("Error requesting : " + response.RequestURI + "\n");
-      _userPrivileges = null;
+      result = null;
     }
     
-    if (_userPrivileges is not null) {
+    if (result is not null) {
       Logger.Log("User Privileges successfully retrieved!");
     }
 
-    _onUserPrivilegesAvailable(_userPrivileges);
+    _onUserPrivilegesAvailable(result);
   }
 }
