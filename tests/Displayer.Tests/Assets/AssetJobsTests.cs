@@ -5,6 +5,7 @@ using Displayer.Tests.Documents;
 using Displayer.Tests.UI;
 using LORREDOR.Displayer.Resources;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -82,6 +83,22 @@ namespace Displayer.Tests.Assets
             AssertSize(new Vector3(.4f, .001f, .6f), created["visual-1"].DefaultLaid);
             AssertSize(new Vector3(8, 0, 6), created["floorplan-1"].DefaultLaid);
             Assert.NotNull(created["model-1"].DefaultLaid.Transform.GetComponent<Pickable>());
+        }
+
+        /// <summary>An item whose files the backend does not give is built from its model, in the default colour.</summary>
+        [Fact]
+        public void ModelItemWithoutFilesIsBuilt()
+        {
+            using var session = DisplaySession.Open();
+            var item = JObject.Parse(DocumentSession.Stored(session, "privates/catalog/items/model-1.json"));
+            item.Remove("files");
+            DocumentSession.Store(session, "privates/catalog/items/model-1.json", item.ToString());
+            LibEntry entry = null;
+
+            AssetManager.GetInstance().RequestLibEntry("model-1", new ItemProvenance("gl-3d-1", ItemProvenanceType.Project), e => entry = e);
+            DisplaySession.RunUntil(() => entry != null);
+
+            Assert.NotNull(entry.VisualRepresentationSource.DefaultLaid.Transform.GetComponent<Pickable>());
         }
 
         /// <summary>A model variant placed from the library gets its bundle's location from the backend; a model it doesn't know leaves the item undefined.</summary>

@@ -372,8 +372,8 @@ public class CatalogItem : Element, ICatalogItem
         get
         {
             // Color attribute may be empty or incomplete
-            var facingFile = _files.FirstOrDefault(f => f.Type == "facing");
-            var predominantColor = facingFile?.PredominantColors?[0]?.Value;
+            var facingFile = _files?.FirstOrDefault(f => f.Type == "facing");
+            var predominantColor = facingFile?.PredominantColors?.FirstOrDefault()?.Value;
             if (!string.IsNullOrEmpty(predominantColor))
             {
                 Color? retColor = GraphicUtils.ParseColorStringToColor(predominantColor);
@@ -400,7 +400,7 @@ public class CatalogItem : Element, ICatalogItem
     {
         get
         {
-            var facingFile = _files.FirstOrDefault(f => f.Type == "facing");
+            var facingFile = _files?.FirstOrDefault(f => f.Type == "facing");
             return facingFile != null && facingFile.HasTransparentEdges;
         }
     }
