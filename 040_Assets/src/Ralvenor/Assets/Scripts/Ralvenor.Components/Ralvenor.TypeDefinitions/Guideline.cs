@@ -181,7 +181,7 @@ public class Guideline : Element, IGuideline
             }
 
             List<string> folderIdList = new List<string>();
-            folderIdList.AddRange(_catalog.Folders.Select((subfolder) => subfolder?.Id));
+            folderIdList.AddRange(_catalog.Folders?.Select((subfolder) => subfolder?.Id) ?? Enumerable.Empty<string>());
             return folderIdList;
         }
     }
@@ -201,7 +201,7 @@ public class Guideline : Element, IGuideline
             }
 
             List<string> folderIdList = new List<string>();
-            folderIdList.AddRange(_catalog.Brands.Select((folder) => folder?.Id).ToList());
+            folderIdList.AddRange(_catalog.Brands?.Select((folder) => folder?.Id).ToList() ?? new List<string>());
             return folderIdList;
         }
     }
