@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -171,6 +172,17 @@ namespace Displayer.Tests.Foundation
             Assert.Contains("\"translate\":\"1,2,3\"", json);
             Assert.Contains("\"hFov\":\"45\"", json);
             Assert.Contains("\"showGrid\":true", json);
+
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+            try
+            {
+                Assert.Contains("\"nearClipPlane\":\"0.1\"", model.Serialize());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

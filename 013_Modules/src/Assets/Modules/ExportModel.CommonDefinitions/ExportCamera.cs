@@ -1,3 +1,4 @@
+using System.Globalization;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -12,8 +13,8 @@ public class ExportCamera : IExportCamera
     [JsonProperty("translate")]
     private string TranslateString => VectorUtils.VectorToString(Translate);
     [JsonProperty("rotate")] private string RotateString => VectorUtils.VectorToString(Rotate);
-    [JsonProperty("hFov")] private string HFovString => HFov.ToString();
-    [JsonProperty("nearClipPlane")] private string NearClipPlaneString => NearClipPlane.ToString();
+    [JsonProperty("hFov")] private string HFovString => HFov.ToString(CultureInfo.InvariantCulture);
+    [JsonProperty("nearClipPlane")] private string NearClipPlaneString => NearClipPlane.ToString(CultureInfo.InvariantCulture);
 
     public ExportCamera(float hFov, float nearClip, Vector3 translate, Vector3 rotate)
     {
