@@ -28,7 +28,7 @@ public class UserSettings : IUserSettings
 
         try
         {
-            _settings = JsonConvert.DeserializeObject<Dictionary<Setting, JToken>>(File.ReadAllText(_filePath));
+            _settings = JsonConvert.DeserializeObject<Dictionary<Setting, JToken>>(File.ReadAllText(_filePath)) ?? _settings;
         }
         catch (System.Exception e)
         {
