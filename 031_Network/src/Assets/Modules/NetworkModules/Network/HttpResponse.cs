@@ -46,6 +46,10 @@ public class HttpResponse : IHttpResponse
                 {
                     _texture = texture;
                 }
+                else
+                {
+                    UnityEngine.Object.Destroy(texture);
+                }
             }
 
             return _texture;

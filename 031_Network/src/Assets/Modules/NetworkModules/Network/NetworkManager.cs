@@ -116,6 +116,10 @@ public class NetworkManager : INetwork
         int uid;
         lock (_lock)
         {
+            if (_allRequestsBlocked)
+            {
+                return new HttpResponse(uri, 0);
+            }
             uid = ++_lastRequestUID;
         }
         var response = CreateController(uri, methodType, postData, additionalHeaders, uid).SendRequest(OnBlockingError);
