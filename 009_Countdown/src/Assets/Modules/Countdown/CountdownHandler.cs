@@ -47,7 +47,7 @@ public class CountdownHandler
         while (_secondsCount > 0)
         {
             Thread.Sleep(1000);
-            _secondsCount--;
+            Interlocked.Decrement(ref _secondsCount);
         }
 
         _callback?.Invoke($"{_message}( {_latestSecondsCountUpdate}s )");
