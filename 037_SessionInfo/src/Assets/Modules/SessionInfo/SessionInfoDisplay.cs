@@ -17,6 +17,10 @@ public sealed class SessionInfoDisplay : SessionInfo
 		for (int i = 0; i < array.Length; i++)
 		{
 			int num = array[i].IndexOf('=');
+			if (num < 0)
+			{
+				continue;
+			}
 			string text = array[i].Substring(0, num);
 			string value = array[i].Substring(num + 1);
 			Logger.Log("paramName = " + text + "    paramValue = " + (text == "token" ? "***" : value) + "\n");
