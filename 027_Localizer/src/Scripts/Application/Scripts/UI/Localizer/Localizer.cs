@@ -75,7 +75,7 @@ public class Localizer : ILocalizer
 
         if (includeTime)
         {
-            format += " HH:mm tt";
+            format += " hh:mm tt";
         }
         return date.ToString(format);
     }
