@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using Displayer.Tests.Network;
@@ -23,7 +24,16 @@ namespace Displayer.Tests.Models
             var backup = session.Container.InstantiateComponent<GuidelineBackup>(new GameObject("GuidelineBackup"));
             backup.Setup("gl-3d-1", () => "<scene>new</scene>");
             Thread.Sleep(1100); // a backup is written only in another second than the setup's
-            Assert.True(backup.Save());
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH"); // a system calendar other than the Gregorian one
+            try
+            {
+                Assert.True(backup.Save());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             var restarted = session.Container.InstantiateComponent<GuidelineBackup>(new GameObject("GuidelineBackup"));
             Assert.True(restarted.Load(guideline));

@@ -324,7 +324,7 @@ public class GuidelineBackup : MonoBehaviour, IGuidelineBackup
 
         public string GetFilename()
         {
-            return GuidelineId + "_" + UtcTimestamp.ToString(TIME_FORMAT) + Extension;
+            return GuidelineId + "_" + UtcTimestamp.ToString(TIME_FORMAT, CultureInfo.InvariantCulture) + Extension;
         }
     }
 }
