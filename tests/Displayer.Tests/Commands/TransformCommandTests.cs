@@ -55,6 +55,19 @@ namespace Displayer.Tests.Commands
         }
 
         [Fact]
+        public void PushPullOfAnItemWithNoVisiblePickableIsUndoneAndRedone()
+        {
+            using var session = OpenEditable();
+            Item a = Add("a", Vector3.zero);
+            a.AssetTransform.GetComponent<Pickable>().IsActive = false;
+
+            DoUndoRedo<PushPullCommand>(() => Near(new Vector3(0, .5f, 0), a.Transform.position), () => Near(Vector3.zero, a.Transform.position),
+                                        a.Reference, new Vector3(0, .5f, 0), Vector3.zero, new Vector3(1, 2, 1));
+            Near(new Vector3(1, 2, 1), a.AssetLocalScale);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void ScaleToolDragPullsAFaceOfTheItemUndoably()
         {
             using var session = OpenEditable();

@@ -73,8 +73,11 @@ namespace LORREDOR.Displayer.Commands
                 PushPullGizmo.GetInstance().HideGizmo();
             }
 
-            m_pickable.RefreshBounds();
-            m_pickable.Node.UpdateBoundsFull();
+            if (m_pickable != null)
+            {
+                m_pickable.RefreshBounds();
+            }
+            m_selectedNodeRef.Node.UpdateBoundsFull();
 
             if (isPPGActive)
             {
@@ -115,8 +118,11 @@ namespace LORREDOR.Displayer.Commands
                 PushPullGizmo.GetInstance().HideGizmo();
             }
 
-            m_pickable.RefreshBounds();
-            m_pickable.Node.UpdateBoundsFull();
+            if (m_pickable != null)
+            {
+                m_pickable.RefreshBounds();
+            }
+            m_selectedNodeRef.Node.UpdateBoundsFull();
 
             if (isPPGActive)
             {
