@@ -27,6 +27,9 @@ namespace Displayer.Tests.Commands
             DoUndoRedo<SetRulerMeasureDrawingCommand>(() => Assert.True(ruler.IsMeasureDrawing && ruler.EndPoint.measureDrawingLocalOffset == Vector3.up),
                                                       () => Assert.False(ruler.IsMeasureDrawing), ruler, true, Vector3.up, Vector3.up);
             DoUndoRedo<RemoveRulerCommand>(() => Assert.False(ruler.gameObject.activeSelf), () => Assert.True(ruler.gameObject.activeSelf), ruler);
+
+            Assert.True(History.SetCommand<AddRulerCommand>(-1, new Vector3(0, 2, 0), Vector3.up, (Node)null, new Vector3(3, 2, 0), Vector3.up, (Node)null));
+            Assert.Equal(new Vector3(3, 2, 0), HUDRuler.GetRuler(HUDRuler.MaxRulerInternalId).EndPoint.Position);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -45,6 +48,9 @@ namespace Displayer.Tests.Commands
             Assert.False(note.IsDeleted);
 
             DoUndoRedo<RemoveNoteV2Command>(() => Assert.True(note.IsDeleted), () => Assert.False(note.IsDeleted), note);
+
+            Assert.True(History.SetCommand<AddNoteV2Command>((Node)null, new Vector3(0, 2, 0)));
+            Assert.Contains(HUDNoteV2Manager.Instance.GetAllNotes(), n => n.WorldPosition == new Vector3(0, 2, 0) && n.Model.ParentNode == null);
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

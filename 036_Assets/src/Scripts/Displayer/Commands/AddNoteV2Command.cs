@@ -40,7 +40,7 @@ namespace LORREDOR.Displayer.Commands
 		{
 			if (m_createdNoteRef == null)
 			{
-				m_createdNoteRef = HUDNoteV2Manager.Instance.CreateNote(m_parentNodeRef.Node, m_position, true).Reference;
+				m_createdNoteRef = HUDNoteV2Manager.Instance.CreateNote(m_parentNodeRef != null ? m_parentNodeRef.Node : null, m_position, true).Reference;
 			}
 			else
 			{

@@ -46,16 +46,16 @@ namespace LORREDOR.Displayer.Commands
 				{
 					m_createdRulerRef = HUDRuler.Create(
 						m_id,
-						m_start, m_startNormal, m_startParentNodeRef.Node, relatedRuler.StartPoint.parentMeshCollider, relatedRuler.StartPoint.vertexId1, relatedRuler.StartPoint.vertexId2,
-						m_end, m_endNormal, m_endParentNodeRef.Node, relatedRuler.EndPoint.parentMeshCollider, relatedRuler.EndPoint.vertexId1, relatedRuler.EndPoint.vertexId2
+						m_start, m_startNormal, m_startParentNodeRef != null ? m_startParentNodeRef.Node : null, relatedRuler.StartPoint.parentMeshCollider, relatedRuler.StartPoint.vertexId1, relatedRuler.StartPoint.vertexId2,
+						m_end, m_endNormal, m_endParentNodeRef != null ? m_endParentNodeRef.Node : null, relatedRuler.EndPoint.parentMeshCollider, relatedRuler.EndPoint.vertexId1, relatedRuler.EndPoint.vertexId2
 					).Reference;
 				}
 				else
 				{
 					m_createdRulerRef = HUDRuler.Create(
 						m_id,
-						m_start, m_startNormal, m_startParentNodeRef.Node, null, -1, -1,
-						m_end, m_endNormal, m_endParentNodeRef.Node, null, -1, -1
+						m_start, m_startNormal, m_startParentNodeRef != null ? m_startParentNodeRef.Node : null, null, -1, -1,
+						m_end, m_endNormal, m_endParentNodeRef != null ? m_endParentNodeRef.Node : null, null, -1, -1
 					).Reference;
 				}
 			}
