@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Displayer.Tests.SceneGraph;
 using LORREDOR.Displayer.Commands;
 using UnityEngine;
 using Xunit;
@@ -42,6 +43,13 @@ namespace Displayer.Tests.Commands
             DoUndoRedo<SetNextVariantCommand>(() => Assert.NotEqual(first, multiVariant.VisualRepresentation.CurrentVariant.Id),
                                               () => Assert.Equal(first, multiVariant.VisualRepresentation.CurrentVariant.Id),
                                               new List<Node> { multiVariant });
+
+            Item plain = Add("plain", new Vector3(3, 0, 0));
+            SceneGraphScene.Representation(plain, new List<IVariant> { SceneGraphScene.Variant("0", Vector3.one), SceneGraphScene.Variant("1", 2 * Vector3.one, false) })
+                           .SetDefault(ShapeType.LAID);
+            DoUndoRedo<SetNextVariantCommand>(() => Assert.Equal("1", plain.VisualRepresentation.CurrentVariant.Id),
+                                              () => Assert.Equal("0", plain.VisualRepresentation.CurrentVariant.Id),
+                                              new List<Node> { plain });
             Assert.Empty(EngineLoop.Exceptions);
         }
     }

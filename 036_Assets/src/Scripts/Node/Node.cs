@@ -593,6 +593,7 @@ public class Node : MonoBehaviour, IBoundedObject
         m_visualRepresentation.SetNext();
         RefreshVisibility();
         UpdateBoundsFull();
+        onDone?.Invoke();
     }
 
     public virtual void SetPreviousVariant(Action onDone)
@@ -604,6 +605,7 @@ public class Node : MonoBehaviour, IBoundedObject
         m_visualRepresentation.SetPrevious();
         RefreshVisibility();
         UpdateBoundsFull();
+        onDone?.Invoke();
     }
 
     #endregion

@@ -290,7 +290,7 @@ public class MultiShapeItem : Item
 
     public override void SetNextVariant(Action onDone)
     {
-        base.SetNextVariant(onDone);
+        base.SetNextVariant(null);
 
         TrySkinTransfer(Parent);
 
@@ -304,7 +304,7 @@ public class MultiShapeItem : Item
 
     public override void SetPreviousVariant(Action onDone)
     {
-        base.SetPreviousVariant(onDone);
+        base.SetPreviousVariant(null);
 
         TrySkinTransfer(Parent);
 

@@ -81,7 +81,7 @@ public class AnimatedItem : Item
 
     public override void SetNextVariant(Action onDone)
     {
-        base.SetNextVariant(onDone);
+        base.SetNextVariant(null);
         Debug.Log("Set anim index = " + VisualRepresentation.CurrentVariant.Id);
         _animatedItemModel.AnimIndex = int.Parse(VisualRepresentation.CurrentVariant.Id);
         StartCoroutine(UpdateBoundsAfterAnimFinish(onDone));
@@ -89,7 +89,7 @@ public class AnimatedItem : Item
 
     public override void SetPreviousVariant(Action onDone)
     {
-        base.SetPreviousVariant(onDone);
+        base.SetPreviousVariant(null);
         _animatedItemModel.AnimIndex = int.Parse(VisualRepresentation.CurrentVariant.Id);
         
         StartCoroutine(UpdateBoundsAfterAnimFinish(onDone));
