@@ -73,6 +73,22 @@ namespace Displayer.Tests.Documents
         }
 
         [Fact]
+        public void GuidelineWithNoExternalIdIsLoadedFromItsKeptDocument()
+        {
+            using var session = DisplaySession.Open();
+            string source = DocumentSession.Stored(session, "privates/guidelines/gl-3d-1/files/source");
+            DocumentSession.Store(session, "privates/guidelines/gl-3d-1/files/source", source
+                .Replace("<globals>", "<globals><importedDocuments><list><document externalId=\"-1\" index=\"0\" format=\"Guideline2D\"><Document><children><bay width=\"1000\" height=\"2000\" depth=\"400\"><parts><shelf width=\"1000\" height=\"20\" depth=\"400\" /></parts></bay></children></Document></document></list></importedDocuments>")
+                .Replace("<children><Bay ", "<children><Guideline internalId=\"9\" externalId=\"-1\" index=\"0\" translate=\"-20,0,0\" rotate=\"0,0,0\" scale=\"1,1,1\" /><Bay "));
+
+            DocumentSession.Reopen(session);
+
+            var guideline = Assert.Single(DocumentSession.Items().OfType<G2dItem>());
+            Assert.Equal("-1", guideline.Model.GetExternalId());
+            Assert.Equal(-20f, guideline.transform.position.x, 0);
+        }
+
+        [Fact]
         public void MalformedNodeIsSkippedWithTheRestLoaded()
         {
             using var session = DisplaySession.Open();

@@ -518,7 +518,8 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
 
         private bool MustHaveExternalId(ItemType itemType)
         {
-            if (itemType == ItemType.Assembled ||
+            if (itemType == ItemType.Guideline2d ||
+                itemType == ItemType.Assembled ||
                 itemType == ItemType.ModeledPOS ||
                 itemType == ItemType.Internal ||
                 itemType == ItemType.Bay ||
