@@ -76,7 +76,8 @@ namespace LORREDOR.Displayer.Note
         {
             Id = model.Id;
             Label = model.Label;
-            ParentNode = model.ParentNode;
+            m_parentNode = model.m_parentNode;
+            m_parentNodeId = model.m_parentNodeId;
             ShowItemName = model.ShowItemName;
             Author = model.Author;
             LastModificationDate = model.LastModificationDate;
