@@ -110,6 +110,10 @@ namespace LORREDOR.Displayer.Scene.FurnitureLocator
             {
                 if (renderers[i].enabled)
                 {
+                    if (!hasFoundABound)
+                    {
+                        bounds = renderers[i].bounds;
+                    }
                     bounds.Encapsulate(renderers[i].bounds);
                     hasFoundABound = true;
                 }
