@@ -333,7 +333,7 @@ namespace LORREDOR.Displayer.Items.Model
         /// <summary> Writes "false" when the item is not marked as an assembled item part but lies inside one, otherwise returns null </summary>
         private string SerializeAssembledItemPart() {
             if (_isAssembledItemPart == false) {
-                if (m_item.Parent as AssembledItem != null || (m_item.Parent as Item).Model.IsAssembledItemPart) {
+                if (m_item.Parent as AssembledItem != null || (m_item.Parent is Item parentItem && parentItem.Model.IsAssembledItemPart)) {
                     return "false";
                 }
             }
