@@ -69,6 +69,7 @@ namespace LORREDOR.Displayer.Items.Model
             m_modifiers = new List<ItemModifier>();
             if (objectModifier != null)
             {
+                objectModifier.Model = this;
                 m_modifiers.Add(objectModifier);
             }
         }
