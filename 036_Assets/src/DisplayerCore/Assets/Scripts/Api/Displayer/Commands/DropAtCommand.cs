@@ -111,7 +111,7 @@ namespace LORREDOR.Displayer.Commands
                     transform.Rotate(axis, angle, Space.World);
                 }
                 else
-                    transform.Rotate(m_normal, 180.0f);
+                    transform.Rotate(m_normal, 180.0f, Space.World);
             }
 
             for (var i = 0; i < count; i++)
