@@ -146,7 +146,7 @@ namespace LORREDOR.Displayer.Commands
                     else
                         node_transform.Rotate(origNodeNormal, 180, Space.World);
 
-                    if (m_parentNodeRef != null)
+                    if (m_parentNodeRef != null && m_parentNodeRef.Node != null)
                     {
                         n.Parent = m_parentNodeRef.Node;
                     }
@@ -158,7 +158,7 @@ namespace LORREDOR.Displayer.Commands
             }
 
             m_referencePreviousDropType = @m_reference.Model.DropSnapType;
-            if (m_parentNodeRef == null)
+            if (m_parentNodeRef == null || m_parentNodeRef.Node == null)
             {
                 @m_reference.OnDrop(m_dropType, @m_reference.Parent);
             }
@@ -193,7 +193,7 @@ namespace LORREDOR.Displayer.Commands
                 }
             }
 
-            if (m_parentNodeRef == null)
+            if (m_referencePreviousParentNodeRef == null)
                 @m_reference.OnDrop(m_referencePreviousDropType, @m_reference.Parent);
             else
                 @m_reference.OnDrop(m_referencePreviousDropType, m_referencePreviousParentNodeRef.Node);
