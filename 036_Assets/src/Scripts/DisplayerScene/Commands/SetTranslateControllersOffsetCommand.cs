@@ -77,6 +77,7 @@ namespace LORREDOR.Displayer.Commands
                 }
             }
 
+            int savedIndex = 0;
             for (int i = m_startControllerIndex; i < endControllerIndex; ++i)
             {
                 int index = i;
@@ -88,7 +89,7 @@ namespace LORREDOR.Displayer.Commands
                 BaseTranslateController controller = controllers[index] as BaseTranslateController;
                 if (controller != null)
                 {
-                    controller.ControlledTransformPosition = m_previousPositions[i - m_startControllerIndex] + m_offset;
+                    controller.ControlledTransformPosition = m_previousPositions[savedIndex++] + m_offset;
                 }
             }
 
@@ -122,6 +123,7 @@ namespace LORREDOR.Displayer.Commands
             int controllersCount = controllers.Count;
             int endControllerIndex = m_startControllerIndex + m_modifiedControllersCount;
 
+            int savedIndex = 0;
             for (int i = m_startControllerIndex; i < endControllerIndex; ++i)
             {
                 int index = i;
@@ -133,7 +135,7 @@ namespace LORREDOR.Displayer.Commands
                 BaseTranslateController controller = controllers[index] as BaseTranslateController;
                 if (controller != null)
                 {
-                    controller.ControlledTransformPosition = m_previousPositions[i - m_startControllerIndex];
+                    controller.ControlledTransformPosition = m_previousPositions[savedIndex++];
                 }
             }
 
