@@ -37,6 +37,7 @@ namespace LORREDOR.Displayer.Scene.Writer.Unity
             catch (Exception e)
             {
                 Logger.LogError("Error in " + nameof(CamerasWriter) + " :\n" + e);
+                return false;
             }
             return true;
         }
