@@ -61,7 +61,7 @@ namespace LORREDOR.Displayer.Items.Model
         {
             get
             {
-                if (!string.IsNullOrEmpty(VariantIdByShape[Shape]))
+                if (!string.IsNullOrEmpty(VariantIdByShape[Shape]) && VariantIdByShape[Shape] != "-1")
                 {
                     return VariantIdByShape[Shape];
                 }
