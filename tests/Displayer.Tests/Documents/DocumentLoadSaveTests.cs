@@ -92,10 +92,7 @@ namespace Displayer.Tests.Documents
         public void Guideline2dItemWithAnEmptyBayIsBrokenIntoItsOtherBay()
         {
             using var session = DisplaySession.Open();
-            string source = DocumentSession.Stored(session, "privates/guidelines/gl-3d-1/files/source");
-            DocumentSession.Store(session, "privates/guidelines/gl-3d-1/files/source", source
-                .Replace("<globals>", "<globals><importedDocuments><list><document externalId=\"gl-2d-0\" index=\"0\" format=\"Guideline2D\"><Document><children><bay width=\"1000\" height=\"2000\" depth=\"400\"><parts><shelf width=\"1000\" height=\"20\" depth=\"400\" /></parts></bay><bay x=\"1000\" width=\"1000\" height=\"2000\" depth=\"400\" /></children></Document></document></list></importedDocuments>")
-                .Replace("<children><Bay ", "<children><Guideline internalId=\"9\" externalId=\"gl-2d-0\" index=\"0\" translate=\"-20,0,0\" rotate=\"0,0,0\" scale=\"1,1,1\" /><Bay "));
+            StoreWithGuideline2d(session, "gl-2d-0", FullBay + "<bay x=\"1000\" width=\"1000\" height=\"2000\" depth=\"400\" />");
 
             DocumentSession.Reopen(session);
             session.Host.Do("frames 5");
@@ -107,16 +104,24 @@ namespace Displayer.Tests.Documents
         public void GuidelineWithNoExternalIdIsLoadedFromItsKeptDocument()
         {
             using var session = DisplaySession.Open();
-            string source = DocumentSession.Stored(session, "privates/guidelines/gl-3d-1/files/source");
-            DocumentSession.Store(session, "privates/guidelines/gl-3d-1/files/source", source
-                .Replace("<globals>", "<globals><importedDocuments><list><document externalId=\"-1\" index=\"0\" format=\"Guideline2D\"><Document><children><bay width=\"1000\" height=\"2000\" depth=\"400\"><parts><shelf width=\"1000\" height=\"20\" depth=\"400\" /></parts></bay></children></Document></document></list></importedDocuments>")
-                .Replace("<children><Bay ", "<children><Guideline internalId=\"9\" externalId=\"-1\" index=\"0\" translate=\"-20,0,0\" rotate=\"0,0,0\" scale=\"1,1,1\" /><Bay "));
+            StoreWithGuideline2d(session, "-1", FullBay);
 
             DocumentSession.Reopen(session);
 
             var guideline = Assert.Single(DocumentSession.Items().OfType<G2dItem>());
             Assert.Equal("-1", guideline.Model.GetExternalId());
             Assert.Equal(-20f, guideline.transform.position.x, 0);
+        }
+
+        private const string FullBay = "<bay width=\"1000\" height=\"2000\" depth=\"400\"><parts><shelf width=\"1000\" height=\"20\" depth=\"400\" /></parts></bay>";
+
+        /// <summary>Stores gl-3d-1 with a 2D guideline item of the older format whose kept document holds the given bays.</summary>
+        private static void StoreWithGuideline2d(DisplaySession session, string externalId, string bays)
+        {
+            string source = DocumentSession.Stored(session, "privates/guidelines/gl-3d-1/files/source");
+            DocumentSession.Store(session, "privates/guidelines/gl-3d-1/files/source", source
+                .Replace("<globals>", "<globals><importedDocuments><list><document externalId=\"" + externalId + "\" index=\"0\" format=\"Guideline2D\"><Document><children>" + bays + "</children></Document></document></list></importedDocuments>")
+                .Replace("<children><Bay ", "<children><Guideline internalId=\"9\" externalId=\"" + externalId + "\" index=\"0\" translate=\"-20,0,0\" rotate=\"0,0,0\" scale=\"1,1,1\" /><Bay "));
         }
 
         [Fact]
