@@ -1,6 +1,6 @@
- using System;
- 
- public interface IActionLogClearer
- {
+using System;
+
+public interface IActionLogClearer
+{
     void ClearActionsLog(Action<bool> onActionsLogCleared);
- }
+}
