@@ -2,11 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace RP.Data.ListRequesters
-{
-    public enum ItemProvenanceType : int { NONE, GUIDELINE, COMPOSITE, FIXTURE }
-}
-
 /// <summary>
 /// Requests the catalog items that meet a filter; the ids asked for and not received are answered as unavailable.
 /// </summary>

@@ -1,0 +1,4 @@
+namespace RP.Data.ListRequesters
+{
+    public enum ItemProvenanceType : int { NONE, GUIDELINE, COMPOSITE, FIXTURE }
+}
