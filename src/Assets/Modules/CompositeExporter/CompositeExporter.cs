@@ -51,7 +51,7 @@ public class CompositeExporter : ICompositeExporter
         _network.SendRequestAsync(requestURI, (response) => OnCompositeInfoReceived(response, onCompositeUrlReceived), Priority.HIGH, MethodType.POST, fillRequestPost, overrideRequestTimeoutMs: -1, additionalHeaders);
     }
 
-    private void OnCompositeInfoReceived(IHttpResponse response, Action<string> onCompositeItemReceived)
+    private void OnCompositeInfoReceived(IHttpResponse response, Action<string> onCompositeUrlReceived)
     {
         if (response.StatusDone)
         {
@@ -59,18 +59,18 @@ public class CompositeExporter : ICompositeExporter
             {
                 var data = _serializer.Deserialize<IElement, Element>(response.Text);
                 var compositeUrl = _itemSheetUrlProvider.GetUrl(_sessionInfo.ClientBaseUrl, data.Id);
-                onCompositeItemReceived.Invoke(compositeUrl);
+                onCompositeUrlReceived.Invoke(compositeUrl);
             }
             catch (Exception ex)
             {
                 Logger.LogError("Composite deserialization failed:\n" + response.Text + "\n" + ex);
-                onCompositeItemReceived.Invoke(null);
+                onCompositeUrlReceived.Invoke(null);
             }
         }
         else
         {
             Logger.LogError("An error occurred while requesting the composite! \n" + response.Text);
-            onCompositeItemReceived.Invoke(null);
+            onCompositeUrlReceived.Invoke(null);
         }
     }
 
