@@ -155,7 +155,7 @@ public class DataLoadingManager : MonoBehaviour
         }
     }
 
-    private IEnumerator BytesToAb(byte[] data, string id, string version, AbLoaded aBLoaded)
+    private IEnumerator BytesToAb(byte[] data, string id, string version, AbLoaded abLoaded)
     {
         AssetBundle bundle = null;
         var bundleCreateRequest = AssetBundle.LoadFromMemoryAsync(data);
@@ -164,7 +164,7 @@ public class DataLoadingManager : MonoBehaviour
         if (bundleCreateRequest != null)
             bundle = bundleCreateRequest.assetBundle;
 
-        aBLoaded(bundle, id, version);
+        abLoaded(bundle, id, version);
     }
 
     private void OnAbLoadedFromCache(AssetBundle bundle, string model3DId, string assetChecksum)
