@@ -15,14 +15,14 @@ public class ErrorMonitor : IErrorMonitor
         _initialized = true;
         Bugsnag.AddOnError(@event =>
         {
-            Hash128 dthash = new Hash128();
-            foreach (IStackframe st in @event.Errors[0].Stacktrace)
+            Hash128 groupingHash = new Hash128();
+            foreach (IStackframe frame in @event.Errors[0].Stacktrace)
             {
-                dthash.Append(st.File);
-                dthash.Append(st.LineNumber ?? 0);
-                dthash.Append(st.Method);
+                groupingHash.Append(frame.File);
+                groupingHash.Append(frame.LineNumber ?? 0);
+                groupingHash.Append(frame.Method);
             }
-            @event.GroupingHash = dthash.ToString();
+            @event.GroupingHash = groupingHash.ToString();
             return true;
         } );
 
