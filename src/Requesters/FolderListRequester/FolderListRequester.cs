@@ -45,11 +45,11 @@ public class FolderListRequester : IFolderListRequester
 
         public List<IFolderItem> GetAllFolders()
         {
-            List<IFolderItem> Folders = new List<IFolderItem>();
+            List<IFolderItem> folders = new List<IFolderItem>();
 
             if (BrandsInfo?.Count > 0)
             {
-                Folders.AddRange(BrandsInfo.Select(brandInfo => brandInfo.Brand));
+                folders.AddRange(BrandsInfo.Select(brandInfo => brandInfo.Brand));
             }
             else
             {
@@ -58,14 +58,14 @@ public class FolderListRequester : IFolderListRequester
 
             if (CatalogFolders?.Count > 0)
             {
-                Folders.AddRange(CatalogFolders.Select(catalogFolder => catalogFolder.Folder));
+                folders.AddRange(CatalogFolders.Select(catalogFolder => catalogFolder.Folder));
             }
             else
             {
                 throw new Exception("No folders in the catalog tree");
             }
 
-            return Folders;
+            return folders;
         }
     }
 
