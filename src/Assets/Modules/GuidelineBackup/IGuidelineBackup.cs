@@ -3,7 +3,7 @@ using System;
 public interface IGuidelineBackup
 {
 
-    bool Load(IGuideline scene);
+    bool Load(IGuideline guideline);
 
     string GetSource();
 
