@@ -153,7 +153,7 @@ public class ImageToMeshExtruder : IImageToMeshExtruder
         // SET MESH SCALE, PIVOT SHIFT AND DIRECTION
 
         // Convert bounds to meters
-        Vector3 mm = new Vector3(pixelToMeter.x * contourRectangle.Size.x,
+        Vector3 sizeInM = new Vector3(pixelToMeter.x * contourRectangle.Size.x,
             pixelToMeter.y * contourRectangle.Size.y,
             depthInM);
 
@@ -169,7 +169,7 @@ public class ImageToMeshExtruder : IImageToMeshExtruder
                         backContourBounds.TopRight.y,
                         halfDepth));
 
-        SetScalePivotAndDirection(ref meshVertices, meshBoundsInPixels, mm, pivot, localUpOffsetFromPivot, upDirection);
+        SetScalePivotAndDirection(ref meshVertices, meshBoundsInPixels, sizeInM, pivot, localUpOffsetFromPivot, upDirection);
 
         // GENERATE MESH
 
@@ -220,7 +220,7 @@ public class ImageToMeshExtruder : IImageToMeshExtruder
         // Split Offset shape in several slices depending on roundness that we want
         // Each slice is another outline of the shape caused by offsetting with a certain depth
         float radiusX = depthSpan;
-        float radiusY = radiusX * 1;
+        float radiusY = radiusX;
         if (edgeRoundingLevel == 0)
         {
             radiusY = 0;
@@ -241,12 +241,12 @@ public class ImageToMeshExtruder : IImageToMeshExtruder
         {
             // Get arch section points of Ellipse with radius adjusted by iteration
             // Radius of the shape is different by Z approach
-            float Z = radiusX - sectionIndex * sectionStepZ;
+            float z = radiusX - sectionIndex * sectionStepZ;
 
             float shapeRadiusY = 0;
-            if (radiusX > Z)
+            if (radiusX > z)
             {
-                shapeRadiusY = Mathf.Sqrt(radiusX * radiusX - Z * Z);
+                shapeRadiusY = Mathf.Sqrt(radiusX * radiusX - z * z);
             }
             float iterationOffsetXY = radiusY * shapeRadiusY / radiusX;
 
@@ -277,7 +277,7 @@ public class ImageToMeshExtruder : IImageToMeshExtruder
         if (edgeRoundingLevel > 0 && keyOffsets.Count > 1)
         {
             // Calculate size of a step
-            sectionStepZ = depthSpan / ((keyOffsets.Count - 1) * 1f);
+            sectionStepZ = depthSpan / (keyOffsets.Count - 1);
         }
 
         for (int i = 0; i < keyOffsets.Count; i++)
@@ -410,9 +410,8 @@ public class ImageToMeshExtruder : IImageToMeshExtruder
 
         foreach (List<ContourVertex> sectionContour in contours)
         {
-            foreach (ContourVertex point in sectionContour)
+            foreach (ContourVertex contourPoint in sectionContour)
             {
-                ContourVertex contourPoint = point;
                 if (min.x > contourPoint.Position.X)
                 {
                     min.x = contourPoint.Position.X;
@@ -483,9 +482,9 @@ public class ImageToMeshExtruder : IImageToMeshExtruder
         {
             // invert triangle normal and add another and shift another copy of the triangle down
 
-            insetTriangles.Add((meshTriangles[i] + verticesCount));
-            insetTriangles.Add((meshTriangles[i + 2] + verticesCount));
-            insetTriangles.Add((meshTriangles[i + 1] + verticesCount));
+            insetTriangles.Add(meshTriangles[i] + verticesCount);
+            insetTriangles.Add(meshTriangles[i + 2] + verticesCount);
+            insetTriangles.Add(meshTriangles[i + 1] + verticesCount);
         }
 
         meshTriangles.AddRange(insetTriangles);
