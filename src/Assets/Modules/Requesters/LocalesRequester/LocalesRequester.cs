@@ -1,8 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using System.Runtime.CompilerServices;
 using UnityEngine;
-using System;
 
 public class LocalesRequester : ILocalesRequester
 {
