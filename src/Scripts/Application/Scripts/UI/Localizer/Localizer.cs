@@ -25,7 +25,7 @@ public class Localizer : ILocalizer
     {
         if (IsInitialized)
         {
-            throw new Exception("Localizer already initialized"); ;
+            throw new Exception("Localizer already initialized");
         }
         _userMeasureUnit = userMeasureUnit ?? throw new ArgumentNullException(nameof(userMeasureUnit));
         _translation = translation ?? throw new ArgumentNullException(nameof(translation));
@@ -93,8 +93,7 @@ public class Localizer : ILocalizer
 
     private string ReplaceRequireUnit(string key)
     {
-        key = key.Replace(REQUIRE_UNIT_PLACEHOLDER, _userMeasureUnit);
-        return key;
+        return key.Replace(REQUIRE_UNIT_PLACEHOLDER, _userMeasureUnit);
     }
 
     private bool IsPlatformOSX()

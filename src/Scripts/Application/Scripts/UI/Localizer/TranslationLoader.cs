@@ -55,7 +55,7 @@ public class TranslationLoader : ITranslationLoader
                 var keyString = keyAndTranslation[0].ToLower();
                 keyString = keyString.Trim(new[] { '"', ' ' });
                 var translationString = keyAndTranslation[1].Trim(new[] { '"', ' ' });
-                 translationString = translationString.Replace("\"\"", "\"");
+                translationString = translationString.Replace("\"\"", "\"");
 
                 translatedTextsByKey[keyString] = translationString;
                 
@@ -69,7 +69,7 @@ public class TranslationLoader : ITranslationLoader
         }
 
 
-        return new Translation(localeCodeToLoad, translatedTextsByKey); ;
+        return new Translation(localeCodeToLoad, translatedTextsByKey);
     }
 
     private bool TryConvertToLocaleCodeEnum(string localeCodeString, out LocaleCode? localeCode)
