@@ -8,7 +8,7 @@ namespace LogModules.LogSender
 	public class TechLogSender : LogSender<ITechLog>
 	{
 		private ISerializer _serializer;
-		private ISessionInfo _sesssionInfo;
+		private ISessionInfo _sessionInfo;
 		private IItemTypes _itemTypes;
 		private IGuidelineTypes _guidelineTypes;
 		private IEncoding _encoding;
@@ -17,7 +17,7 @@ namespace LogModules.LogSender
 		private void Init(ISerializer serializer, ISessionInfo sessionInfo, IItemTypes itemTypes, IGuidelineTypes guidelineTypes, IEncoding encoding)
 		{
 			this._serializer = serializer;
-			this._sesssionInfo = sessionInfo;
+			this._sessionInfo = sessionInfo;
 			this._itemTypes = itemTypes;
 			this._guidelineTypes = guidelineTypes;
 			this._encoding = encoding;
@@ -44,13 +44,12 @@ namespace LogModules.LogSender
 			{
 				ElementId = this.ElementId,
 				TechLogs = techLogs,
-				Type = _sesssionInfo.GuidelineContext ? this._guidelineTypes.Guideline : this._itemTypes.CompositeObject3D.Name
+				Type = _sessionInfo.GuidelineContext ? this._guidelineTypes.Guideline : this._itemTypes.CompositeObject3D.Name
 			};
 
 			try
 			{
-				string s = this._serializer.Serialize(techLogsPost, true, false);
-				return this._encoding.GetUTF8Bytes(s);
+				return this._encoding.GetUTF8Bytes(this._serializer.Serialize(techLogsPost, true, false));
 			}
 			catch (Exception e)
 			{

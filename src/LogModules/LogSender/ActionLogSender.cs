@@ -45,8 +45,7 @@ namespace LogModules.LogSender
 
 			try
 			{
-				string s = this._serializer.Serialize(post, true, false);
-				return this._encoding.GetUTF8Bytes(s);
+				return this._encoding.GetUTF8Bytes(this._serializer.Serialize(post, true, false));
 			}
 			catch (Exception e)
 			{
