@@ -68,7 +68,7 @@ namespace LORREDOR.Displayer.Commands
 		public bool Do()
 		{
 			if(_is2DFixture && _sourceUrl == null) {
-				NotificationFactory.NotificationController?.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.WARNING, "notification.emptyFixture", 4), NotificationSkin.Basic, true, -1);
+				NotificationFactory.NotificationController?.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.Warning, "notification.emptyFixture", 4), NotificationSkin.Basic, true, -1);
 				return false;
 			}
 
@@ -123,7 +123,7 @@ namespace LORREDOR.Displayer.Commands
 			}
 			catch (EmptyOrNullBaysException e) {
 				Logger.LogError(e.ToString());
-				NotificationFactory.NotificationController?.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.WARNING, "notification.emptyFixture", 4), NotificationSkin.Basic, true, -1);
+				NotificationFactory.NotificationController?.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.Warning, "notification.emptyFixture", 4), NotificationSkin.Basic, true, -1);
 				OnItemLoadedCallback(new Items.ItemLoadInfo((Item)null));
 			}
 			catch (Exception e) {

@@ -697,7 +697,7 @@ public class SceneEditionUIMode : UIMode
 
         popup.cancelCallback = () =>
         {
-            NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(NotificationLevel.WARNING,
+            NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(NotificationLevel.Warning,
                 "guideline.popup.export.cancel", 3), NotificationSkin.Basic, true);
         };
 

@@ -551,7 +551,7 @@ public class DummyLibItem : Item
             
                 if (!SceneManager.GetInstance().IsLoadingAnyScene && GuidelineManager.GetInstance() != null)
                 {
-                    NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.ERROR, "Item #" + m_dummyLibItemModel.ExternalId + " 3D content is not valid", 2f), NotificationSkin.Basic, true);
+                    NotificationFactory.NotificationController.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.Error, "Item #" + m_dummyLibItemModel.ExternalId + " 3D content is not valid", 2f), NotificationSkin.Basic, true);
                 }
             
                 OnLoaded(false);
@@ -640,7 +640,7 @@ public class DummyLibItem : Item
 
                 if (!SceneManager.GetInstance().IsLoadingAnyScene && !ScreenshoterManager.GetInstance())
                 {
-                    NotificationFactory.NotificationController?.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.ERROR, "Item #" + m_id + ", id: " + libEntry.CatalogItem.Id + " 3D content is undefined!", 2f), NotificationSkin.Basic, true);
+                    NotificationFactory.NotificationController?.DisplayNotification(new NotificationDataBasic(CommonEnums.NotificationLevel.Error, "Item #" + m_id + ", id: " + libEntry.CatalogItem.Id + " 3D content is undefined!", 2f), NotificationSkin.Basic, true);
                 }
 
                 OnLoaded(false);

@@ -4,8 +4,6 @@ namespace CommonEnums
     {
         Info,
         Warning,
-        Error,
-        WARNING = Warning,
-        ERROR = Error
+        Error
     }
 }
