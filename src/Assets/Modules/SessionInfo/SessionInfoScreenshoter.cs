@@ -23,17 +23,17 @@ public sealed class SessionInfoScreenshoter : SessionInfo
 		{
 			throw new ArgumentNullException("UserEmail");
 		}
-		string[] array = job.UserEmail.Split(':');
-		if (array.Length == 2)
+		string[] emailParts = job.UserEmail.Split(':');
+		if (emailParts.Length == 2)
 		{
-			UserEmail = array[1];
+			UserEmail = emailParts[1];
 		}
 		else
 		{
 			UserEmail = job.UserEmail;
 		}
 		_jobSettings = job.CurrentSettings;
-		GuidelineContext = job.Type != 0;
+		GuidelineContext = job.Type != JobType.CompositeThumbnails;
 		CheckValidity();
 	}
 

@@ -13,21 +13,21 @@ public sealed class SessionInfoDisplay : SessionInfo
 			throw new ArgumentNullException("formattedSessionInfo");
 		}
 		formattedSessionInfo = formattedSessionInfo.TrimEnd('/');
-		string[] array = formattedSessionInfo.Split(new string[1] { "|_|" }, StringSplitOptions.None);
-		for (int i = 0; i < array.Length; i++)
+		string[] parameters = formattedSessionInfo.Split(new[] { "|_|" }, StringSplitOptions.None);
+		for (int i = 0; i < parameters.Length; i++)
 		{
-			int num = array[i].IndexOf('=');
-			if (num < 0)
+			int separatorIndex = parameters[i].IndexOf('=');
+			if (separatorIndex < 0)
 			{
 				continue;
 			}
-			string text = array[i].Substring(0, num);
-			string value = array[i].Substring(num + 1);
-			Logger.Log("paramName = " + text + "    paramValue = " + (text == "token" ? "***" : value) + "\n");
-			switch (text)
+			string paramName = parameters[i].Substring(0, separatorIndex);
+			string value = parameters[i].Substring(separatorIndex + 1);
+			Logger.Log("paramName = " + paramName + "    paramValue = " + (paramName == "token" ? "***" : value) + "\n");
+			switch (paramName)
 			{
 			default:
-				Logger.LogError("Unknown Session info param : " + text + "\n");
+				Logger.LogError("Unknown Session info param : " + paramName + "\n");
 				break;
 			case "token":
 				StartupAuthKeyContent = value;
