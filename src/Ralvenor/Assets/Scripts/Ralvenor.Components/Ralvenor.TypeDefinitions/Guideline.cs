@@ -110,8 +110,7 @@ public class Guideline : Element, IGuideline
     {
         get
         {
-            var lastSaveDateUTC = _files?.FirstOrDefault((f) => f.Type == "source")?.State?.UpdateInfo?.Date?.ToUniversalTime();
-            return lastSaveDateUTC;
+            return _files?.FirstOrDefault((f) => f.Type == "source")?.State?.UpdateInfo?.Date?.ToUniversalTime();
         }
     }
 
@@ -200,9 +199,9 @@ public class Guideline : Element, IGuideline
                 return null;
             }
 
-            List<string> folderIdList = new List<string>();
-            folderIdList.AddRange(_catalog.Brands?.Select((folder) => folder?.Id).ToList() ?? new List<string>());
-            return folderIdList;
+            List<string> brandIdList = new List<string>();
+            brandIdList.AddRange(_catalog.Brands?.Select((brand) => brand?.Id).ToList() ?? new List<string>());
+            return brandIdList;
         }
     }
 

@@ -23,10 +23,10 @@ public class TechLogV5 : ITechLog
 			throw new ArgumentNullException(nameof(log));
 		}
 
-		string versionType = "("+ AppVersion.Instance + ")";
+		string versionPrefix = "("+ AppVersion.Instance + ")";
 
 		Level = log.Level;
-		Message = versionType + log.Message;
+		Message = versionPrefix + log.Message;
 		StackTrace = log.StackTrace;
 	}
 }

@@ -5,5 +5,5 @@ public interface IUserPrivileges
 	bool ItemCompositeCreationEnabled { get; }
 	bool ItemCompositeUpdateEnabled { get; }
 
-    void Populate(string serializedSouce);
+    void Populate(string serializedSource);
 }

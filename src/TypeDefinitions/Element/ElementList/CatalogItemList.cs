@@ -12,12 +12,11 @@ public class CatalogItemList : IElementList<ICatalogItem>
     {
         if (JToken.Parse(serializedSource) is JArray)
         {
-            var data = serializedSource;
             var settings = new JsonSerializerSettings();
             settings.Error = HandleVariantInfoError;
 
             settings.Converters.Add(new ConcreteConverter<ICatalogItem, CatalogItem>());
-            Elements = JsonConvert.DeserializeObject<List<ICatalogItem>>(data, settings);
+            Elements = JsonConvert.DeserializeObject<List<ICatalogItem>>(serializedSource, settings);
         }
         else
         {

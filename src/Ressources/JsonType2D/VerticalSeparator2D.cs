@@ -33,7 +33,7 @@ public class VerticalSeparator2D
 	[JsonProperty(PropertyName = "color")]
 	public string ColorString { get; private set; }
 
-	public Color Color => ColorUtility.TryParseHtmlString(ColorString, out var color32) ? color32 : Color.white;
+	public Color Color => ColorUtility.TryParseHtmlString(ColorString, out var color) ? color : Color.white;
 
 	[JsonProperty(PropertyName = "textureId")]
 	public string TextureId { get; private set; }
