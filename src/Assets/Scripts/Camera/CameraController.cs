@@ -45,7 +45,7 @@ public class CameraController : MonoBehaviour
         Bottom,
         Current
     }
-    ViewOrientation m_currentViewOriention = ViewOrientation.Custom;
+    ViewOrientation m_currentViewOrientation = ViewOrientation.Custom;
  
     CameraWayPoint m_transitionBeginWaypoint;
     CameraWayPoint m_transitionEndWaypoint;
@@ -241,12 +241,12 @@ public class CameraController : MonoBehaviour
     protected virtual void Start()
     {
         m_cameraModes = new Dictionary<System.Type, CameraMode>();
-        CameraMode[] ModesArray = GetComponents<CameraMode>();
-        if (ModesArray != null && ModesArray.Length > 0)
+        CameraMode[] modesArray = GetComponents<CameraMode>();
+        if (modesArray != null && modesArray.Length > 0)
         {
-            for (int i = 0; i < ModesArray.Length; i++)
+            for (int i = 0; i < modesArray.Length; i++)
             {
-                CameraMode mode = ModesArray[i];
+                CameraMode mode = modesArray[i];
                 m_cameraModes.Add(mode.GetType(), mode);
                 mode.Disable();
             }
@@ -582,7 +582,7 @@ public class CameraController : MonoBehaviour
 
                 case ViewOrientation.Custom:
                     {
-                        if (m_currentViewOriention != ViewOrientation.Custom)
+                        if (m_currentViewOrientation != ViewOrientation.Custom)
                         {
                             // we spot that current viewOrientation is Custom but don't know how the camera is actually oriented
                             desiredRot = Quaternion.Euler(new Vector3(45.0f, 45.0f, 0.0f));
@@ -603,7 +603,7 @@ public class CameraController : MonoBehaviour
                     break;
             }
 
-            m_currentViewOriention = viewOrientation;
+            m_currentViewOrientation = viewOrientation;
             bool isTelrenoContext = ScreenshoterManager.GetInstance() != null && ScreenshoterManager.GetInstance().IsTelrenoContext;
             // compute the encapsulating bounding box of the selection
             AABB sceneAABB = new AABB();
@@ -837,11 +837,11 @@ public class CameraController : MonoBehaviour
 
             if (nodeObject.IsActive)
             {
-                MeshFilter mesh = nodeObject.GetComponent<MeshFilter>();
+                MeshFilter meshFilter = nodeObject.GetComponent<MeshFilter>();
 
-                if (mesh != null)
+                if (meshFilter != null)
                 {
-                    Vector3[] meshVertices = mesh.sharedMesh.vertices;
+                    Vector3[] meshVertices = meshFilter.sharedMesh.vertices;
                     Transform nodeTransform = nodeObject.transform;
 
                     for (int j = 0; j < meshVertices.Length; j++)

@@ -106,8 +106,8 @@ namespace LORREDOR.Displayer.Commands
 			for(int i = 0; i < m_previousSelectedNodeRefs.Count; i++) {
 				Node node = m_previousSelectedNodeRefs[i].Node;
 				if(node != null && node is Composite3dItem) {
-					Composite3dItem height3Item = node as Composite3dItem;
-					BreakComposite3dItem(height3Item);
+					Composite3dItem compositeItem = node as Composite3dItem;
+					BreakComposite3dItem(compositeItem);
 				}
 			}
 		}

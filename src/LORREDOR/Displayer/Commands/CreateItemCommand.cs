@@ -136,11 +136,11 @@ namespace LORREDOR.Displayer.Commands
 		{
 			m_disabledNodeRefs.Clear();
 			if(m_createdNodeRefs != null) {
-				foreach(NodeReference node in m_createdNodeRefs)
+				foreach(NodeReference nodeRef in m_createdNodeRefs)
 				{
-					if(node != null && node.Node != null && !node.Node.IsAboutToBeDestroyed)
+					if(nodeRef != null && nodeRef.Node != null && !nodeRef.Node.IsAboutToBeDestroyed)
 					{
-						DeactivateRecursively(node.Node);
+						DeactivateRecursively(nodeRef.Node);
 					}
 				}
 			}
@@ -154,9 +154,9 @@ namespace LORREDOR.Displayer.Commands
 		public void OnDiscardFromRedoHistory()
 		{
 			if(m_disabledNodeRefs != null) {
-				foreach(var node in m_disabledNodeRefs) {
-					if(node != null && node.Node != null) {
-						node.Node.DestroySelf();
+				foreach(var nodeRef in m_disabledNodeRefs) {
+					if(nodeRef != null && nodeRef.Node != null) {
+						nodeRef.Node.DestroySelf();
 					}
 				}
 			}
@@ -207,9 +207,9 @@ namespace LORREDOR.Displayer.Commands
 
 		private void UpdateSelectionBounds()
 		{
-			Pickable iterObj = m_parent?.GetFirstVisibleNodeObjectInLayer(Layers.LayerDefines.allPickablesMask) as Pickable;
-			if(iterObj != null && iterObj.Selected) {
-				Pickable selectionRoot = iterObj.GetSelectionRoot();
+			Pickable parentPickable = m_parent?.GetFirstVisibleNodeObjectInLayer(Layers.LayerDefines.allPickablesMask) as Pickable;
+			if(parentPickable != null && parentPickable.Selected) {
+				Pickable selectionRoot = parentPickable.GetSelectionRoot();
 				selectionRoot.Unselect();
 				selectionRoot.Select();
 			}

@@ -10,20 +10,20 @@ public class VisualItem : Item
     public override void OnDrop(Node receiver)
 	{
 		// Up vector in local space
-		Vector3 n = m_transform.InverseTransformDirection(Vector3.up);
+		Vector3 worldUpInLocalSpace = m_transform.InverseTransformDirection(Vector3.up);
 		// Project in XZ plane
-		Vector3 n_proj = n - n.y * Vector3.up;
-		if(n_proj.sqrMagnitude > 0.5f)
+		Vector3 worldUpProjOnLocalPlane = worldUpInLocalSpace - worldUpInLocalSpace.y * Vector3.up;
+		if(worldUpProjOnLocalPlane.sqrMagnitude > 0.5f)
 		{
-			n_proj.Normalize();
+			worldUpProjOnLocalPlane.Normalize();
 
 			// Front vector
-			Vector3 z = Vector3.forward;
-			if (Vector3.Dot(z, n_proj) > -1f + MathUtils.dotEpsilon)
+			Vector3 forward = Vector3.forward;
+			if (Vector3.Dot(forward, worldUpProjOnLocalPlane) > -1f + MathUtils.dotEpsilon)
 			{
 				// Rotate 
-				float angle = Vector3.Angle(z, n_proj);
-				Vector3 rotAxis = Vector3.Cross(z, n_proj);
+				float angle = Vector3.Angle(forward, worldUpProjOnLocalPlane);
+				Vector3 rotAxis = Vector3.Cross(forward, worldUpProjOnLocalPlane);
 				Transform.Rotate(rotAxis, angle, Space.Self);
 			}
 			else

@@ -169,14 +169,14 @@ public class GuidelineUIManager : UIModeManager
                     AlignForwardAxisOnCamera(tmpGo.transform);
                     ApproximateWorldUpAxis(tmpGo.transform);
 
-                    var localRotation = tmpGo.transform.rotation;
+                    var worldRotation = tmpGo.transform.rotation;
 
                     GameObject.DestroyImmediate(tmpGo);
 
                     m_commandManager.SetCommand<LORREDOR.Displayer.Commands.Import2dGuidelineCommand>(
                           m_guidelineToImport.Id
                         , l_pickInfo.pickPoint
-                        , localRotation
+                        , worldRotation
                         , l_pickInfo.pickable.Node
                         );
                 }

@@ -139,42 +139,42 @@ public class AlignGizmo : AlignSpacingGizmoBase
 	{	
 		m_alignMode = AlignMode.ALIGN_CENTERS;
 
-		Vector3 s = m_referenceNodeTransform.InverseTransformDirection(GetSideNormal(m_currentSideName));
+		Vector3 localSideNormal = m_referenceNodeTransform.InverseTransformDirection(GetSideNormal(m_currentSideName));
 		if (!m_selectionHasUniqueRoot)
 		{
-			var d = Vector3.zero;
+			var dir = Vector3.zero;
 
-			if(Mathf.Abs(s.x) > .99f)
+			if(Mathf.Abs(localSideNormal.x) > .99f)
 			{
 				if (m_globalBboxExtents.y > m_globalBboxExtents.z)
 				{
-					d = m_referenceNodeTransform.forward;
+					dir = m_referenceNodeTransform.forward;
 				}
 				else
 				{
-					d = m_referenceNodeTransform.up;
+					dir = m_referenceNodeTransform.up;
 				}
 			}
-			else if(Mathf.Abs(s.y) > .99f)
+			else if(Mathf.Abs(localSideNormal.y) > .99f)
 			{
 				if (m_globalBboxExtents.x > m_globalBboxExtents.z)
 				{
-					d = m_referenceNodeTransform.forward;
+					dir = m_referenceNodeTransform.forward;
 				}
 				else
 				{
-					d = m_referenceNodeTransform.right;
+					dir = m_referenceNodeTransform.right;
 				}
 			}
-			else if(Mathf.Abs(s.z) > .99f)
+			else if(Mathf.Abs(localSideNormal.z) > .99f)
 			{
 				if (m_globalBboxExtents.x > m_globalBboxExtents.y)
 				{
-					d = m_referenceNodeTransform.up;
+					dir = m_referenceNodeTransform.up;
 				}
 				else
 				{
-					d = m_referenceNodeTransform.right;
+					dir = m_referenceNodeTransform.right;
 				}
 			}
 
@@ -182,8 +182,8 @@ public class AlignGizmo : AlignSpacingGizmoBase
 			{
 				Node selectedNode = m_nodesToProcess[i];
 				Bounds nodeBB     = m_nodesToProcessBBoxes[i];
-				Vector3 tr        = (Vector3.Dot(m_globalBboxCenter - nodeBB.center, d)) * d;
-				selectedNode.Transform.Translate(tr, Space.World);
+				Vector3 translation        = (Vector3.Dot(m_globalBboxCenter - nodeBB.center, dir)) * dir;
+				selectedNode.Transform.Translate(translation, Space.World);
 			}
 		}
 		else
@@ -192,17 +192,17 @@ public class AlignGizmo : AlignSpacingGizmoBase
 			Vector3 dir = Vector3.zero;
 			Vector3 dir2 = Vector3.zero;
 
-			if(Mathf.Abs(s.x) > .99f)
+			if(Mathf.Abs(localSideNormal.x) > .99f)
 			{
 				dir = m_referenceNodeTransform.forward;
 				dir2 = m_referenceNodeTransform.up;
 			}
-			else if(Mathf.Abs(s.y) > .99f)
+			else if(Mathf.Abs(localSideNormal.y) > .99f)
 			{
 				dir = m_referenceNodeTransform.forward;
 				dir2 = m_referenceNodeTransform.right;
 			}
-			else if(Mathf.Abs(s.z) > .99f)
+			else if(Mathf.Abs(localSideNormal.z) > .99f)
 			{
 				dir = m_referenceNodeTransform.up;
 				dir2 = m_referenceNodeTransform.right;

@@ -460,8 +460,8 @@ public class GuidelineManager : Display3DManager
             _userSettings.Value.SetSetting(Setting.UseHD, isHdClient);
         }
 
-        _userSettings.Value.GetSetting(Setting.UseHD, out bool setting_UseHD);
-        Logger.Log("USE HD: " + setting_UseHD);
+        _userSettings.Value.GetSetting(Setting.UseHD, out bool useHD);
+        Logger.Log("USE HD: " + useHD);
 
         if (_userInfos != null)
         {

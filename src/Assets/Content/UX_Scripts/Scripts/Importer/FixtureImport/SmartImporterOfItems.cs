@@ -110,10 +110,10 @@ public class SmartImporterOfItems
         dummyNodeObj.transform.SetParent(_parent.Transform);
         dummyNodeObj.transform.localRotation = Quaternion.identity;
         var dummy       = dummyNodeObj.AddComponent<DummyLibItem>();
-        DummyLibItemModel dummymodel = new DummyLibItemModel();
-        dummymodel.ExternalId = externalId;
-        dummymodel.Provenance = _itemsProvenance;
-        dummy.Init(-1, dummymodel);
+        DummyLibItemModel dummyModel = new DummyLibItemModel();
+        dummyModel.ExternalId = externalId;
+        dummyModel.Provenance = _itemsProvenance;
+        dummy.Init(-1, dummyModel);
 
         TaskCompletionSource<Item> taskCompletion = new TaskCompletionSource<Item>();
         
@@ -213,14 +213,14 @@ public class SmartImporterOfItems
                 Shelf2D shelf2D               = shelf2DWithIndex.Shelf2D;
                 int[]    shelf2DIndex          = shelf2DWithIndex.Index;
                 bool    found                = false;
-                foreach (var shelves3DIndex in shelves3DWithIndex)
+                foreach (var shelf3DWithIndex in shelves3DWithIndex)
                 {
-                    int[] shelf3DIndex = shelves3DIndex.index;
+                    int[] shelf3DIndex = shelf3DWithIndex.index;
                     if (shelf2DIndex[0] != shelf3DIndex[0] || shelf2DIndex[1] != shelf3DIndex[1])
                         continue;
                     
                     found = true;
-                    await CreateShelfItems(parent, shelves3DIndex, shelf2D);
+                    await CreateShelfItems(parent, shelf3DWithIndex, shelf2D);
                     break;
                 }
 
@@ -260,10 +260,10 @@ public class SmartImporterOfItems
     
     private List<Shelf2DWithIndex> Create2DShelvesIndexes(List<Shelf2D> shelves)
     {
-        List<Shelf2DWithIndex> shelHandlers = shelves.Select(shelf2D => new Shelf2DWithIndex() {Shelf2D = shelf2D}).ToList();
+        List<Shelf2DWithIndex> shelfHandlers = shelves.Select(shelf2D => new Shelf2DWithIndex() {Shelf2D = shelf2D}).ToList();
         
         // sorting by shelf height (y position plus y size), lowest first
-        shelHandlers.Sort((s1, s2) =>
+        shelfHandlers.Sort((s1, s2) =>
         {
             if (s1.Shelf2D.PositionInMeters.y + s1.Shelf2D.SizeInMeters.y > s2.Shelf2D.PositionInMeters.y + s2.Shelf2D.SizeInMeters.y)
                 return 1;
@@ -276,9 +276,9 @@ public class SmartImporterOfItems
         List<float> shelvesGroupHeight = new List<float>();
         
         
-        for (int i = 0; i < shelHandlers.Count; i++)
+        for (int i = 0; i < shelfHandlers.Count; i++)
         {
-            Shelf2DWithIndex shelfHandler = shelHandlers[i];
+            Shelf2DWithIndex shelfHandler = shelfHandlers[i];
             Shelf2D shelf2D        = shelfHandler.Shelf2D;
             
             bool added = false;
@@ -308,7 +308,7 @@ public class SmartImporterOfItems
         }
 
         // sorting another time by position in x
-        shelHandlers.Sort((s1, s2) =>
+        shelfHandlers.Sort((s1, s2) =>
         {
             if (s1.Shelf2D.PositionInMeters.x > s2.Shelf2D.PositionInMeters.x)
                 return 1;
@@ -329,12 +329,12 @@ public class SmartImporterOfItems
             {
                 float maxX = float.NegativeInfinity;
                 float minX = float.PositiveInfinity;
-                for (int j = 0; j < shelHandlers.Count; j++)
+                for (int j = 0; j < shelfHandlers.Count; j++)
                 {
-                    if (shelHandlers[j].Index[1] != i)
+                    if (shelfHandlers[j].Index[1] != i)
                         continue;
 
-                    float x = shelHandlers[j].Shelf2D.PositionInMeters.x;
+                    float x = shelfHandlers[j].Shelf2D.PositionInMeters.x;
                     minX = x < minX ? x : minX;
                     maxX = x > maxX ? x : maxX;
                 }
@@ -345,9 +345,9 @@ public class SmartImporterOfItems
             }
             
             var currentIndex = 0;
-            for (int j = 0; j < shelHandlers.Count; j++)
+            for (int j = 0; j < shelfHandlers.Count; j++)
             {
-                Shelf2DWithIndex shelfHandler = shelHandlers[j];
+                Shelf2DWithIndex shelfHandler = shelfHandlers[j];
                 
                 if (shelfHandler.Index[1] != i)
                     continue;
@@ -357,6 +357,6 @@ public class SmartImporterOfItems
             }
         }
 
-        return shelHandlers;
+        return shelfHandlers;
     }
 }
