@@ -12,17 +12,17 @@ namespace LORREDOR.CustomInput
         private readonly List<string> m_inputModeNames = new List<string>();
         private readonly Dictionary<string, InputMode> m_inputModes = new Dictionary<string, InputMode>();
 
-        public InputEventListener(InputController inputController, string inputMode)
+        public InputEventListener(InputController inputController, string inputModeName)
         {
             m_inputController = inputController;
-            AddInputModeToListen(inputMode);
+            AddInputModeToListen(inputModeName);
         }
 
-        public void AddInputModeToListen(string inputMode)
+        public void AddInputModeToListen(string inputModeName)
         {
-            if (!m_inputModeNames.Contains(inputMode))
+            if (!m_inputModeNames.Contains(inputModeName))
             {
-                m_inputModeNames.Add(inputMode);
+                m_inputModeNames.Add(inputModeName);
             }
         }
 

@@ -141,7 +141,7 @@ public class SceneEditionUIMode : UIMode
         UIMainController.Instance.SetActionListener(ActionName.Freeze, () => LockSelection());
         UIMainController.Instance.SetActionListener(ActionName.UnfreezeAll, () => UnlockAll());
         UIMainController.Instance.SetActionListener(ActionName.CompositeSave, () => BuildComposite());
-        UIMainController.Instance.SetActionListener(ActionName.CompositeBreak, () => Breakcomposite());
+        UIMainController.Instance.SetActionListener(ActionName.CompositeBreak, () => BreakComposite());
         UIMainController.Instance.SetActionListener(ActionName.RotateAxis, () => RotateAxis());
         UIMainController.Instance.SetActionListener(ActionName.SnapShot, () => TakeSnapShot());
         UIMainController.Instance.SetActionListener(ActionName.CreateFloorPlan, () => CreateModelablePointOfSale());
@@ -316,7 +316,7 @@ public class SceneEditionUIMode : UIMode
         }
         if (m_inputEventListener.GetInputEvent("breakComposite"))
         {
-            Breakcomposite();
+            BreakComposite();
         }
         if (m_inputEventListener.GetInputEvent("takeSnapShot"))
         {
@@ -564,7 +564,7 @@ public class SceneEditionUIMode : UIMode
         SceneManager.GetInstance().SaveSelectionAsComposite();
     }
 
-    private void Breakcomposite()
+    private void BreakComposite()
     {
         _commandManager.SetCommand<BreakCompositeCommand>();
     }
@@ -656,7 +656,7 @@ public class SceneEditionUIMode : UIMode
         DUISnapShot.Instance.TakeSnapShot();
     }
 
-    private void NotImpletedYetPopup(ActionName action)
+    private void NotImplementedYetPopup(ActionName action)
     {
         var popup = new PopupContext()
         {

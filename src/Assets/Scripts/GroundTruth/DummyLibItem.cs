@@ -204,14 +204,14 @@ public class DummyLibItem : Item
 
     private Item CreateG2dMappingItem()
     {
-        G2dMappingItem G2dMappingItem = gameObject.AddComponent<G2dMappingItem>();
+        G2dMappingItem g2dMappingItem = gameObject.AddComponent<G2dMappingItem>();
         G2dItemModel g2dItemModelData = new G2dItemModel(m_dummyLibItemModel);
         g2dItemModelData.ExternalId = m_dummyLibItemModel.ExternalId;
         g2dItemModelData.Index = "0";
 
-        G2dMappingItem.Init(m_id, g2dItemModelData);
+        g2dMappingItem.Init(m_id, g2dItemModelData);
 
-        return G2dMappingItem;
+        return g2dMappingItem;
     }
 
     private Item CreateFixture3DItem()
@@ -335,7 +335,7 @@ public class DummyLibItem : Item
 
     private IEnumerator CreateItem()
     {
-        MeshFilter[] meshFilter = null;
+        MeshFilter[] meshFilters = null;
         string itemType = m_dummyLibItemModel.LibEntry.CatalogItem.Type;
 
         UnregisterItem();
@@ -343,7 +343,7 @@ public class DummyLibItem : Item
 
         if (m_assetTransform != null)
         {
-            meshFilter = m_assetTransform.GetComponentsInChildren<MeshFilter>();
+            meshFilters = m_assetTransform.GetComponentsInChildren<MeshFilter>();
         }               
 
         if ((m_tag & Tag.ModularItem) != 0)
@@ -360,7 +360,7 @@ public class DummyLibItem : Item
         }
         else if (m_dummyLibItemModel.LibEntry.CatalogItem.IsBlister || (m_tag & Tag.Blister) != 0)
         {
-            m_createdItem = CreateBlisterItem(VisualRepresentation?.HasMultipleVariants ?? false, meshFilter);
+            m_createdItem = CreateBlisterItem(VisualRepresentation?.HasMultipleVariants ?? false, meshFilters);
         }
         else if(m_dummyLibItemModel.LibEntry.CatalogItem.IsShelfTalker || itemType == _itemTypes.Visual.Name)
         {

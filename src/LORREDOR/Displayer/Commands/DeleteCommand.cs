@@ -56,13 +56,13 @@ namespace LORREDOR.Displayer.Commands
 			}
 		}
 
-		private void DeleteAssembledItemRecursivelyAndReparentChildren(NodeReference assembledItem, Item item)
+		private void DeleteAssembledItemRecursivelyAndReparentChildren(NodeReference assembledItemRef, Item item)
 		{
 			if(item != null && !item.IsDeleted) {
 				if(item.Model.IsAssembledItemPart && m_deletedNodeStates.Find(x => x.Reference == item.Model.RootAssembledItem.Reference) != null) {
 					DeleteNodeReference(item.Reference);
 					foreach(Node childItem in item.AllChildrenCopy) {
-						DeleteAssembledItemRecursivelyAndReparentChildren(assembledItem, childItem as Item);
+						DeleteAssembledItemRecursivelyAndReparentChildren(assembledItemRef, childItem as Item);
 					}
 				}
 				else {
@@ -70,7 +70,7 @@ namespace LORREDOR.Displayer.Commands
 						m_previousSelectedNodesChildren.Add(item.Parent.Reference, new List<NodeReference>());
 					}
 					m_previousSelectedNodesChildren[item.Parent.Reference].Add(item.Reference);
-					item.Parent = assembledItem.Node.Parent;
+					item.Parent = assembledItemRef.Node.Parent;
 				}
 			}
 		}
@@ -138,17 +138,17 @@ namespace LORREDOR.Displayer.Commands
 
 		public void Undo()
 		{
-			foreach(var node in m_deletedNodeStates) {
-				if(node != null && node.Reference.Node != null) {
-					node.Reference.Node.IsDeleted = false;
-					node.Reference.Node.IsVisible = node.WasVisible;
+			foreach(var nodeState in m_deletedNodeStates) {
+				if(nodeState != null && nodeState.Reference.Node != null) {
+					nodeState.Reference.Node.IsDeleted = false;
+					nodeState.Reference.Node.IsVisible = nodeState.WasVisible;
 				}
 
 				if(!m_deleteChildren) {
 					List<NodeReference> children = null;
-					if(node != null && m_previousSelectedNodesChildren.TryGetValue(node.Reference, out children)) {
+					if(nodeState != null && m_previousSelectedNodesChildren.TryGetValue(nodeState.Reference, out children)) {
 						foreach(NodeReference child in children) {
-							child.Node.Parent = node.Reference.Node;
+							child.Node.Parent = nodeState.Reference.Node;
 						}
 					}
 				}
@@ -173,9 +173,9 @@ namespace LORREDOR.Displayer.Commands
 
 		public void OnDiscardFromUndoHistory()
 		{
-			foreach(NodeStateBeforeDeletion nodeReference in m_deletedNodeStates) {
-				if(nodeReference != null && nodeReference.Reference.Node != null && nodeReference.Reference.Node.IsDeleted) {
-					nodeReference.Reference.Node.DestroySelf();
+			foreach(NodeStateBeforeDeletion nodeState in m_deletedNodeStates) {
+				if(nodeState != null && nodeState.Reference.Node != null && nodeState.Reference.Node.IsDeleted) {
+					nodeState.Reference.Node.DestroySelf();
 				}
 			}
 		}

@@ -261,14 +261,12 @@ namespace LORREDOR.Screenshoter.Job
         
         private bool SetupMainCamera()
         {
-	        var cameraController = CameraController.Main;
-	        var mainCamera = cameraController.SourceAuthoringCamera;
-	        m_cameraController.Camera.orthographic = false;;
+	        var mainCamera = CameraController.Main.SourceAuthoringCamera;
+	        m_cameraController.Camera.orthographic = false;
 	        m_cameraController.transform.position = mainCamera.Translate;
 	        m_cameraController.transform.rotation = Quaternion.Euler(mainCamera.Rotate);
 	        m_cameraController.HorizontalFov = mainCamera.HFov;
-	        float nearClipPlane = mainCamera.NearClipPlane;
-	        m_cameraController.Camera.nearClipPlane = nearClipPlane;
+	        m_cameraController.Camera.nearClipPlane = mainCamera.NearClipPlane;
 	        m_cameraController.Camera.aspect = ImageWidth / (ImageHeight * 1f);
 	        UIMainController.SetScreenSize(ImageWidth, ImageHeight);
 	        

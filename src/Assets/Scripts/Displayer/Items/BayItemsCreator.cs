@@ -490,18 +490,18 @@ public class BayItemsCreator
                                  bay2D.FooterHeightInMeters,
                                  -bay2D.SizeInMeters.z * 0.5f);
         var item2DOffset = new Vector3(size.x * 0.5f, 0, size.z * 0.5f);
-        BayVerticalSeparatorItem shelfItem = (new GameObject() { transform = { parent = parent.Transform, localPosition = offset + verticalSeparator2D.PositionInMeters + item2DOffset, localRotation = Quaternion.identity } }).AddComponent<BayVerticalSeparatorItem>();
+        BayVerticalSeparatorItem verticalSeparatorItem = (new GameObject() { transform = { parent = parent.Transform, localPosition = offset + verticalSeparator2D.PositionInMeters + item2DOffset, localRotation = Quaternion.identity } }).AddComponent<BayVerticalSeparatorItem>();
         var model = new BayVerticalSeparatorItemModel(size, verticalSeparator2D.Color, verticalSeparator2D.TextureId, verticalSeparator2D.TextureFillMode);
-        shelfItem.Init(-1, model);
-        shelfItem.Model.SetAssembledItemPart(true, parent.Reference);
-        shelfItem.Parent = parent;
+        verticalSeparatorItem.Init(-1, model);
+        verticalSeparatorItem.Model.SetAssembledItemPart(true, parent.Reference);
+        verticalSeparatorItem.Parent = parent;
 
         if (!string.IsNullOrEmpty(verticalSeparator2D.Comment))
         {
             var commentOffset = new Vector3(verticalSeparator2D.SizeInMeters.x * 0.5f, verticalSeparator2D.SizeInMeters.y, 0);
-            Note2DImporter.Import(shelfItem, commentOffset, verticalSeparator2D.Comment);
+            Note2DImporter.Import(verticalSeparatorItem, commentOffset, verticalSeparator2D.Comment);
         }
-        return WaitForItemLoad(shelfItem);
+        return WaitForItemLoad(verticalSeparatorItem);
     }
 
     private Task<BayHookItem> CreateHook(Bay2D bay2D, Hook2D hook2D, BayItem parent)

@@ -6,7 +6,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using UnityEngine;
 
-using G2dItemModel = LORREDOR.Displayer.Items.Model.G2dItemModel;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Scene.Document;
 using LORREDOR.Displayer.Resources;
@@ -294,19 +293,19 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
             //Guideline need special handle for old externalId format and handle the openplan external id (-1...)
             if (itemType == ItemType.Guideline2d)
             {
-                var G2dModel = itemModel == null ? new G2dItemModel() :
+                var g2dModel = itemModel == null ? new G2dItemModel() :
                                                    (itemModel as G2dItemModel) != null ? (itemModel as G2dItemModel) : new G2dItemModel(itemModel);
-                G2dModel.ExternalId = externalId;
+                g2dModel.ExternalId = externalId;
                 if (!string.IsNullOrEmpty(index))
                 {
-                    G2dModel.Index = index;
+                    g2dModel.Index = index;
                 }
                 else
                 {
-                    G2dModel.Index = "0";
+                    g2dModel.Index = "0";
                 }
-                G2dModel.AssetScale = scale;
-                createdItem.Init(internalId, G2dModel);
+                g2dModel.AssetScale = scale;
+                createdItem.Init(internalId, g2dModel);
             }
             else if (MustHaveModel(itemType))
             {
@@ -360,7 +359,7 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
             }
         }
 
-        private Item SpawnItem(ItemType itemType, int internalId, Vector3 translate, Quaternion rotate, Item parentItem)
+        private Item SpawnItem(ItemType itemType, int internalId, Vector3 translate, Quaternion rotation, Item parentItem)
         {
             Type itemTypeClass;
             switch (itemType)
@@ -414,7 +413,7 @@ namespace LORREDOR.Displayer.Scene.Reader.Unity
             Item createdItem = goTransform.gameObject.AddComponent(itemTypeClass) as Item;
             createdItem.Parent = parentItem;
             goTransform.localPosition = translate;
-            goTransform.localRotation = rotate;
+            goTransform.localRotation = rotation;
 
             //Set scale at 1 for all Game Object since it embed parent scale converted to prespacial, i.e: parentGo.transform.lossScale = childGo.transform.lossScale (if ratio is the same)
             goTransform.localScale = Vector3.one;
