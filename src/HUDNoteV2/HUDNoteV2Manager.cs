@@ -45,7 +45,7 @@ public class HUDNoteV2Manager : MonoBehaviour
     public bool ReadyForShooting {
         get {
             foreach (var note in m_notesList) {
-                if (!((LORREDOR.UI.NoteWindow)note).ReadyForShooting)
+                if (!note.ReadyForShooting)
                     return false;
             }
 
@@ -97,7 +97,7 @@ public class HUDNoteV2Manager : MonoBehaviour
             m_showNotes = value;
 
             for (int i = 0; i < m_notesList.Count; ++i) {
-                (m_notesList[i] as LORREDOR.UI.NoteWindow).DisablePositionRefresh = !m_showNotes;
+                m_notesList[i].DisablePositionRefresh = !m_showNotes;
                 m_notesList[i].pIsVisible.Value = m_showNotes;
             }
         }

@@ -161,14 +161,14 @@ namespace LORREDOR.Screenshoter
 			foreach (ICamSettings shoot in m_iCamSettings)
 			{
 				var safeCamName = GetSafeCamName(shoot.FileName);
-				string lScreenshotPath = Path.Combine(outputPath, safeCamName);
-				while (m_imagesPath.Contains(lScreenshotPath))
+				string screenshotPath = Path.Combine(outputPath, safeCamName);
+				while (m_imagesPath.Contains(screenshotPath))
 				{
-					var extension = Path.GetExtension(lScreenshotPath);
-					lScreenshotPath = lScreenshotPath.Replace(extension, "_1" + extension);
+					var extension = Path.GetExtension(screenshotPath);
+					screenshotPath = screenshotPath.Replace(extension, "_1" + extension);
 				}
 
-				m_imagesPath.Add(lScreenshotPath);
+				m_imagesPath.Add(screenshotPath);
 			}
 		}
 
@@ -179,9 +179,9 @@ namespace LORREDOR.Screenshoter
 
 			if (!string.IsNullOrEmpty(item.ImageSize))
 			{
-				string[] tab = item.ImageSize.Split(',');
-				int.TryParse(tab[0], out w);
-				int.TryParse(tab.ElementAtOrDefault(1), out h);
+				string[] sizeParts = item.ImageSize.Split(',');
+				int.TryParse(sizeParts[0], out w);
+				int.TryParse(sizeParts.ElementAtOrDefault(1), out h);
 			}
 
 			ImageWidth = w;
@@ -205,9 +205,9 @@ namespace LORREDOR.Screenshoter
 
 		private bool HasValidFilenamePath()
 		{
-			bool lHasErrors = m_iCamSettings.Any(shoot => string.IsNullOrEmpty(shoot.FileName));
+			bool hasErrors = m_iCamSettings.Any(shoot => string.IsNullOrEmpty(shoot.FileName));
 
-			if (lHasErrors)
+			if (hasErrors)
 			{
 				return false;
 			}

@@ -35,15 +35,15 @@ namespace LORREDOR.Displayer.Commands
             m_position      = position;
             m_normal        = normal;
             m_tangent       = tangent;
-            @m_reference      = reference as Item;
-            @m_dropType       = dropType;
+            m_reference      = reference as Item;
+            m_dropType       = dropType;
         }
 
         public bool Do()
         {
             m_droppedNodes = ManipulationsManager.GetInstance().SelectedNodes;
 
-            if (@m_reference == null || m_droppedNodes.Count == 0)
+            if (m_reference == null || m_droppedNodes.Count == 0)
             {
                 return false;
             }
@@ -63,24 +63,24 @@ namespace LORREDOR.Displayer.Commands
             for (var i = 0; i < count; i++)
             {
                 Node n       = m_droppedNodes[i];
-                Transform node_transform = n.Transform;
+                Transform nodeTransform = n.Transform;
 
-                if (n != @m_reference)
+                if (n != m_reference)
                 {
-                    referenceOffsets[i] = @m_reference.Transform.InverseTransformPoint(node_transform.position);
-                    referenceNormals[i]  = @m_reference.Transform.InverseTransformDirection(node_transform.up);
-                    referenceTangents[i] = @m_reference.Transform.InverseTransformDirection(node_transform.right);
+                    referenceOffsets[i] = m_reference.Transform.InverseTransformPoint(nodeTransform.position);
+                    referenceNormals[i]  = m_reference.Transform.InverseTransformDirection(nodeTransform.up);
+                    referenceTangents[i] = m_reference.Transform.InverseTransformDirection(nodeTransform.right);
                 }
 
                 if (m_parentNodeRef != null && m_parentNodeRef.Node != null)
                 {
                     m_previousParentNodeRefs[i]  = n.Parent.Reference;
                 }
-                m_previousPositions[i]       = node_transform.position;
-                m_previousRotations[i]       = node_transform.rotation;
+                m_previousPositions[i]       = nodeTransform.position;
+                m_previousRotations[i]       = nodeTransform.rotation;
             }
 
-            Transform transform = @m_reference.Transform;
+            Transform transform = m_reference.Transform;
             transform.position = m_position;
 
             var angle            = 0f;
@@ -88,7 +88,7 @@ namespace LORREDOR.Displayer.Commands
 
             {
                 //align normals of reference node and drop zone
-                var finalNormal = @m_reference.Transform.up;
+                var finalNormal = m_reference.Transform.up;
                 if (Vector3.Dot(finalNormal, m_normal) > -1f + MathUtils.dotEpsilon)
                 {
                     angle  = Vector3.Angle(finalNormal, m_normal);
@@ -101,9 +101,9 @@ namespace LORREDOR.Displayer.Commands
                 Vector3 referenceNewBackwardVectorExpected = Vector3.Cross(m_tangent, m_normal).normalized;
                 Vector3 actualReferenceBackwardVector = transform.forward;
                 if (Vector3.Dot(actualReferenceBackwardVector, referenceNewBackwardVectorExpected) < 0)
-                    transform.Rotate(@m_reference.Transform.up, 180.0f, Space.World);
+                    transform.Rotate(m_reference.Transform.up, 180.0f, Space.World);
 
-                Vector3 tempReferenceTangent = @m_reference.Transform.right;
+                Vector3 tempReferenceTangent = m_reference.Transform.right;
                 if (Vector3.Dot(tempReferenceTangent, m_tangent) > -1f + MathUtils.dotEpsilon)
                 {
                     angle  = Vector3.Angle(tempReferenceTangent, m_tangent);
@@ -117,23 +117,23 @@ namespace LORREDOR.Displayer.Commands
             for (var i = 0; i < count; i++)
             {
                 Node      n       = m_droppedNodes[i];
-                Transform node_transform = n.Transform;
+                Transform nodeTransform = n.Transform;
 
-                if (n != @m_reference)
+                if (n != m_reference)
                 {
-                    node_transform.position = @m_reference.Transform.TransformPoint(referenceOffsets[i]);
-                    Vector3 origNodeNormal  = @m_reference.Transform.TransformDirection(referenceNormals[i]);
-                    Vector3 origNodeTangent = @m_reference.Transform.TransformDirection(referenceTangents[i]);
+                    nodeTransform.position = m_reference.Transform.TransformPoint(referenceOffsets[i]);
+                    Vector3 origNodeNormal  = m_reference.Transform.TransformDirection(referenceNormals[i]);
+                    Vector3 origNodeTangent = m_reference.Transform.TransformDirection(referenceTangents[i]);
 
-                    Vector3 newNodeNormal = node_transform.up;
+                    Vector3 newNodeNormal = nodeTransform.up;
                     if (Vector3.Dot(newNodeNormal, origNodeNormal) > -1f + MathUtils.dotEpsilon)
                     {
                         angle  = Vector3.Angle(newNodeNormal, origNodeNormal);
                         axis = Vector3.Cross(newNodeNormal, origNodeNormal);
-                        node_transform.Rotate(axis, angle, Space.World);
+                        nodeTransform.Rotate(axis, angle, Space.World);
                     }
                     else
-                        node_transform.Rotate(origNodeTangent, 180, Space.World);
+                        nodeTransform.Rotate(origNodeTangent, 180, Space.World);
 
                     Vector3 newNodeTangent;
                     newNodeTangent    = m_droppedNodes[i].Transform.right;
@@ -141,10 +141,10 @@ namespace LORREDOR.Displayer.Commands
                     {
                         angle  = Vector3.Angle(newNodeTangent, origNodeTangent);
                         axis = Vector3.Cross(newNodeTangent, origNodeTangent);
-                        node_transform.Rotate(axis, angle, Space.World);
+                        nodeTransform.Rotate(axis, angle, Space.World);
                     }
                     else
-                        node_transform.Rotate(origNodeNormal, 180, Space.World);
+                        nodeTransform.Rotate(origNodeNormal, 180, Space.World);
 
                     if (m_parentNodeRef != null && m_parentNodeRef.Node != null)
                     {
@@ -157,16 +157,16 @@ namespace LORREDOR.Displayer.Commands
                 n.UpdateBoundsFull();
             }
 
-            m_referencePreviousDropType = @m_reference.Model.DropSnapType;
+            m_referencePreviousDropType = m_reference.Model.DropSnapType;
             if (m_parentNodeRef == null || m_parentNodeRef.Node == null)
             {
-                @m_reference.OnDrop(m_dropType, @m_reference.Parent);
+                m_reference.OnDrop(m_dropType, m_reference.Parent);
             }
             else
             {
-                m_referencePreviousParentNodeRef  = @m_reference.Parent.Reference;
-                @m_reference.Parent               = m_parentNodeRef.Node;
-                @m_reference.OnDrop(m_dropType, m_parentNodeRef.Node);
+                m_referencePreviousParentNodeRef  = m_reference.Parent.Reference;
+                m_reference.Parent               = m_parentNodeRef.Node;
+                m_reference.OnDrop(m_dropType, m_parentNodeRef.Node);
             }
 
             return true;
@@ -194,9 +194,9 @@ namespace LORREDOR.Displayer.Commands
             }
 
             if (m_referencePreviousParentNodeRef == null)
-                @m_reference.OnDrop(m_referencePreviousDropType, @m_reference.Parent);
+                m_reference.OnDrop(m_referencePreviousDropType, m_reference.Parent);
             else
-                @m_reference.OnDrop(m_referencePreviousDropType, m_referencePreviousParentNodeRef.Node);
+                m_reference.OnDrop(m_referencePreviousDropType, m_referencePreviousParentNodeRef.Node);
         }
 
         public string GetName() {

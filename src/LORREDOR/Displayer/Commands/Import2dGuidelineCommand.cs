@@ -153,9 +153,9 @@ namespace LORREDOR.Displayer.Commands
                 Pickable itemFound = _parent.GetFirstVisibleNodeObjectInLayer(Layers.LayerDefines.allPickablesMask) as Pickable;
                 if (itemFound != null && itemFound.Selected)
                 {
-                    Pickable test = itemFound.GetSelectionRoot();
-                    test.Unselect();
-                    test.Select();
+                    Pickable selectionRoot = itemFound.GetSelectionRoot();
+                    selectionRoot.Unselect();
+                    selectionRoot.Select();
                 }
             }
 

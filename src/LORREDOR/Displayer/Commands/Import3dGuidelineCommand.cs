@@ -66,10 +66,10 @@ namespace LORREDOR.Displayer.Commands
                 //If we've already loaded we may have removed some rulers
                 if (_createdRulers != null && _createdRulers.Count > 0)
                 {
-                    foreach (int ruleId in _createdRulers)
+                    foreach (int rulerId in _createdRulers)
                     {
                         // Unhide the rulers
-                        HUDRuler ruler = HUDRuler.GetRuler(ruleId);
+                        HUDRuler ruler = HUDRuler.GetRuler(rulerId);
                         ruler.IsDeleted = false;
                     }
                 }
@@ -126,14 +126,14 @@ namespace LORREDOR.Displayer.Commands
             XPathNavigator docNode = root.SelectSingleNode("/Document/children");
             if (docNode != null)
             {
-                var xpathExpression = docNode.Select("./*/@internalId");
-                if (xpathExpression.Count > 0)
+                var internalIdAttributes = docNode.Select("./*/@internalId");
+                if (internalIdAttributes.Count > 0)
                 {
                     m_createdRootNodeRefs = new List<NodeReference>();
                     SceneManager sceneManager = SceneManager.GetInstance();
-                    while (xpathExpression.MoveNext())
+                    while (internalIdAttributes.MoveNext())
                     {
-                        var rootValue = xpathExpression.Current.Value;
+                        var rootValue = internalIdAttributes.Current.Value;
                         if (int.TryParse(rootValue, out int internalId))
                         {
                             Node newRootNode = sceneManager.GetNode(internalId);
@@ -234,9 +234,9 @@ namespace LORREDOR.Displayer.Commands
             if (_createdRulers != null && _createdRulers.Count > 0)
             {
                 // Hide the rulers we've added for the module
-                foreach (int ruleId in _createdRulers)
+                foreach (int rulerId in _createdRulers)
                 {
-                    HUDRuler ruler = HUDRuler.GetRuler(ruleId);
+                    HUDRuler ruler = HUDRuler.GetRuler(rulerId);
                     ruler.IsDeleted = true;
                 }
             }

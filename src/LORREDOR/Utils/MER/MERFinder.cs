@@ -9,7 +9,7 @@ namespace LORREDOR.Utils.MER
     public class MERFinder
     {
         private Rect m_floorplanRect;
-        private List<Rect> m_solidblockRects;
+        private List<Rect> m_solidBlockRects;
         private List<BlockHorSideToProcess> m_blockHorSidesToProcess;
         private AVLTree<float, float> m_tempTreeL;
         private AVLTree<float, float> m_tempTreeR;
@@ -27,13 +27,13 @@ namespace LORREDOR.Utils.MER
             if (solidBlockRects != null)
             {
                 m_blockHorSidesToProcess = new List<BlockHorSideToProcess>(2 * solidBlockRects.Count + 1);
-                m_solidblockRects = new List<Rect>(solidBlockRects);
+                m_solidBlockRects = new List<Rect>(solidBlockRects);
 
                 List<float> inputListForIntervalTree = new List<float>();
 
                 for (int i = 0; i < solidBlockRects.Count; i++)
                 {
-                    Rect rect = m_solidblockRects[i];
+                    Rect rect = m_solidBlockRects[i];
 
                     m_blockHorSidesToProcess.Add(new BlockHorSideToProcess(rect.yMin, i, BoundaryType.Top));
                     m_blockHorSidesToProcess.Add(new BlockHorSideToProcess(rect.yMax, i, BoundaryType.Bottom));
@@ -55,14 +55,14 @@ namespace LORREDOR.Utils.MER
                 // The minimum capacity will be one since there will always be ground level, 
                 // in case there is no input block.
                 m_blockHorSidesToProcess = new List<BlockHorSideToProcess>(1);
-                m_solidblockRects = new List<Rect>(1);
+                m_solidBlockRects = new List<Rect>(1);
             }
 
             // This is to create the bottom block of the floor
             Rect bottomSlip = new Rect(0, m_floorplanRect.yMax, m_floorplanRect.width, 0);
 
-            m_blockHorSidesToProcess.Add(new BlockHorSideToProcess(floorplanRect.yMax, m_solidblockRects.Count, BoundaryType.Top));
-            m_solidblockRects.Add(bottomSlip);
+            m_blockHorSidesToProcess.Add(new BlockHorSideToProcess(floorplanRect.yMax, m_solidBlockRects.Count, BoundaryType.Top));
+            m_solidBlockRects.Add(bottomSlip);
 
             m_blockHorSidesToProcess.Sort(
                 delegate (BlockHorSideToProcess a, BlockHorSideToProcess b)
@@ -82,12 +82,12 @@ namespace LORREDOR.Utils.MER
                         {
                             return a.boundaryType == BoundaryType.Bottom ? -1 : 1;
                         }
-                        if (m_solidblockRects[a.rectIndex].xMin < m_solidblockRects[b.rectIndex].xMin)
+                        if (m_solidBlockRects[a.rectIndex].xMin < m_solidBlockRects[b.rectIndex].xMin)
                         {
                             return -1;
                         }
                         else
-                        if (m_solidblockRects[a.rectIndex].xMin > m_solidblockRects[b.rectIndex].xMin)
+                        if (m_solidBlockRects[a.rectIndex].xMin > m_solidBlockRects[b.rectIndex].xMin)
                         {
                             return 1;
                         }
@@ -136,7 +136,7 @@ namespace LORREDOR.Utils.MER
             for (int i = 0; i < m_blockHorSidesToProcess.Count; i++)
             {
                 BlockHorSideToProcess sideToProcess = m_blockHorSidesToProcess[i];
-                Rect sideRect = m_solidblockRects[sideToProcess.rectIndex];
+                Rect sideRect = m_solidBlockRects[sideToProcess.rectIndex];
 
                 if (sideToProcess.boundaryType == BoundaryType.Top)
                 {
@@ -204,7 +204,7 @@ namespace LORREDOR.Utils.MER
                     {
                         w.r = NearestActiveSide(sideRect, false);
 
-                        m_tempTreeR.Remove(Mathf.Floor(sideRect.xMax)); ;
+                        m_tempTreeR.Remove(Mathf.Floor(sideRect.xMax));
                     }
                     else
                     {
@@ -226,9 +226,9 @@ namespace LORREDOR.Utils.MER
         private float NearestActiveSide(Rect block, bool left)
         {
             float side = left ? m_floorplanRect.xMin : m_floorplanRect.xMax;
-            for (int i = 0; i < m_solidblockRects.Count; i++)
+            for (int i = 0; i < m_solidBlockRects.Count; i++)
             {
-                Rect other = m_solidblockRects[i];
+                Rect other = m_solidBlockRects[i];
                 if (other.yMin < block.yMax && other.yMax > block.yMax)
                 {
                     if (left && other.xMax <= block.xMin)

@@ -4,11 +4,11 @@ using System.Collections.Generic;
 
 public class NextVariantInspectorPanelDisplayer
 {
-    public NextVariantInspectorPanelDisplayer(IMultiVariantItemSelectionValidator nextvariantselectionvalidator, ILibraryController libraryController, CommandManager commandManager)
+    public NextVariantInspectorPanelDisplayer(IMultiVariantItemSelectionValidator nextVariantSelectionValidator, ILibraryController libraryController, CommandManager commandManager)
     {
         _libraryController = libraryController;
         _commandManager = commandManager;
-        nextvariantselectionvalidator.SelectionValidityChanged += OnSelectionValidityChanged;
+        nextVariantSelectionValidator.SelectionValidityChanged += OnSelectionValidityChanged;
     }
 
     private void OnSelectionValidityChanged(List<Node> selectedMultiRepresentationItems)

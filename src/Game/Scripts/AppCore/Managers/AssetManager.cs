@@ -14,9 +14,9 @@ public class AssetManager : MonoBehaviour
 {
 	public GameObject m_g2dDefaultThemeObject;
 	public GameObject m_g2dTemplate;
-	private GameObject m_g2dTemplate_instance;
+	private GameObject m_g2dTemplateInstance;
 	public GameObject m_cube;
-	private GameObject m_cube_instance;
+	private GameObject m_cubeInstance;
 	public GameObject m_sphere;
 	public Texture2D m_defaultTexture;
 	public Texture2D m_transparentTexture;
@@ -200,24 +200,24 @@ public class AssetManager : MonoBehaviour
 
 	public GameObject GetCube()
 	{
-		if (m_cube_instance == null)
+		if (m_cubeInstance == null)
 		{
-			m_cube_instance = PrepareInstance(m_cube);
+			m_cubeInstance = PrepareInstance(m_cube);
 		}
 
-		var go = Instantiate(m_cube_instance);
+		var go = Instantiate(m_cubeInstance);
 		go.SetActive(true);
 		return go;
 	}
 
 	public GameObject GetG2DTemplate()
 	{
-		if (m_g2dTemplate_instance == null)
+		if (m_g2dTemplateInstance == null)
 		{
-			m_g2dTemplate_instance = PrepareInstance(m_g2dTemplate);
+			m_g2dTemplateInstance = PrepareInstance(m_g2dTemplate);
 		}
 
-		var go = Instantiate(m_g2dTemplate_instance);
+		var go = Instantiate(m_g2dTemplateInstance);
 		go.SetActive(true);
 		return go;
 	}
@@ -797,14 +797,14 @@ public class AssetManager : MonoBehaviour
 		{
 			var xSample1 = textureRetrieved.width/3;
 			var xSample2 = 2*textureRetrieved.width/3;
-			var yAffordance1 = textureRetrieved.height/3;
-			var yAffordance2 = 2*textureRetrieved.height/3;
+			var ySample1 = textureRetrieved.height/3;
+			var ySample2 = 2*textureRetrieved.height/3;
 
 			meanColor = 0.25f * (
-				textureRetrieved.GetPixel(xSample1, yAffordance1) +
-				textureRetrieved.GetPixel(xSample2, yAffordance1) +
-				textureRetrieved.GetPixel(xSample2, yAffordance2) +
-				textureRetrieved.GetPixel(xSample1, yAffordance2));
+				textureRetrieved.GetPixel(xSample1, ySample1) +
+				textureRetrieved.GetPixel(xSample2, ySample1) +
+				textureRetrieved.GetPixel(xSample2, ySample2) +
+				textureRetrieved.GetPixel(xSample1, ySample2));
 
 			textureRetrieved.Compress(true);
 
@@ -883,14 +883,14 @@ public class AssetManager : MonoBehaviour
 		{
 			var xSample1 = textureRetrieved.width/3;
 			var xSample2 = 2*textureRetrieved.width/3;
-			var yAffordance1 = textureRetrieved.height/3;
-			var yAffordance2 = 2*textureRetrieved.height/3;
+			var ySample1 = textureRetrieved.height/3;
+			var ySample2 = 2*textureRetrieved.height/3;
 
 			meanColor = 0.25f * (
-				textureRetrieved.GetPixel(xSample1, yAffordance1) +
-				textureRetrieved.GetPixel(xSample2, yAffordance1) +
-				textureRetrieved.GetPixel(xSample2, yAffordance2) +
-				textureRetrieved.GetPixel(xSample1, yAffordance2));
+				textureRetrieved.GetPixel(xSample1, ySample1) +
+				textureRetrieved.GetPixel(xSample2, ySample1) +
+				textureRetrieved.GetPixel(xSample2, ySample2) +
+				textureRetrieved.GetPixel(xSample1, ySample2));
 
 			textureRetrieved.Compress(true);
 
@@ -1184,20 +1184,20 @@ public class AssetManager : MonoBehaviour
 
 	private bool UseHDTexture()
 	{
-		var HD = false;
+		var useHD = false;
 		try
 		{
 			if (ScreenshoterManager.GetInstance() != null)
-				HD = true;
+				useHD = true;
 			else
-				UserSettings.GetInstance().GetSetting(Setting.HD, ref HD);
+				UserSettings.GetInstance().GetSetting(Setting.HD, ref useHD);
 		}
 		catch (Exception e)
 		{
 			Logger.LogError("Could not get HD setting: " + e.Message);
 		}
 
-		return HD;
+		return useHD;
 	}
 
 	private void OnCatalogItemUnavailable(string itemId)
@@ -1322,9 +1322,9 @@ public class AssetManager : MonoBehaviour
 			return;
 		}
 
-		var vr = item.Model.LibEntry.Instantiate();
+		var visualRepresentation = item.Model.LibEntry.Instantiate();
 
-		if (vr == null)
+		if (visualRepresentation == null)
 		{
 			Logger.LogError("Unable to load item  " + item.m_id + " content as lib entry : " + item.Model.LibEntry.CatalogItem.Id + " root transform is undefined!\n");
 			OnItemContentLoaded(item);
@@ -1332,13 +1332,13 @@ public class AssetManager : MonoBehaviour
 		}
 
 		item.Model.LibEntry.AddReference(item.transform);
-		var root = vr.Root;
+		var root = visualRepresentation.Root;
 
 		root.parent = item.transform;
 		root.localPosition = Vector3.zero;
 		root.localRotation = Quaternion.identity;
 
-		item.VisualRepresentation = vr;
+		item.VisualRepresentation = visualRepresentation;
 	}
 
 	private void ApplySerializedScale(DummyLibItem item)
