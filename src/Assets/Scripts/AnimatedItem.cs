@@ -22,13 +22,13 @@ public class AnimatedItem : Item
     {
         SkinnedMeshRenderer skmr = AssetTransform.GetComponentInChildren<SkinnedMeshRenderer>();
         this.KDTree = new KdTree();
-        this.KDTree.build(skmr.sharedMesh.vertices,
+        this.KDTree.Build(skmr.sharedMesh.vertices,
                           Enumerable.ToArray(Enumerable.Range(0, skmr.sharedMesh.vertexCount)));
     }
 
     public int NearestVertexIndexKDTree(Vector3 pos)
     {
-        return this.KDTree.nearest(pos);
+        return this.KDTree.Nearest(pos);
     }
 
 

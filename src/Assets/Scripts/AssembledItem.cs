@@ -55,9 +55,9 @@ public class AssembledItem : Item
     private void EncapsulateNodeBounds(Node node)
     {
         Transform nodeTransform = node.Transform;
-        Vector3 p0 = nodeTransform.right;
-        Vector3 p1 = nodeTransform.up;
-        Vector3 p2 = nodeTransform.forward;
+        Vector3 right = nodeTransform.right;
+        Vector3 up = nodeTransform.up;
+        Vector3 forward = nodeTransform.forward;
         List<NodeObject> nodeObjects = node.NodeObjects;
         for (int i = 0; i < nodeObjects.Count; i++)
         {
@@ -69,14 +69,14 @@ public class AssembledItem : Item
             }
             Vector3 extents = pickable.GetExtents();
             Vector3 center = pickable.GetCenter();
-            _bounds.Encapsulate(m_transform.InverseTransformPoint(center + extents.x * p0 + extents.y * p1 + extents.z * p2));
-            _bounds.Encapsulate(m_transform.InverseTransformPoint(center + extents.x * p0 + extents.y * p1 - extents.z * p2));
-            _bounds.Encapsulate(m_transform.InverseTransformPoint(center + extents.x * p0 - extents.y * p1 + extents.z * p2));
-            _bounds.Encapsulate(m_transform.InverseTransformPoint(center + extents.x * p0 - extents.y * p1 - extents.z * p2));
-            _bounds.Encapsulate(m_transform.InverseTransformPoint(center - extents.x * p0 + extents.y * p1 + extents.z * p2));
-            _bounds.Encapsulate(m_transform.InverseTransformPoint(center - extents.x * p0 + extents.y * p1 - extents.z * p2));
-            _bounds.Encapsulate(m_transform.InverseTransformPoint(center - extents.x * p0 - extents.y * p1 + extents.z * p2));
-            _bounds.Encapsulate(m_transform.InverseTransformPoint(center - extents.x * p0 - extents.y * p1 - extents.z * p2));
+            _bounds.Encapsulate(m_transform.InverseTransformPoint(center + extents.x * right + extents.y * up + extents.z * forward));
+            _bounds.Encapsulate(m_transform.InverseTransformPoint(center + extents.x * right + extents.y * up - extents.z * forward));
+            _bounds.Encapsulate(m_transform.InverseTransformPoint(center + extents.x * right - extents.y * up + extents.z * forward));
+            _bounds.Encapsulate(m_transform.InverseTransformPoint(center + extents.x * right - extents.y * up - extents.z * forward));
+            _bounds.Encapsulate(m_transform.InverseTransformPoint(center - extents.x * right + extents.y * up + extents.z * forward));
+            _bounds.Encapsulate(m_transform.InverseTransformPoint(center - extents.x * right + extents.y * up - extents.z * forward));
+            _bounds.Encapsulate(m_transform.InverseTransformPoint(center - extents.x * right - extents.y * up + extents.z * forward));
+            _bounds.Encapsulate(m_transform.InverseTransformPoint(center - extents.x * right - extents.y * up - extents.z * forward));
         }
     }
 
@@ -163,7 +163,7 @@ public class AssembledItem : Item
             Logger.LogWarning("Cloning model whose type is not AssembledItemModel\n");
         }
 
-        Model = new AssembledItemModel(referenceModel as ItemModel);
+        Model = new AssembledItemModel(referenceModel);
     }
 
     public override bool CanHaveBlisterBehaviour => false;

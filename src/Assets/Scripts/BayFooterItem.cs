@@ -7,8 +7,7 @@ public class BayFooterItem : VisibleItem
 {
     protected override void CreateVisualRepresentation(Action<IVisualRepresentation> onVisualRepresentationCreated)
     {
-        ItemModel itemModel = Model;
-        BayFooterItemModel model = itemModel as BayFooterItemModel;
+        BayFooterItemModel model = Model as BayFooterItemModel;
         if (model != null)
         {
             if (!string.IsNullOrEmpty(model.TextureId))
@@ -27,9 +26,9 @@ public class BayFooterItem : VisibleItem
                 return;
             }
 
-            Variant _variant = CreateLaidVariant(model.Size, model.Color);
-            IVisualRepresentation _representation = new VisualRepresentation(new List<IVariant> { _variant });
-            onVisualRepresentationCreated(_representation);
+            Variant laidVariant = CreateLaidVariant(model.Size, model.Color);
+            IVisualRepresentation visualRepresentation = new VisualRepresentation(new List<IVariant> { laidVariant });
+            onVisualRepresentationCreated(visualRepresentation);
             return;
         }
 

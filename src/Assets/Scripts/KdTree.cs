@@ -11,7 +11,7 @@ public class KdTree
     private int[] _order;
     private int[] _axes;
 
-    public void build(Vector3[] points, int[] indices)
+    public void Build(Vector3[] points, int[] indices)
     {
         if (points == null || indices == null)
         {
@@ -29,7 +29,7 @@ public class KdTree
         Build(0, _order.Length);
     }
 
-    public int nearest(Vector3 position)
+    public int Nearest(Vector3 position)
     {
         if (_order == null || _order.Length == 0)
         {

@@ -11,7 +11,7 @@ public class GuidelineCameraController : AnimatedCameraController
     private bool m_enableMouseScrollZoom = true;
 
     private bool m_orbitCameraEnabledOnShortcut = false;
-    private bool m_panCameraEnabledOnShortCut = false;
+    private bool m_panCameraEnabledOnShortcut = false;
 
     public bool AnyCameraModeEnabled
     {
@@ -23,7 +23,7 @@ public class GuidelineCameraController : AnimatedCameraController
                     || m_zoomCameraEnabled
                     || m_animCameraEnabled
                     || m_orbitCameraEnabledOnShortcut
-                    || m_panCameraEnabledOnShortCut;
+                    || m_panCameraEnabledOnShortcut;
         }
     }
 
@@ -48,7 +48,7 @@ public class GuidelineCameraController : AnimatedCameraController
     private void CheckCameraModes()
     {
         // We have to check all camera modes because this function is also called when shortcuts are released
-        // (which means flags m_panCameraEnabledOnShortCut and/or m_orbitCameraEnabledOnShortcut just became false)
+        // (which means flags m_panCameraEnabledOnShortcut and/or m_orbitCameraEnabledOnShortcut just became false)
         if (m_orbitCameraEnabled)
         {
             GuidelineUIManager.GetInstance().SynchOrbitCameraMode();
@@ -78,24 +78,24 @@ public class GuidelineCameraController : AnimatedCameraController
         //shortcut on pan camera
         if (m_cameraInputEventListener.GetInputEvent("enablePanCamera"))
         {
-            if (!m_panCameraEnabledOnShortCut)
+            if (!m_panCameraEnabledOnShortcut)
             {
-                m_panCameraEnabledOnShortCut = true;
+                m_panCameraEnabledOnShortcut = true;
                 SetCurrentMode<PanCameraMode>();
                 GuidelineUIManager.GetInstance().SelectPanCameraModeRadioButton();
             }
         }
         else // if shortcut is released
         {
-            if(m_panCameraEnabledOnShortCut)
+            if(m_panCameraEnabledOnShortcut)
             {
-                m_panCameraEnabledOnShortCut = false;
+                m_panCameraEnabledOnShortcut = false;
                 CheckCameraModes();
             }
         }
 
         //shortcut on orbit camera. If pan camera is activated ignore shortcut
-        if (m_cameraInputEventListener.GetInputEvent("enableOrbitCamera") && !m_panCameraEnabledOnShortCut)
+        if (m_cameraInputEventListener.GetInputEvent("enableOrbitCamera") && !m_panCameraEnabledOnShortcut)
         {
             if (!m_orbitCameraEnabledOnShortcut)
             {
@@ -109,7 +109,7 @@ public class GuidelineCameraController : AnimatedCameraController
             if(m_orbitCameraEnabledOnShortcut)
             {
                 m_orbitCameraEnabledOnShortcut = false;
-                if (!m_panCameraEnabledOnShortCut)
+                if (!m_panCameraEnabledOnShortcut)
                     CheckCameraModes();
             }
         }

@@ -28,7 +28,7 @@ namespace LORREDOR.Displayer.Commands
         private Vector3 m_slabInitialSize;
         private float m_holderLength;
 
-        private float startTime;
+        private float m_startTime;
 
         public ImportItemsCommand()
         {}
@@ -43,7 +43,7 @@ namespace LORREDOR.Displayer.Commands
 
         public bool Do()
         {
-            startTime = Time.time;
+            m_startTime = Time.time;
 
             if (m_createdNodes != null && m_createdNodes.Count > 0)
             {
@@ -193,9 +193,9 @@ namespace LORREDOR.Displayer.Commands
         private void OnDone()
         {
             m_isDone = true;
-            float endTime = Time.time - startTime;
+            float elapsedTime = Time.time - m_startTime;
 
-            Debug.Log("Imported " + m_nbLoadedItems + " items in " + endTime + " seconds (" + m_requestedItems.Count + " refs)");
+            Debug.Log("Imported " + m_nbLoadedItems + " items in " + elapsedTime + " seconds (" + m_requestedItems.Count + " refs)");
         }
 
         private void PlaceOnSlab(InternalItem slabNode)
@@ -218,13 +218,13 @@ namespace LORREDOR.Displayer.Commands
 
             foreach (Node node in nodes)
             {
-                var bounds = slabNode.Transform.position - slabNode.GetExtents() - MiscUtils.GetHierarchicalBounds(node.Transform).min;
+                var offset = slabNode.Transform.position - slabNode.GetExtents() - MiscUtils.GetHierarchicalBounds(node.Transform).min;
 
                 node.Transform.Translate(
                     new Vector3(
-                        bounds.x,
+                        offset.x,
                         0f,
-                        bounds.z));
+                        offset.z));
             }
 
             var selectCmd = new SelectCommand(Node.Nothing);
@@ -342,7 +342,7 @@ namespace LORREDOR.Displayer.Commands
 
             var pickable = wallNode.GetFirstVisibleNodeObjectInLayer(Layers.LayerDefines.allPickablesMask) as Pickable;
 
-            for (int i = 0, size = nodes.Count; i < size; ++i)
+            for (int i = 0, nodeCount = nodes.Count; i < nodeCount; ++i)
             {
                 var item = nodes[i] as Item;
 
@@ -350,19 +350,19 @@ namespace LORREDOR.Displayer.Commands
                 if ((blisterItem != null && blisterItem.HasAVariantForShape(ShapeType.HANGING))
                     || item.CanHaveBlisterBehaviour)
                 {
-                    var size2 = item.HierarchyAABB.Size;
+                    var itemSize = item.HierarchyAABB.Size;
 
                     if (holderHeight == 0f)
                     {
-                        holderHeight = size2.y;
+                        holderHeight = itemSize.y;
                     }
 
                     if ((!prevItemId.Equals(item.Model.GetExternalId()) && holder.ChildCount > 0)
-                        || (holderSizeZ + size2.z > m_holderLength * 0.95f))
+                        || (holderSizeZ + itemSize.z > m_holderLength * 0.95f))
                     {
                         float holderOffset = 0f;
 
-                        if ((holder.Transform.position.y - holderHeight - size2.y - 0.1f) > 0f)
+                        if ((holder.Transform.position.y - holderHeight - itemSize.y - 0.1f) > 0f)
                         {
                             holderOffset = holderPosition.y - holder.Transform.position.y + holderHeight + 0.1f;
                         }
@@ -381,7 +381,7 @@ namespace LORREDOR.Displayer.Commands
                             holderPosition.x += m_wallInitialSize.x;
                         }
 
-                        holderHeight = size2.y;
+                        holderHeight = itemSize.y;
 
                         holder = CreatePrefabItem("Holder", wallNode, holderPosition + Vector3.down * holderOffset);
                         m_holders.Add(holder.Transform);
@@ -389,7 +389,7 @@ namespace LORREDOR.Displayer.Commands
                         holderSizeZ = 0f;
                     }
 
-                    holderSizeZ += size2.z;
+                    holderSizeZ += itemSize.z;
                     item.Transform.position = holder.Transform.position
                         + new Vector3(0f, 0f, m_holderLength * 0.5f - holderSizeZ);
                     holderSnapCollider.TrySnap(item);
@@ -411,10 +411,10 @@ namespace LORREDOR.Displayer.Commands
                     item.Parent = itemsSlab;
                     item.Transform.position = itemsSlab.Transform.position + new Vector3(0f, m_slabInitialSize.y, 0f);
 
-                    var msi = item as MultiShapeItem;
-                    if (msi != null && msi.HasAVariantForShape(ShapeType.LAID))
+                    var multiShapeItem = item as MultiShapeItem;
+                    if (multiShapeItem != null && multiShapeItem.HasAVariantForShape(ShapeType.LAID))
                     {
-                        msi.SetVariant(ShapeType.LAID, itemsSlab);
+                        multiShapeItem.SetVariant(ShapeType.LAID, itemsSlab);
                     }
                 }
 

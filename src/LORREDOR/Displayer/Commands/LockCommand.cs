@@ -80,15 +80,15 @@ namespace LORREDOR.Displayer.Commands
                 }
             }
             
-            var mm = ManipulationsManager.GetInstance();
-            mm.Select(null);
+            var manipulationsManager = ManipulationsManager.GetInstance();
+            manipulationsManager.Select(null);
 
             for (var i = 0; i < m_previousSelection.Count; i++)
             {
                 var nodeRef = m_previousSelection[i];
                 if (nodeRef.Node != null)
                 {
-                    mm.AddToSelection(nodeRef.Node);
+                    manipulationsManager.AddToSelection(nodeRef.Node);
                 }
             }
         }

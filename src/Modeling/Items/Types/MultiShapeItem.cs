@@ -131,7 +131,7 @@ public class MultiShapeItem : Item
 
             if (!_skinTransfer)
             {
-                _skinTransfer = gameObject.AddComponent<SkinTransfer>() as SkinTransfer;
+                _skinTransfer = gameObject.AddComponent<SkinTransfer>();
             }
 
             _skinTransfer.TransferSkin(receiverItem, VisualRepresentation.CurrentVariant.Pickables[0].gameObject);
@@ -184,7 +184,7 @@ public class MultiShapeItem : Item
     {
         base.OnDropPivotSnap(receiver);
 
-        bool becomesWall = false;
+        bool becomesMannequin = false;
 
         Item receiverItem = receiver as Item;
 
@@ -193,10 +193,10 @@ public class MultiShapeItem : Item
             && receiverItem.VisualRepresentation != null
             && receiverItem.VisualRepresentation.CurrentVariant.IsMannequin)
         {
-            becomesWall = true;
+            becomesMannequin = true;
         }
 
-        if (becomesWall)
+        if (becomesMannequin)
         {
             if (CurrentShape != ShapeType.MANNEQUIN || (receiver is AnimatedItem && !_skinTransferExists ||
                 _skinTransferExists && _skinTransfer.CurrentMannequinId != receiver.m_id))

@@ -33,9 +33,9 @@ public class PanCameraMode : CameraMode
         UnityEngine.Vector3 moveVec = m_cameraController.Camera.ScreenToWorldPoint(mousePos) - m_onPickCameraWorldPos;
         moveVec.Normalize();
 
-        float innerPdt = UnityEngine.Vector3.Dot(m_transform.forward, moveVec);
+        float innerProduct = UnityEngine.Vector3.Dot(m_transform.forward, moveVec);
 
-        moveVec *= m_pickedPointToCameraPlaneDist / innerPdt;
+        moveVec *= m_pickedPointToCameraPlaneDist / innerProduct;
 
         UnityEngine.Vector3 camOscilation = m_onPickCameraWorldPos + moveVec - m_pickedPointWorldPos;
 

@@ -7,7 +7,7 @@ using LORREDOR.Displayer.Layers;
 public class DragableNode : Node
 {
 // Private fields .............................................................
-    private bool m_isDraging = false;
+    private bool m_isDragging = false;
     private Node m_dragReferenceNode = null;
 
     private DragData m_dragData = null;
@@ -22,7 +22,7 @@ public class DragableNode : Node
 
 // Properties
     // Public
-    public bool IsDraging { get { return m_isDraging; } }
+    public bool IsDragging { get { return m_isDragging; } }
 
 // Public methods .............................................................
 
@@ -39,7 +39,7 @@ public class DragableNode : Node
 // Drag
     public virtual void DragMove(Vector3 dragPosition, Vector3 dragNormal, Snapable receiverSnapable)
     {
-        if (!m_isDraging)
+        if (!m_isDragging)
         {
             Logger.LogError("Call OnDragBegin() before dragging node : " + m_id + "\n", this);
             return;
@@ -48,11 +48,11 @@ public class DragableNode : Node
         // Rotation
         m_transform.localRotation = m_dragData.onDragBeginLocalRotation;
         SetAnchor(dragPosition);
-        Vector3 node_up = m_transform.up;
-        if (Vector3.Dot(node_up, dragNormal) > -1.0f + MathUtils.dotEpsilon)
+        Vector3 nodeUp = m_transform.up;
+        if (Vector3.Dot(nodeUp, dragNormal) > -1.0f + MathUtils.dotEpsilon)
         {
-            float angle = Vector3.Angle(node_up, dragNormal);
-            Vector3 axis = Vector3.Cross(node_up, dragNormal).normalized;
+            float angle = Vector3.Angle(nodeUp, dragNormal);
+            Vector3 axis = Vector3.Cross(nodeUp, dragNormal).normalized;
 
             m_transform.RotateAround(GetAnchor(), axis, angle);
         }
@@ -79,7 +79,7 @@ public class DragableNode : Node
 
     public bool DragMoveOnSnapCollider(Vector3 dragPosition, SnapCollider snapCollider)
     {
-        if (!m_isDraging)
+        if (!m_isDragging)
         {
             Logger.LogError("Call OnDragBegin() before dragging node : " + m_id + "\n", this);
             return false;
@@ -103,7 +103,7 @@ public class DragableNode : Node
 
     public void DragMoveReference()
     {
-        if (!m_isDraging)
+        if (!m_isDragging)
         {
             Logger.LogError("Call OnDragBegin() before dragging node : " + m_id + "\n", this);
             return;
@@ -114,16 +114,16 @@ public class DragableNode : Node
     
         // Up
         Vector3 worldReferenceUp = m_dragReferenceNode.Transform.TransformDirection(m_dragData.onDragBeginReferenceLocalUp);
-        Vector3 node_up = m_transform.up;
-        float angle = Vector3.Angle(node_up, worldReferenceUp);
-        Vector3 axis = Vector3.Cross(node_up, worldReferenceUp);
+        Vector3 nodeUp = m_transform.up;
+        float angle = Vector3.Angle(nodeUp, worldReferenceUp);
+        Vector3 axis = Vector3.Cross(nodeUp, worldReferenceUp);
         m_transform.Rotate(axis, angle, Space.World);
 
         // Right
         Vector3 worldReferenceRight = m_dragReferenceNode.Transform.TransformDirection(m_dragData.onDragBeginReferenceLocalRight);
-        Vector3 node_right = m_transform.right;
-        angle = Vector3.Angle(node_right, worldReferenceRight);
-        axis = Vector3.Cross(node_right, worldReferenceRight);
+        Vector3 nodeRight = m_transform.right;
+        angle = Vector3.Angle(nodeRight, worldReferenceRight);
+        axis = Vector3.Cross(nodeRight, worldReferenceRight);
         m_transform.Rotate(axis, angle, Space.World);
         
         DragMoveEvent?.Invoke();
@@ -144,7 +144,7 @@ public class DragableNode : Node
 
     public void DragScale(Vector3 scale)
     {
-        if (!m_isDraging)
+        if (!m_isDragging)
         {
             Logger.LogError("Call OnDragBegin() before dragging node : " + m_id + "\n", this);
             return;
@@ -181,9 +181,9 @@ public class DragableNode : Node
         {
             SetManipulationMode(true, true);
         }
-        m_isDraging = true;
+        m_isDragging = true;
 
-        return m_isDraging;
+        return m_isDragging;
     }
 
     public virtual void OnDragEnd()
@@ -209,7 +209,7 @@ public class DragableNode : Node
         {
             SetManipulationMode(false, true);
         }
-        m_isDraging = false;
+        m_isDragging = false;
         m_dragData = null;
 
         if (m_dragReceiverSnapable != null)
