@@ -70,13 +70,13 @@ public class TopEdgeSnapCollider : SnapCollider
             topEdge = new MathUtils.Segment3(m_transform.TransformPoint(topEdge.P0), 
                                              m_transform.TransformPoint(topEdge.P1));
             DrawUtils.DrawLine(topEdge.P0, topEdge.P1, Color.red, true);
-            Vector3 cp = Vector3.zero;
-            MathUtils.GetPoint3ClosestPointOnSegment3(anchor, topEdge, out cp); 
-            float distance = (cp - anchor).sqrMagnitude;
+            Vector3 pointOnEdge = Vector3.zero;
+            MathUtils.GetPoint3ClosestPointOnSegment3(anchor, topEdge, out pointOnEdge); 
+            float distance = (pointOnEdge - anchor).sqrMagnitude;
             if (distance < minDistance)
             {
                 minDistance = distance;
-                closestPoint = cp;
+                closestPoint = pointOnEdge;
                 snapSegment = topEdge;
             }
         }

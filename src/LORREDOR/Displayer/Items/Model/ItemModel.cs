@@ -61,26 +61,26 @@ namespace LORREDOR.Displayer.Items.Model
             m_item = model.m_item;
             Init(model.m_libEntry, model.m_stockSize, model.DropSnapType, model.UpAxisMapping,
                 model.PositionOffset, model._isAssembledItemPart, model._isAssembledItemPartSetFromDocument, model._rootAssembledItemRef,
-                model.m_isLocked, model.m_isVisible, model.m_isDeleted, model.m_VisibleInExports);
+                model.m_isLocked, model.m_isVisible, model.m_isDeleted, model.m_visibleInExports);
         }
 
         private void Init(LibEntry libEntry = null, Vector3? stockSize = null, DropSnapType? dropSnapType = null,
-            UpAxisMapping? upAxisMapping = null, Vector3? positionOffset = null, bool? _isAssembledItemPart = null,
-            bool? _isAssembledItemPartSetFromDocument = null, NodeReference _rootAssembledItemRef = null, bool? isLocked = null,
-            bool? isVisible = null, bool? isDeleted = null, bool? m_VisibleInExports = null)
+            UpAxisMapping? upAxisMapping = null, Vector3? positionOffset = null, bool? isAssembledItemPart = null,
+            bool? isAssembledItemPartSetFromDocument = null, NodeReference rootAssembledItemRef = null, bool? isLocked = null,
+            bool? isVisible = null, bool? isDeleted = null, bool? visibleInExports = null)
         {
             m_libEntry = libEntry;
             m_stockSize = stockSize != null ? stockSize.Value : Vector3.zero;
             DropSnapType = dropSnapType != null ? dropSnapType.Value : global::DropSnapType.Default;
             UpAxisMapping = upAxisMapping != null ? upAxisMapping.Value : global::UpAxisMapping.Up;
             PositionOffset = positionOffset != null ? positionOffset.Value : Vector3.zero;
-            this._isAssembledItemPart = _isAssembledItemPart != null ? _isAssembledItemPart.Value : false;
-            this._isAssembledItemPartSetFromDocument = _isAssembledItemPartSetFromDocument != null ? _isAssembledItemPartSetFromDocument.Value : false;
-            this._rootAssembledItemRef = _rootAssembledItemRef;
+            this._isAssembledItemPart = isAssembledItemPart != null ? isAssembledItemPart.Value : false;
+            this._isAssembledItemPartSetFromDocument = isAssembledItemPartSetFromDocument != null ? isAssembledItemPartSetFromDocument.Value : false;
+            this._rootAssembledItemRef = rootAssembledItemRef;
             m_isLocked = isLocked != null ? isLocked.Value : false;
             m_isVisible = isVisible != null ? isVisible.Value : true;
             m_isDeleted = isDeleted != null ? isDeleted.Value : false;
-            this.m_VisibleInExports = m_VisibleInExports != null ? m_VisibleInExports.Value : true;
+            this.m_visibleInExports = visibleInExports != null ? visibleInExports.Value : true;
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace LORREDOR.Displayer.Items.Model
             }
         }
 
-		private bool m_VisibleInExports = true;
+		private bool m_visibleInExports = true;
 
         /// <summary> Control if this item is to be visible in exports </summary>
         [XmlIgnore]
@@ -277,11 +277,11 @@ namespace LORREDOR.Displayer.Items.Model
         {
             get
             {
-                return m_VisibleInExports;
+                return m_visibleInExports;
             }
             set
             {
-                m_VisibleInExports = value;
+                m_visibleInExports = value;
             }
         }
 
@@ -524,8 +524,7 @@ namespace LORREDOR.Displayer.Items.Model
         {
             if (m_libEntry != null)
             {
-                string result = char.ToUpper(m_libEntry.CatalogItem.Type[0]).ToString() + m_libEntry.CatalogItem.Type.Substring(1);
-                return result;
+                return char.ToUpper(m_libEntry.CatalogItem.Type[0]).ToString() + m_libEntry.CatalogItem.Type.Substring(1);
             }
             else
             {
@@ -571,13 +570,13 @@ namespace LORREDOR.Displayer.Items.Model
 
             for (int i = 0; i < allChildren.Count; ++i)
             {
-                Node child = (allChildren[i] as Node);
+                Node child = allChildren[i];
                 if (child != null && (!child.IsDeleted || appendDeletedNodes))
                 {
-                    Item child_as_item = (child as Item);
-                    if (child_as_item != null)
+                    Item childItem = (child as Item);
+                    if (childItem != null)
                     {
-                        itemChildren.Add(child_as_item.Model);
+                        itemChildren.Add(childItem.Model);
                     }
                 }
             }
@@ -592,13 +591,13 @@ namespace LORREDOR.Displayer.Items.Model
 
             for(int i = 0; i < visibleChildren.Count; ++i)
             {
-                Node child = (visibleChildren[i] as Node);
+                Node child = visibleChildren[i];
                 if (child != null && !child.IsDeleted)
                 {
-                    Item child_as_item = (child as Item);
-                    if (child_as_item != null)
+                    Item childItem = (child as Item);
+                    if (childItem != null)
                     {
-                        itemChildren.Add(child_as_item.Model);
+                        itemChildren.Add(childItem.Model);
                     }
                 }
             }

@@ -216,12 +216,12 @@ namespace LORREDOR.Displayer.Scene.FurnitureLocator
             var downRay = - itemNode.transform.up;
 
             Ray ray = new Ray(itemNode.GetCenter(), downRay);
-            var itemHalfExtendY = itemNode.GetExtents().y + FurnitureLocator.Furniture.INTERSECTION_CHECK_DISTANCE_METER;
+            var itemHalfExtentY = itemNode.GetExtents().y + FurnitureLocator.Furniture.INTERSECTION_CHECK_DISTANCE_METER;
             var intersectionShelvesPositions = new Dictionary<int, MathUtils.Triangle3InterInfo>();
             for (var i = 0; i < this.Shelves.Count; ++i)
             {
                 var shelf = this.Shelves[i];
-                if (CollisionManager.RayCast(shelf.Mesh, shelf.Transform, ray, out MathUtils.Triangle3InterInfo info, itemHalfExtendY))
+                if (CollisionManager.RayCast(shelf.Mesh, shelf.Transform, ray, out MathUtils.Triangle3InterInfo info, itemHalfExtentY))
                 {
                     intersectionShelvesPositions.Add(i, info);
                 }

@@ -17,7 +17,7 @@ namespace LORREDOR.Displayer.Scene.Writer.Unity
             sourceCameras.List.Add(new SourceCamera("Camera_Authoring_View", "Camera_Authoring_View", guidelineCC.HorizontalFov, guidelineCC.Camera.nearClipPlane, guidelineCC.transform.position, guidelineCC.transform.rotation.eulerAngles));
 
             // Animation Cameras
-            List<CameraWayPoint> waypoints = ((GuidelineCameraController)CameraController.Main).GetAnimWaypoints();
+            List<CameraWayPoint> waypoints = guidelineCC.GetAnimWaypoints();
             if (waypoints != null && waypoints.Count > 0)
             {
                 for (int i = 0; i < waypoints.Count; i++) // add waypoint camera

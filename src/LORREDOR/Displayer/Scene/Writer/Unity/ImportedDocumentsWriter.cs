@@ -5,7 +5,6 @@ using System.Xml;
 using LORREDOR.Displayer.Items.Model;
 using LORREDOR.Displayer.Resources;
 using LORREDOR.Displayer.Scene.Document;
-using ImportedDocument = LORREDOR.Displayer.Scene.Document.ImportedDocument;
 
 namespace LORREDOR.Displayer.Scene.Writer.Unity
 {
@@ -42,11 +41,11 @@ namespace LORREDOR.Displayer.Scene.Writer.Unity
                         while (idEnumerator.MoveNext())
                         {
                             var importedDoc = idEnumerator.Current;
-                            var externalId = importedDoc.Key;
+                            var documentIdInfo = importedDoc.Key;
                             var documentResource = importedDoc.Value;
-                            if (documentResource.saveInSceneDocument && idsOfG2dItemsInScene.Contains(externalId))
+                            if (documentResource.saveInSceneDocument && idsOfG2dItemsInScene.Contains(documentIdInfo))
                             {
-                                importedDocuments.list.Add(new ImportedDocument(externalId.externalId, ImportedDocument.DocumentFormat.Guideline2D, documentResource.documentNode, externalId.index));
+                                importedDocuments.list.Add(new ImportedDocument(documentIdInfo.externalId, ImportedDocument.DocumentFormat.Guideline2D, documentResource.documentNode, documentIdInfo.index));
                             }
                         }
 
