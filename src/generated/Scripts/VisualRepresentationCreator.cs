@@ -144,44 +144,44 @@ public class VisualRepresentationCreator
 				if (item.Type == ItemTypes.GetInstance().Accessory.Name && item.IsGlorifier)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
-					AddVariantToDictionnary(variantsByShape, ShapeType.LAID, CreateVariantForGlorifier(variantInfo, textureResource.texture, item.Color ?? Color.white));
+					AddVariantToDictionary(variantsByShape, ShapeType.LAID, CreateVariantForGlorifier(variantInfo, textureResource.texture, item.Color ?? Color.white));
 				}
 				else if (variantInfo.Type == VariantType.VISUAL)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
 					IVariant variant = CreateVariantForVariantTypeVisual(variantInfo, textureResource.texture, item.Color ?? Color.white);
-					AddVariantToDictionnary(variantsByShape, variantInfo.ShapeType, variant);
+					AddVariantToDictionary(variantsByShape, variantInfo.ShapeType, variant);
 				}
 				else if (variantInfo.Type == VariantType.FLOORPLAN)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
 					IVariant variant = CreateVariantForVariantTypeFloorplan(variantInfo, textureResource.texture);
-					AddVariantToDictionnary(variantsByShape, variantInfo.ShapeType, variant);
+					AddVariantToDictionary(variantsByShape, variantInfo.ShapeType, variant);
 				}
 				else if (variantInfo.Type == VariantType.SPECIFIC_3DMODEL)
 				{
 					AssetBundle assetBundle = assetBundles[variantInfo.Model3D.Id];
 					IVariant variant = ((variantInfo.TextureLocation == null || textureResources[variantInfo.TextureLocation.Id] == null) ? CreateVariantForVariantTypeSpecific3DModel(variantInfo, item.Type, assetBundle, null) : CreateVariantForVariantTypeSpecific3DModel(variantInfo, item.Type, assetBundle, textureResources[variantInfo.TextureLocation.Id].texture));
-					AddVariantToDictionnary(variantsByShape, variantInfo.ShapeType, variant);
+					AddVariantToDictionary(variantsByShape, variantInfo.ShapeType, variant);
 				}
 				else if (variantInfo.Type == VariantType.TWO_SIDED)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
 					IVariant variant = CreateVariantForVariantTypeTwoSided(variantInfo, textureResource.texture);
-					AddVariantToDictionnary(variantsByShape, variantInfo.ShapeType, variant);
+					AddVariantToDictionary(variantsByShape, variantInfo.ShapeType, variant);
 				}
 				else if (variantInfo.Type == VariantType.IMAGE && !item.FacingHasTransparentEdges)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
 					List<Vector2> contour = GraphicUtils.GenerateRectangleContour(textureResource.texture);
 					IVariant variant = CreateVariantForVariantTypeImage(variantInfo, item.Type, textureResource.texture, contour);
-					AddVariantToDictionnary(variantsByShape, variantInfo.ShapeType, variant);
+					AddVariantToDictionary(variantsByShape, variantInfo.ShapeType, variant);
 				}
 				else if (variantInfo.Type == VariantType.IMAGE)
 				{
 					Texture2DResource textureResource = textureResources[variantInfo.TextureLocation.Id];
 					IVariant variant = CreateVariantForVariantTypeImage(variantInfo, item.Type, textureResource.texture, textureResource.contour);
-					AddVariantToDictionnary(variantsByShape, variantInfo.ShapeType, variant);
+					AddVariantToDictionary(variantsByShape, variantInfo.ShapeType, variant);
 				}
 				else
 				{
@@ -196,7 +196,7 @@ public class VisualRepresentationCreator
 		return variantsByShape;
 	}
 
-	private void AddVariantToDictionnary(Dictionary<ShapeType, List<IVariant>> variantsByShapeType, ShapeType shapeType, IVariant variant)
+	private void AddVariantToDictionary(Dictionary<ShapeType, List<IVariant>> variantsByShapeType, ShapeType shapeType, IVariant variant)
 	{
 		if (variantsByShapeType.TryGetValue(shapeType, out var variants))
 		{
@@ -1349,8 +1349,7 @@ public class VisualRepresentationCreator
 	private Dictionary<Texture2D, string> GetAllTexturesFromMaterial(Material material)
 	{
 		Dictionary<Texture2D, string> slotsByTexture = new Dictionary<Texture2D, string>();
-		string[] shaderTexturePropertyNames = ShaderTexturePropertyNames;
-		foreach (string propertyName in shaderTexturePropertyNames)
+		foreach (string propertyName in ShaderTexturePropertyNames)
 		{
 			Texture2D texture = GetMaterialTextureByName(material, propertyName);
 			if (texture != null)

@@ -352,12 +352,12 @@ public class VisualRepresentation : IVisualRepresentation
         }
     }
 
-    private void CreateAnimatedVariantCopies(IReadOnlyList<IVariant> animatedvariants)
+    private void CreateAnimatedVariantCopies(IReadOnlyList<IVariant> animatedVariants)
     {
         IVariant variant = null;
         int index = 0;
 
-        foreach (IAnimatedVariant animatedVariant in animatedvariants) {
+        foreach (IAnimatedVariant animatedVariant in animatedVariants) {
             // Only one copy of the variant
             if (variant == null) {
                 try {

@@ -121,8 +121,7 @@ public static class CatalogItem2DImporter
 		if (catalogItem.Stock == -1)
 		{
 			float productDepth = product.VisualRepresentation.CurrentVariant.Size.z;
-			int n = Mathf.FloorToInt(availableDepth / productDepth) - 1;
-			return n;
+			return Mathf.FloorToInt(availableDepth / productDepth) - 1;
 		}
 		else
 		{
@@ -749,7 +748,7 @@ public static class CatalogItem2DImporter
 
 		List<Item> hookedItems = new List<Item> { hookedItem3D };
 		
-		List<Item> hookedItemsBehingFacing = await CreateHookedItemsBehingFacing
+		List<Item> hookedItemsBehindFacing = await CreateHookedItemsBehindFacing
 		(
 			itemProvenance,
 			hookedItem2D,
@@ -757,12 +756,12 @@ public static class CatalogItem2DImporter
 			hookItem,
 			availableDepth
 		);
-		hookedItems.AddRange(hookedItemsBehingFacing);
+		hookedItems.AddRange(hookedItemsBehindFacing);
 
 		return hookedItems;
 	}
 	
-	private static async Task<List<Item>> CreateHookedItemsBehingFacing
+	private static async Task<List<Item>> CreateHookedItemsBehindFacing
 	(
 		ItemProvenance itemProvenance,
 		CatalogItem2D hookedItem2D,

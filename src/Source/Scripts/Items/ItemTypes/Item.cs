@@ -398,8 +398,8 @@ public class Item : DragableNode
             // apply center position correction
             Vector3 localShift = initialBottomCenter - finalBottomCenter;
 
-            MultiShapeItem miItem = this as MultiShapeItem;
-            if (miItem != null && miItem.VisualRepresentation.CurrentShape == ShapeType.HANGING)
+            MultiShapeItem multiShapeItem = this as MultiShapeItem;
+            if (multiShapeItem != null && multiShapeItem.VisualRepresentation.CurrentShape == ShapeType.HANGING)
             {
                 localShift = -localShift;
             }
@@ -718,12 +718,12 @@ public class Item : DragableNode
             (expectedSize.z < Mathf.Epsilon && stockSize.z > 1.0f))
         {
             // Retrieve Hiearchical bounds of the asset transform as a rough size
-            Bounds hiearchicalBounds = MiscUtils.GetHierarchicalBounds(this.AssetTransform);
+            Bounds hierarchicalBounds = MiscUtils.GetHierarchicalBounds(this.AssetTransform);
 
             // Avoid having a zero scale size, replace with bounds computed from hierachical bounds or avoid using 0 bounds
-            expectedSize.x = expectedSize.x < Mathf.Epsilon ? Mathf.Max(hiearchicalBounds.size.x, 0.01f) : expectedSize.x;
-            expectedSize.y = expectedSize.y < Mathf.Epsilon ? Mathf.Max(hiearchicalBounds.size.y, 0.01f) : expectedSize.y;
-            expectedSize.z = expectedSize.z < Mathf.Epsilon ? Mathf.Max(hiearchicalBounds.size.z, 0.01f) : expectedSize.z;
+            expectedSize.x = expectedSize.x < Mathf.Epsilon ? Mathf.Max(hierarchicalBounds.size.x, 0.01f) : expectedSize.x;
+            expectedSize.y = expectedSize.y < Mathf.Epsilon ? Mathf.Max(hierarchicalBounds.size.y, 0.01f) : expectedSize.y;
+            expectedSize.z = expectedSize.z < Mathf.Epsilon ? Mathf.Max(hierarchicalBounds.size.z, 0.01f) : expectedSize.z;
         }
 
         for (int axis = 0; axis < 3; axis++)

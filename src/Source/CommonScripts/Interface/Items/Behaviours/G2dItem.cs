@@ -707,11 +707,11 @@ public class G2dItem : VisibleItem
 			List<Node> childrenCopy = ChildrenCopy;
 			for(int i = 0; i < childrenCopy.Count; ++i)
 			{
-				Node currenChild = childrenCopy[i];
+				Node currentChild = childrenCopy[i];
 
-				if (shelfZoneBounds.Contains(g2dNode.AssetTransform.InverseTransformPoint(currenChild.Transform.position)))
+				if (shelfZoneBounds.Contains(g2dNode.AssetTransform.InverseTransformPoint(currentChild.Transform.position)))
 				{
-					currenChild.Parent = g2dNode;
+					currentChild.Parent = g2dNode;
 				}
 			}
 		}
